@@ -1,0 +1,19 @@
+using UnityEngine;
+using Swing;
+using Swing.Maths;
+using Swing.Streaming;
+using ZaltaTia;
+using Swing.Gameplay;
+
+namespace Flux.Swing
+{
+    /// <summary>
+    /// Holds shake and zoom values for animation to key; this class does nothing with them itself.
+    /// </summary>
+    public class FluxCameraAnimationHelper : BaseMonoBehaviour
+    {
+        public float animatedShakePower;
+        public Vector2 animatedShakeAmplitude;
+        public float animatedZoomOffset;
+    }
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+using UnityEngine.Rendering;
+
+#if UNITY_EDITOR
+using UnityEditor;
+#endif
+
+
+using ZaltaTia;
+using ZaltaTia.Seasons;
+
+[AddComponentMenu("")]
+public class WindMaskModifier : ZaltaTia.WindMaskModifier
+{
+
+}

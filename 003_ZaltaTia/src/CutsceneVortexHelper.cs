@@ -1,0 +1,17 @@
+using UnityEngine;
+using Swing.Gfx;
+using ZaltaTia.Cinematic;
+
+namespace ZaltaTia
+{
+	public abstract class CutsceneVortexHelper : BaseMonoBehaviour
+	{
+		public void deactivateAllSituations() {
+			if(!Application.isPlaying)
+				return;
+			
+			// Deactivates every eel vortex situation at once through the shared static call.
+			EelVortexSituationBase.deactivateAllSituations();
+		}
+	}
+}

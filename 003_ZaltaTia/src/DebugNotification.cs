@@ -1,0 +1,14 @@
+using UnityEngine;
+using Swing.Resource;
+using Swing.Editor;
+
+namespace ZaltaTia
+{
+	/// <summary>
+	/// Carries no members. Its only role is being marked editor-only through IEditorOnly.
+	/// </summary>
+	public abstract class DebugNotification : BaseMonoBehaviour, IEditorOnly
+	{
+
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+using ZaltaTia;
+using ZaltaTia.Seasons;
+
+namespace ZaltaTia.Seasons {
+}

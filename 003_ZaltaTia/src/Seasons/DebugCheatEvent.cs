@@ -1,0 +1,11 @@
+using UnityEngine;
+namespace ZaltaTia.Seasons
+{
+    /// <summary>
+    /// Event called by the YapDebugCheat fusing sequence. 
+    /// </summary>
+    public class DebugCheatEvent : EventData
+    {
+
+    }
+}

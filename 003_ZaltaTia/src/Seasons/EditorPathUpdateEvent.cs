@@ -1,0 +1,12 @@
+using UnityEngine;
+using Swing.Pool;
+
+namespace ZaltaTia.Seasons
+{
+/// <summary>
+/// Event with no payload; its type alone carries the meaning.
+/// </summary>
+public class EditorPathUpdateEvent : EventData
+{
+}
+}

@@ -1,0 +1,11 @@
+namespace ZaltaTia.Seasons
+{
+    /// <summary>
+    /// Pending integration
+    /// </summary>
+    public abstract class FeedbackBankPendingIntegration : BaseScriptableObject
+    {
+
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZaltaTia.Seasons
+{
+    /// <summary>
+    /// Empty base for tag assets. Subclasses add whatever they carry.
+    /// </summary>
+    public abstract class FeedbackTag : BaseScriptableObject
+    {
+    }
+}

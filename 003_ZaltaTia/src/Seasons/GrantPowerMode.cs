@@ -1,0 +1,16 @@
+using UnityEngine;
+
+namespace ZaltaTia.Seasons {
+	//================================================================================ 
+	//            
+
+    public enum GrantPowerMode {
+        /// <summary>
+        /// Add is 0 and the default mode.
+        /// </summary>
+        Add,
+        Remove,
+        Set,
+    }
+
+}

@@ -1,0 +1,9 @@
+namespace ZaltaTia.Seasons
+{
+	/// <summary>
+	/// Adds no members. All behaviour comes from BaseAltarTeaseGameplayArea.
+	/// </summary>
+	abstract public class LakeAltarTeaseGameplayArea : BaseAltarTeaseGameplayArea
+	{
+	}
+}

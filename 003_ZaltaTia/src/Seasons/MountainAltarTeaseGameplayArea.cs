@@ -1,0 +1,9 @@
+namespace ZaltaTia.Seasons
+{
+	/// <summary>
+	/// Declares no members; all behaviour comes from BaseAltarTeaseGameplayArea.
+	/// </summary>
+	public abstract class MountainAltarTeaseGameplayArea : BaseAltarTeaseGameplayArea
+	{
+	}
+}

@@ -1,0 +1,16 @@
+namespace ZaltaTia.Seasons
+{
+    /// <summary>
+    /// Event data whose only content is a show or hide state.
+    /// </summary>
+    public class RevealEvent : EventData
+    {
+        public enum State
+        {
+            Show,
+            Hide
+        }
+
+        public State state;
+    }
+}

@@ -1,0 +1,28 @@
+using UnityEngine;
+using Swing;
+using Swing.Fx;
+
+#if UNITY_EDITOR
+using UnityEditor;
+#endif
+
+namespace  ZaltaTia.Seasons
+{
+
+	public class SeasonFogParametersBlender:SeasonFogParameters
+	{
+		public static SeasonFogParametersBlender createEmpty()
+		{
+			var blender = new SeasonFogParametersBlender
+			{
+				autumn = new FogParameters{},
+				spring = new FogParameters{},
+				summer = new FogParameters{},
+				winter = new FogParameters{},
+			};
+
+			return blender;
+		}
+	}
+	
+}

@@ -1,0 +1,8 @@
+namespace ZaltaTia.Seasons {
+	/// <summary>
+	/// Adds no members; only a distinct Mask subtype.
+	/// </summary>
+	public abstract class VisibilityMask : Mask {
+		
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Swing.Editor.Seasons
+{
+	//================================================================================
+	//
+	public abstract class SceneViewPreferences : ZaltaTia.BaseMonoBehaviour {
+
+	}
+}
