@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using Swing.Xna;
+using ZaltaTia.Seasons;
 using Debug = UnityEngine.Debug;
 
 namespace ZaltaTia

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Swing.Gfx;
 using ZaltaTia.Cinematic;
+using ZaltaTia.Seasons;
 
 namespace ZaltaTia
 {

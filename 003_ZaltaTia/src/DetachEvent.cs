@@ -1,3 +1,4 @@
+using ZaltaTia.Seasons;
 namespace ZaltaTia {
 
 	/// <summary>

@@ -1,4 +1,5 @@
 using UnityEngine;
+using ZaltaTia.Seasons;
 
 
 
@@ -13,7 +14,7 @@ namespace ZaltaTia {
 		void IEventListener<TriggerData>.onEvent(TriggerData _event) {
 
 			// Only the Triggered state sends; other trigger states are ignored.
-			if(_event.state != TriggerState.Triggered) {
+			if(_event.state != TriggerData.State.Enter) {
 
 				return;
 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using ZaltaTia.Seasons;
 
 namespace ZaltaTia
 {
@@ -11,7 +12,7 @@ namespace ZaltaTia
 	public abstract class FeedbackPlayer : BaseMonoBehaviour, IFeedbackShapeEmitterContainer {
 		
 		[UnityEngine.Serialization.FormerlySerializedAs("gameMaterialSolver")]
-		[Interface(typeof(IGameMaterialSolver), ObjectRefType.Self)]
+		[Interface(typeof(IGameMaterialSolver), ObjectRefType.SceneObject)]
 		public BaseMonoBehaviour m_gameMaterialSolver;
 		/// <summary>
 		/// The interface attribute limits what can be assigned. A null reference casts to null.

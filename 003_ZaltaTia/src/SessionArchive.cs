@@ -1,4 +1,5 @@
 using UnityEngine;
+using ZaltaTia.Seasons;
 
 namespace ZaltaTia
 {

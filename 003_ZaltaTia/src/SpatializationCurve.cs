@@ -1,5 +1,6 @@
 using UnityEngine;
 using Swing.Editor;
+using ZaltaTia.Seasons;
 
 namespace ZaltaTia
 {

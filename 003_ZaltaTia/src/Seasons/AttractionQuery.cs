@@ -1,4 +1,3 @@
-using Boomlagoon.JSON;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using UnityEngine;

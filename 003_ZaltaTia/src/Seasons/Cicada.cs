@@ -35,11 +35,11 @@ namespace ZaltaTia.Seasons {
 		[Tooltip("a link to the helper that will spawn the spirit. This should not be necessary since we should play a cutscene and spawn this from a cutscene?")]
 		public CutsceneSeasonSpiritHelper seasonSpiritHelper;
 		
-		[Interface( typeof(ICutscene), ObjectRefType.SceneOnly )]
+		[Interface( typeof(ICutscene), ObjectRefType.SceneObject )]
 		[Tooltip("The cutscene that reveal the guardian after the locusts are all gathered in the circle")]
 		public MonoBehaviour m_revealedByLocustCutscene;
 		
-		[Interface( typeof(ICutscene), ObjectRefType.SceneOnly )]
+		[Interface( typeof(ICutscene), ObjectRefType.SceneObject )]
 		[Tooltip("The cutscene that shows the guardian releasing the season. When we go back near it after it has been revealed by the locust")]
 		public MonoBehaviour m_grantSeasonCutscene;
 		

@@ -849,8 +849,8 @@ namespace ZaltaTia.Seasons
         protected class StateFall : State
         {
             internal bool isJump;
-            private readonly Farseer.Stick.StickEdge collisionEdge = new Farseer.Stick.StickEdge();
-            private readonly Farseer.Stick.StickEdge lastCollisionEdge = new Farseer.Stick.StickEdge();
+            private readonly Swing.Farseer.Stick.StickEdge collisionEdge = new Swing.Farseer.Stick.StickEdge();
+            private readonly Swing.Farseer.Stick.StickEdge lastCollisionEdge = new Swing.Farseer.Stick.StickEdge();
 
             private bool hasMovedAwayFromCollision = false;
             
@@ -937,7 +937,7 @@ namespace ZaltaTia.Seasons
                 // them. Ceilings stay ceilings.
                 if (useWalkOnWall)
                 {
-                    EdgeType edgeType = Farseer.Stick.StickEdge.getEdgeType(
+                    EdgeType edgeType = Swing.Farseer.Stick.StickEdge.getEdgeType(
                         castResult.fixture,
                         castResult.index,
                         this.owner.upGravity,
@@ -1018,7 +1018,7 @@ namespace ZaltaTia.Seasons
                         }
 
                         // Copied because collisionEdge is reused and cleared every frame.
-                        Farseer.Stick.StickEdge srtickEdge = new Farseer.Stick.StickEdge(this.collisionEdge);
+                        Swing.Farseer.Stick.StickEdge srtickEdge = new Swing.Farseer.Stick.StickEdge(this.collisionEdge);
                         this.stick.stick(srtickEdge, castResult.posAtTOI);
                         
                         // Returns to the state that launched the jump if it set stateToResume;

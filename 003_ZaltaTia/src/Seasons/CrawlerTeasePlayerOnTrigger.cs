@@ -22,7 +22,7 @@ namespace ZaltaTia.Seasons
         {
             // Only Enter reacts; Stay and Exit callbacks for the same trigger are ignored, so the
             // tease is sent once per entry.
-            if(_data.state!=TriggerEventData.State.Enter){
+            if(_data.state!=TriggerData.State.Enter){
                 return;
             }
             CrawlerTeasePlayerEvent e = new CrawlerTeasePlayerEvent

@@ -9,7 +9,7 @@ namespace ZaltaTia.Seasons
     /// </summary>
     public abstract class CutsceneIdentifier : BaseMonoBehaviour
     {
-        [Interface(typeof(ICutscene), ObjectRefType.LocalScene)]
+        [Interface(typeof(ICutscene), ObjectRefType.SceneObject)]
         public MonoBehaviour m_cutscene;
         public ICutscene cutscene { get { return (ICutscene)m_cutscene; } }
         public CutsceneId id;

@@ -29,12 +29,12 @@ namespace ZaltaTia.Seasons
         public bool useQuest;
         [DependsOn("useQuest")]
         public QuestId quest;
-        [Interface(typeof(ICutscene), ObjectRefType.LocalScene)]
+        [Interface(typeof(ICutscene), ObjectRefType.SceneObject)]
         public MonoBehaviour m_cutscene;
         private ICutscene cutscene { get { return (ICutscene)m_cutscene; } }
         public bool useCutsceneSkip;
         [DependsOn("useCutsceneSkip")]
-        [Interface(typeof(ICutscene), ObjectRefType.LocalScene)]
+        [Interface(typeof(ICutscene), ObjectRefType.SceneObject)]
         public MonoBehaviour m_cutsceneSkip;
         [DependsOn("useCutsceneSkip")]
         public CutsceneSkipHelper skipHelper;
@@ -52,7 +52,7 @@ namespace ZaltaTia.Seasons
         void IEventListener<TriggerData>.onEvent(TriggerData _data)
         {
             // Only enter events count.
-            if (_data.state != TriggerState.Enter) return;
+            if (_data.state != TriggerData.State.Enter) return;
 
             // The progress gate applies only when the evaluator has a target progress.
             if (progressEvaluator.targetProgress)

@@ -15,7 +15,7 @@ namespace ZaltaTia.Seasons
         public FeedbackPlayer   feedbackPlayer;
 
 
-        [Interface(typeof(IRandomDelayFeedbackBank),ObjectRefType.Default)]
+        [Interface(typeof(IRandomDelayFeedbackBank),ObjectRefType.Both)]
         public BaseFeedbackBank m_feedbackBank;
         IRandomDelayFeedbackBank feedbackBank { get { return (IRandomDelayFeedbackBank)m_feedbackBank; } }
 

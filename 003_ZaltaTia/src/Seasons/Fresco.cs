@@ -32,7 +32,7 @@ namespace ZaltaTia.Seasons
 
 		public BranchId branchId = default(BranchId);
 
-		[Interface(typeof(ICutscene), ObjectRefType.ASSET)]
+		[Interface(typeof(ICutscene), ObjectRefType.Asset)]
 		[SerializeField]
 		private MonoBehaviour m_cutsceneRevealFresco = default(MonoBehaviour);
 

@@ -28,7 +28,7 @@ namespace ZaltaTia.Seasons
         void IEventListener<TriggerData>.onEvent(TriggerData _data)
         {
 
-            if(_data.state!=TriggerEventData.State.Enter)
+            if(_data.state!=TriggerData.State.Enter)
             {
                 return;
             }

@@ -79,7 +79,7 @@ namespace ZaltaTia.Seasons
         //// PersistentData_Type end ////
 
         //// Archive_Type begin ////
-        private class Archive : ZaltaTia.PersistentArchive<PersistentData>
+        private class Archive : PersistentArchive<PersistentData>
         {
             public Archive() : base()
             {
@@ -561,7 +561,7 @@ namespace ZaltaTia.Seasons
 
     void IEventListener<TriggerData>.onEvent(TriggerData _data)
         {
-            if (_data.state != TriggerState.On)
+            if (_data.state != TriggerData.State.Enter)
             {
                 return;
             }

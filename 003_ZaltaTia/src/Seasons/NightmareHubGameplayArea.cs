@@ -32,10 +32,10 @@ namespace ZaltaTia.Seasons {
 		[SerializeField][Header("internal")]
 		private SessionInfo[] sessionInfos;
 		
-		[Interface(typeof(ICutscene), ObjectRefType.SceneOnly)]
+		[Interface(typeof(ICutscene), ObjectRefType.SceneObject)]
 		public MonoBehaviour[] cutscenesGrabFear;
 		
-		[Interface(typeof(ICutscene), ObjectRefType.SceneOnly)]
+		[Interface(typeof(ICutscene), ObjectRefType.SceneObject)]
 		public MonoBehaviour[] cutscenesExitNightmare;
 		
 		[Tooltip("the invisible collision used when the grab cutscene occurs, to avoid the player from jumping into a pit")]

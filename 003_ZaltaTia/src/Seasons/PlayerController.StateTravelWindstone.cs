@@ -51,7 +51,7 @@ namespace ZaltaTia.Seasons
                 }
 
                 owner.hideDuringTravelRibbonBegin();
-                yield return Manager.ui.fade.fadeOut(2f, true, colorId: UIFadeEffect.Type.WhiteFade);
+                yield return Manager.ui.fade.fadeOut(2f, true, effectType: UIFadeEffect.Type.WhiteFade);
 
                 Manager.ui.loadingScreen.show(branchId == BranchId.B || branchId == BranchId.D);
 
@@ -90,7 +90,7 @@ namespace ZaltaTia.Seasons
                 yield return Wait.forSeconds(.5f);
                 Manager.ui.loadingScreen.hide();
 
-                yield return Manager.ui.fade.fadeIn(2f, true, colorId: UIFadeEffect.Type.WhiteFade);
+                yield return Manager.ui.fade.fadeIn(2f, true, effectType: UIFadeEffect.Type.WhiteFade);
                 if (exitFeedback)
                 {
                     Manager.feedback.play(exitFeedback, transform3D.position, owner);

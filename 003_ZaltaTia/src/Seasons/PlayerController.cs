@@ -1156,7 +1156,7 @@ namespace ZaltaTia.Seasons {
 
 			// Only one spirit exists at a time. It is parented to the player's parent rather than
 			// the player, and spawns 3.5 units ahead in the facing direction.
-			playerSpirit = this.instantiate(spiritPrefab, (_spirit) =>
+			playerSpirit = instantiate(spiritPrefab, (_spirit) =>
 			{
 				_spirit.transform.parent = transform.parent;
 				_spirit.startMode = SpiritController.StartMode.Idle;

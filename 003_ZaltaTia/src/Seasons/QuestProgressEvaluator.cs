@@ -5,7 +5,7 @@ namespace ZaltaTia.Seasons {
 	[Serializable]
 	public class QuestProgressEvaluator {
 		[Tooltip("If the player reaches this target progress, the value will be set.")]
-		[Engine.Asset] public QuestProgressSheet targetProgress;
+		[Asset] public QuestProgressSheet targetProgress;
 
 		//--------------------------------------------------------------------------------------------------
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using JetBrains.Annotations;
+using Swing;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Serialization;

@@ -89,7 +89,7 @@ namespace ZaltaTia.Seasons
                         var posTo = posFrom - Vector2.up * Time.deltaTime * fallSpeed;
                         // Casts over the whole frame step so a fast seed cannot skip past a floor.
                         // On a hit it snaps to the impact point.
-                        var res = stickOnShape.shapeCastEdge( posFrom, posTo, Farseer.Stick.EdgeType.Floor, true );
+                        var res = stickOnShape.shapeCastEdge( posFrom, posTo, Swing.Farseer.Stick.EdgeType.Floor, true );
                         if ( res.success )
                         {
                             transform.position2d( res.posAtTOI );

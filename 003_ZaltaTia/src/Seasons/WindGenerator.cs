@@ -10,7 +10,7 @@ namespace ZaltaTia.Seasons {
 	public abstract class WindGenerator : BaseMonoBehaviour, IActivableGpe, IArchiveClient {
 
 
-		ZaltaTia.BaseArchive IArchiveClient.archive => archive;
+		BaseArchive IArchiveClient.archive => archive;
 
 		// --- archive
 

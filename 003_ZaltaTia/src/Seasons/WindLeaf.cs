@@ -146,8 +146,8 @@ namespace ZaltaTia.Seasons {
 
 		[NonSerialized] private WindLeaf.State[] stateArray;
 
-		readonly Farseer.Stick.StickEdge
-			collisionEdgeHelper = new Farseer.Stick.StickEdge();
+		readonly Swing.Farseer.Stick.StickEdge
+			collisionEdgeHelper = new Swing.Farseer.Stick.StickEdge();
 
 		[Serializable]
 		protected class StateList{

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 namespace Swing {
-    public static class StringExtensions {
+    public static partial class StringExtensions {
         /// <summary>
         /// Returns GUIExt's shared content, which the next TempContent call overwrites. Use
         /// toNewContent to keep the result.

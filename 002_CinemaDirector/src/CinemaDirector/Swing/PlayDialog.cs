@@ -25,7 +25,7 @@ namespace CinemaDirector.Swing {
         return;
       }
 
-      ICutscene cutscene = Cutscene;
+      ICutscene cutscene = Cutscene as ICutscene;
       // The line is flagged as cutscene dialog only when the owning cutscene is skippable.
       Manager.audio.dialog.play(dialog, playerHeadphonesOnly: false,
         disableIfMuted: false, stackAfterCurrent: stack, isCutsceneDialog: cutscene != null && cutscene.isSkipable());

@@ -34,7 +34,7 @@ namespace CinemaDirector.Swing
             public bool seasonChange;
             public bool gamepadInput;
             public bool forever;
-            [Interface(typeof(ICutscomSyncPoint), ObjectRefType.ScenePtr)]
+            [Interface(typeof(ICutscomSyncPoint), ObjectRefType.SceneObject)]
             public MonoBehaviour m_customSyncPoint;
             public ICutscomSyncPoint customSyncPoint { get { return (ICutscomSyncPoint) m_customSyncPoint; } }
         }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using ZaltaTia;
 using ZaltaTia.Seasons;
 
 namespace Swing.Geometry {

@@ -4,6 +4,7 @@ namespace Swing.Geometry
     using System.Collections.Generic;
 
     using Swing.Editor;
+    using ZaltaTia;
 
     using UnityEngine;
 
@@ -549,11 +550,11 @@ namespace Swing.Geometry
             if (_force2D)
             {
                 // Flattens positions and both tangents onto z = 0 before tangent cleanup.
-                foreach (var node in nodes)
+                foreach (var flatNode in nodes)
                 {
-                    node.pos.z = 0;
-                    node.leftTan.z = 0;
-                    node.rightTan.z = 0;
+                    flatNode.pos.z = 0;
+                    flatNode.leftTan.z = 0;
+                    flatNode.rightTan.z = 0;
                 }
             }
 

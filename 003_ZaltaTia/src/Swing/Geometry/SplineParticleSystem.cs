@@ -5,7 +5,7 @@ namespace Swing.Geometry {
     public abstract class SplineParticleSystem : SplineComponent {
         
         [Label("Spline Mesh")]
-        [Interface(typeof(ISplineMeshComponent), ObjectRefType.ASSET)]
+        [Interface(typeof(ISplineMeshComponent), ObjectRefType.Asset)]
         [SerializeField]
         private BaseMonoBehaviour splineMeshRef;
         public ISplineMeshComponent splineMesh { get { return (ISplineMeshComponent) splineMeshRef; } }

@@ -238,7 +238,7 @@ namespace Swing.Farseer.Stick
             ChainShape chainShape = (ChainShape) fixture.Shape;
             //update edge member
             bool looping = chainShape.isLooping();
-            chainShape.getEdgeVertices(index, ref p0, ref p1, fixture.Body);
+            chainShape.getEdgeVertices(index, out p0, out p1, fixture.Body);
             dir = (p1-p0).normalized(out length);
             normal = dir.perpendicular();
             angle = Angle.fromDirection(dir);
@@ -447,7 +447,7 @@ namespace Swing.Farseer.Stick
         {
             ChainShape chainShape = (ChainShape) _castResult.fixture.Shape;
             Vector2 v1 = default(Vector2), v2 = default(Vector2);
-            chainShape.getEdgeVertices(_castResult.index, ref v1, ref v2, _castResult.fixture.Body);
+            chainShape.getEdgeVertices(_castResult.index, out v1, out v2, _castResult.fixture.Body);
 
             float length;
             Vector2 dir = (v2 - v1).normalized(out length);

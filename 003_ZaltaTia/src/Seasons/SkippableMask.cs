@@ -1,0 +1,10 @@
+using System;
+
+namespace ZaltaTia.Seasons {
+	//================================================================================
+	//
+	[Flags]
+	public enum SkippableMask {
+		None = 0,
+	}
+}

@@ -1,0 +1,110 @@
+using System.Collections;
+using System.Text;
+using UnityEngine;
+
+namespace Swing {
+	public static class RendererExtensions {
+		static MaterialPropertyBlock block;
+
+		static MaterialPropertyBlock getBlock(Renderer _renderer) {
+			if (block == null)
+				block = new MaterialPropertyBlock();
+			_renderer.GetPropertyBlock(block);
+			return block;
+		}
+
+		public static void setColor(this Renderer _this, Color _color) {
+			var b = getBlock(_this);
+			b.SetColor("_Color", _color);
+			_this.SetPropertyBlock(b);
+		}
+
+		/// <summary>
+		/// Moves the main texture by _offset, keeping its scale.
+		/// </summary>
+		public static void setMainTextureOffset(this Renderer _this, Vector2 _offset) {
+			var b = getBlock(_this);
+			Vector4 st = b.GetVector("_MainTex_ST");
+			if (st.x == 0f && st.y == 0f)
+				st.x = st.y = 1f;
+			b.SetVector("_MainTex_ST", new Vector4(st.x, st.y, _offset.x, _offset.y));
+			_this.SetPropertyBlock(b);
+		}
+
+		public static void setMainTextureOffsetY(this Renderer _this, float _offsetY) {
+			var b = getBlock(_this);
+			Vector4 st = b.GetVector("_MainTex_ST");
+			if (st.x == 0f && st.y == 0f)
+				st.x = st.y = 1f;
+			b.SetVector("_MainTex_ST", new Vector4(st.x, st.y, st.z, _offsetY));
+			_this.SetPropertyBlock(b);
+		}
+
+		/// <summary>
+		/// The world bounds of every renderer on the object and its children; invalid when there
+		/// is none.
+		/// </summary>
+		public static MetaBounds getTotalRendererBounds(this GameObject _this, bool _includeInactive) {
+			var result = new MetaBounds();
+			foreach (var r in _this.GetComponentsInChildren<Renderer>(_includeInactive))
+				result.Encapsulate(r.bounds);
+			return result;
+		}
+
+		/// <summary>
+		/// The GUI position of a world point: screen position with y measured from the top.
+		/// </summary>
+		public static Vector2 worldToGUIPoint(this Camera _this, Vector3 _worldPos) {
+			Vector3 p = _this.WorldToScreenPoint(_worldPos);
+			return new Vector2(p.x, Screen.height - p.y);
+		}
+	}
+
+	public static class ColorExtensions {
+		public static Color32 multA(this Color32 _this, float _factor) {
+			_this.a = (byte)Mathf.Clamp(Mathf.RoundToInt(_this.a * _factor), 0, 255);
+			return _this;
+		}
+
+		/// <summary>
+		/// "RRGGBBAA" in hexadecimal.
+		/// </summary>
+		public static string toHexa(this Color _this) {
+			Color32 c = _this;
+			return c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2") + c.a.ToString("X2");
+		}
+
+		public static void fill(this Texture2D _this, Color _color) {
+			var pixels = new Color[_this.width * _this.height];
+			for (int i = 0; i < pixels.Length; i++)
+				pixels[i] = _color;
+			_this.SetPixels(pixels);
+			_this.Apply();
+		}
+	}
+
+	public static class RectExtensions {
+		public static Rect fromPosSize(Vector2 _pos, Vector2 _size) {
+			return new Rect(_pos.x, _pos.y, _size.x, _size.y);
+		}
+
+		/// <summary>
+		/// Position and size both scaled, as a local rectangle seen through a scaled transform.
+		/// </summary>
+		public static Rect scale(this Rect _this, Vector2 _scale) {
+			return new Rect(_this.x * _scale.x, _this.y * _scale.y, _this.width * _scale.x, _this.height * _scale.y);
+		}
+	}
+
+	public static class ListJoinExtensions {
+		public static string Join(this IList _this, string _separator) {
+			var builder = new StringBuilder();
+			for (int i = 0; i < _this.Count; i++) {
+				if (i > 0)
+					builder.Append(_separator);
+				builder.Append(_this[i]);
+			}
+			return builder.ToString();
+		}
+	}
+}

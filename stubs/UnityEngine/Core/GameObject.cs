@@ -1,0 +1,185 @@
+// Stand-in for the Unity engine's GameObject: components, activation and scene membership; no tags manager, layers are plain ints.
+using System;
+using System.Collections.Generic;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> components = new List<Component>();
+        internal SceneData sceneData;
+        Transform m_Transform;
+        bool m_Active = true;
+
+        public GameObject() : this("New Game Object", false) { }
+        public GameObject(string name) : this(name, false) { }
+        public GameObject(string name, params Type[] components) : this(name, Array.Exists(components, t => t == typeof(RectTransform)))
+        {
+            foreach (var t in components)
+                if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
+        }
+        internal GameObject(string name, bool rectTransform)
+        {
+            this.name = name;
+            m_Transform = rectTransform ? new RectTransform() : new Transform();
+            AttachComponent(m_Transform);
+            SceneManager.AddRoot(this, SceneManager.ActiveSceneData());
+        }
+
+        public Transform transform { get { return m_Transform; } }
+        public GameObject gameObject { get { return this; } }
+        public int layer { get; set; }
+        public string tag { get; set; } = "Untagged";
+        public bool CompareTag(string tag) { return this.tag == tag; }
+        public Scene scene { get { return new Scene(transform.root.gameObject.sceneData); } }
+
+        #region Activation
+        public bool activeSelf { get { return m_Active; } }
+        public bool activeInHierarchy
+        {
+            get
+            {
+                if (destroyed) return false;
+                for (var t = m_Transform; t != null; t = t.parent)
+                    if (!t.gameObject.m_Active) return false;
+                return true;
+            }
+        }
+        internal void SetActiveRaw(bool value) { m_Active = value; }
+        public void SetActive(bool value)
+        {
+            if (m_Active == value || destroyed) return;
+            bool was = activeInHierarchy;
+            m_Active = value;
+            bool now = activeInHierarchy;
+            if (now && !was) PlayerLoop.Activate(this);
+            else if (was && !now) PlayerLoop.Deactivate(this);
+        }
+        #endregion
+
+        #region Components
+        internal void AttachComponent(Component c)
+        {
+            c.m_GameObject = this;
+            components.Add(c);
+            if (c is MonoBehaviour mb) PlayerLoop.Register(mb);
+        }
+
+        public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+        public Component AddComponent(Type componentType)
+        {
+            if (typeof(Transform).IsAssignableFrom(componentType))
+            {
+                if (componentType == typeof(RectTransform) && !(m_Transform is RectTransform)) ReplaceTransform(new RectTransform());
+                return m_Transform;
+            }
+            var c = (Component)Activator.CreateInstance(componentType, true);
+            AttachComponent(c);
+            if (c is MonoBehaviour mb && activeInHierarchy) PlayerLoop.AwakeAndEnable(mb);
+            return c;
+        }
+
+        void ReplaceTransform(Transform n)
+        {
+            var old = m_Transform;
+            n.CopyLocal(old);
+            n.TakeOver(old);
+            components[components.IndexOf(old)] = n;
+            n.m_GameObject = this;
+            m_Transform = n;
+            old.destroyed = true;
+        }
+
+        internal void RemoveComponent(Component c) { components.Remove(c); }
+
+        public T GetComponent<T>()
+        {
+            foreach (var c in components)
+                if (c is T t) return t;
+            return default(T);
+        }
+        public Component GetComponent(Type type)
+        {
+            foreach (var c in components)
+                if (type.IsInstanceOfType(c)) return c;
+            return null;
+        }
+        public T[] GetComponents<T>() { var l = new List<T>(); GetComponents(l); return l.ToArray(); }
+        public void GetComponents<T>(List<T> results)
+        {
+            results.Clear();
+            foreach (var c in components)
+                if (c is T t) results.Add(t);
+        }
+        public Component[] GetComponents(Type type)
+        {
+            var l = new List<Component>();
+            foreach (var c in components)
+                if (type.IsInstanceOfType(c)) l.Add(c);
+            return l.ToArray();
+        }
+
+        public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            if (!includeInactive && !activeInHierarchy) return default(T);
+            var found = GetComponent<T>();
+            if (found != null) return found;
+            for (int i = 0; i < m_Transform.childCount; i++)
+            {
+                var r = m_Transform.GetChild(i).gameObject.GetComponentInChildren<T>(includeInactive);
+                if (r != null) return r;
+            }
+            return default(T);
+        }
+        public Component GetComponentInChildren(Type type, bool includeInactive = false)
+        {
+            var l = new List<Component>();
+            Collect(l, includeInactive);
+            return l.Find(type.IsInstanceOfType);
+        }
+        public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
+        public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); GetComponentsInChildren(includeInactive, l); return l.ToArray(); }
+        public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); Collect(results, includeInactive); }
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
+        {
+            var l = new List<Component>();
+            Collect(l, includeInactive);
+            return l.FindAll(type.IsInstanceOfType).ToArray();
+        }
+        void Collect<T>(List<T> results, bool includeInactive)
+        {
+            if (!includeInactive && !activeInHierarchy) return;
+            foreach (var c in components)
+                if (c is T t) results.Add(t);
+            for (int i = 0; i < m_Transform.childCount; i++)
+                m_Transform.GetChild(i).gameObject.Collect(results, includeInactive);
+        }
+
+        public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
+        public T GetComponentInParent<T>(bool includeInactive)
+        {
+            for (var t = m_Transform; t != null; t = t.parent)
+            {
+                if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
+                var r = t.gameObject.GetComponent<T>();
+                if (r != null) return r;
+            }
+            return default(T);
+        }
+        public T[] GetComponentsInParent<T>(bool includeInactive = false)
+        {
+            var l = new List<T>();
+            for (var t = m_Transform; t != null; t = t.parent)
+                if (includeInactive || t.gameObject.activeInHierarchy)
+                    foreach (var c in t.gameObject.components)
+                        if (c is T x) l.Add(x);
+            return l.ToArray();
+        }
+        #endregion
+
+        internal override void DestroyNow() { PlayerLoop.DestroyGameObject(this); }
+    }
+}
