@@ -745,7 +745,7 @@ namespace ZaltaTia.Seasons
         #region explode
         void IEventListener<ExplosionStim>.onEvent(ExplosionStim _stim)
         {
-            if(_stim.state != TriggerEventData.State.Enter)
+            if(_stim.state != StimEventState.Enter)
             {
                 return;
             }

@@ -595,7 +595,7 @@ namespace ZaltaTia.Seasons
 			if(!otherWind || !otherWind.canAttractPlayer)
 				return;
 			// Exit from any attracting wind clears the current one.
-			wind = _data.state == TriggerStim.State.Enter ? otherWind : null;
+			wind = _data.state == StimEventState.Enter ? otherWind : null;
 		}
 
 		void IEventListener<ClimbRibbonEvent>.onEvent(ClimbRibbonEvent _event)
@@ -749,7 +749,7 @@ namespace ZaltaTia.Seasons
 
 		void IEventListener<FogStim>.onEvent(FogStim _data)
 		{
-			currentFog = _data.state == TriggerBase.State.Enter ? _data.sender.gameObject.transform : null;
+			currentFog = _data.state == StimEventState.Enter ? _data.sender.gameObject.transform : null;
 
 			if (currentFog)
 			{

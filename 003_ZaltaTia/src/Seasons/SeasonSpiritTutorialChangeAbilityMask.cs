@@ -5,7 +5,6 @@ namespace ZaltaTia.Seasons {
 	//
 	[Flags]
 	public enum SeasonSpiritTutorialChangeAbilityMask {
-		None = 0,
 		YapPreview = 1 << (int)SeasonSpiritTutorialChangeAbility.YapPreview,
 		ChangeSeason = 1 << (int)SeasonSpiritTutorialChangeAbility.ChangeSeason,
 		CutsceneOnNextSeasonChange = 1 << (int)SeasonSpiritTutorialChangeAbility.CutsceneOnNextSeasonChange,

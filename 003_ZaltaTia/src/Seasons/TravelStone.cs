@@ -334,7 +334,7 @@ namespace ZaltaTia.Seasons
 		/// </summary>
 		void IEventListener<YapStim>.onEvent(YapStim _stim)
 		{
-			if (_stim.state != StimState.Start)
+			if (_stim.state != StimEventState.Enter)
 				return;
 
 			if (this.states.current != this.states.activable)

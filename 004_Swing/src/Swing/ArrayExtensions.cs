@@ -53,6 +53,54 @@ namespace Swing {
 		public static T last<T>(this IList<T> _this) {
 			return _this[_this.Count - 1];
 		}
+
+		public static bool all<T>(this IList<T> _this, Func<T, bool> _predicate) {
+			for (int i = 0; i < _this.Count; i++)
+				if (!_predicate(_this[i]))
+					return false;
+			return true;
+		}
+
+		public static bool exists<T>(this IList<T> _this, Func<T, bool> _predicate) {
+			for (int i = 0; i < _this.Count; i++)
+				if (_predicate(_this[i]))
+					return true;
+			return false;
+		}
+
+		public static int count<T>(this IList<T> _this, Func<T, bool> _predicate) {
+			int result = 0;
+			for (int i = 0; i < _this.Count; i++)
+				if (_predicate(_this[i]))
+					result++;
+			return result;
+		}
+
+		/// <summary>
+		/// The first item matching _predicate, or default when none does.
+		/// </summary>
+		public static T find<T>(this T[] _this, Predicate<T> _predicate) {
+			return Array.Find(_this, _predicate);
+		}
+
+		public static int indexOf<T>(this T[] _this, T _item) {
+			return Array.IndexOf(_this, _item);
+		}
+
+		public static TOut[] convertAll<T, TOut>(this T[] _this, Converter<T, TOut> _converter) {
+			return Array.ConvertAll(_this, _converter);
+		}
+
+		public static T[] clone<T>(this T[] _this) {
+			return (T[])_this.Clone();
+		}
+
+		/// <summary>
+		/// Sorts the objects by name, ordinal order.
+		/// </summary>
+		public static void sortByName<T>(this T[] _this) where T : UnityEngine.Object {
+			Array.Sort(_this, (a, b) => string.CompareOrdinal(a.name, b.name));
+		}
 	}
 
 	public static class ListExtensions {

@@ -62,6 +62,15 @@ namespace Swing {
 		}
 
 		/// <summary>
+		/// The part of the curve from t 0 to _t, as a curve of its own (de Casteljau).
+		/// </summary>
+		public Bezier43 splitLeft(float _t) {
+			Vector3 a = Vector3.Lerp(p0, p1, _t), b = Vector3.Lerp(p1, p2, _t), c = Vector3.Lerp(p2, p3, _t);
+			Vector3 d = Vector3.Lerp(a, b, _t), e = Vector3.Lerp(b, c, _t);
+			return new Bezier43(p0, a, d, Vector3.Lerp(d, e, _t));
+		}
+
+		/// <summary>
 		/// Sums _sampleCount chords taken every _sampleStep along t.
 		/// </summary>
 		public float evaluateLength(int _sampleCount, float _sampleStep) {

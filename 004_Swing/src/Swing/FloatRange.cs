@@ -30,6 +30,13 @@ namespace Swing {
 			return Math2d.lerp(min, max, _t);
 		}
 
+		/// <summary>
+		/// Maps [min, max] onto [0, 1], clamped.
+		/// </summary>
+		public float homotheticTransform01(float _value) {
+			return Math2d.inverseLerpClamped(min, max, _value);
+		}
+
 		public float inverseLerpClamped(float _value) {
 			return Math2d.inverseLerpClamped(min, max, _value);
 		}

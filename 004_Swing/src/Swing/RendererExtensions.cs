@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Text;
 using UnityEngine;
+using UnityEngine.Rendering;
 
 namespace Swing {
 	public static class RendererExtensions {
@@ -57,6 +58,36 @@ namespace Swing {
 		public static Vector2 worldToGUIPoint(this Camera _this, Vector3 _worldPos) {
 			Vector3 p = _this.WorldToScreenPoint(_worldPos);
 			return new Vector2(p.x, Screen.height - p.y);
+		}
+	}
+
+	public static class EngineExtensions {
+		/// <summary>
+		/// True when the state's short or full name hash is _hash.
+		/// </summary>
+		public static bool isName(this AnimatorStateInfo _this, int _hash) {
+			return _this.shortNameHash == _hash || _this.fullPathHash == _hash;
+		}
+
+		public static void enableEmission(this ParticleSystem _this, bool _enabled) {
+			var emission = _this.emission;
+			emission.enabled = _enabled;
+		}
+
+		public static RenderTargetIdentifier getTemporaryRT(this CommandBuffer _this, int _nameId, int _width, int _height, int _depth, FilterMode _filter, RenderTextureFormat _format) {
+			_this.GetTemporaryRT(_nameId, _width, _height, _depth, _filter, _format);
+			return new RenderTargetIdentifier(_nameId);
+		}
+
+		/// <summary>
+		/// The world position of the rectangle's lower corner.
+		/// </summary>
+		public static Vector2 worldOffsetMin(this RectTransform _this) {
+			return _this.TransformPoint(_this.rect.min);
+		}
+
+		public static Vector2 worldOffsetMax(this RectTransform _this) {
+			return _this.TransformPoint(_this.rect.max);
 		}
 	}
 

@@ -78,7 +78,6 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
     }
 
     public sealed class TextMesh : Component
@@ -142,6 +141,16 @@ namespace UnityEngine
         }
 
         public void ResetWorldToCameraMatrix() { worldToCameraOverride = null; }
+
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 v = worldToCameraMatrix.MultiplyPoint(position);
+            float depth = -v.z;
+            float halfHeight = orthographic ? orthographicSize : depth * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            float x = v.x / (halfHeight * aspect);
+            float y = v.y / halfHeight;
+            return new Vector3((x + 1f) * 0.5f * pixelWidth, (y + 1f) * 0.5f * pixelHeight, depth);
+        }
 
         public void Render() { }
         public void RenderWithShader(Shader shader, string replacementTag) { }

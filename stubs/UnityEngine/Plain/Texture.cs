@@ -21,17 +21,14 @@ namespace UnityEngine
         private static Texture2D s_black;
         private Color[] pixels;
 
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        public Texture2D(int width, int height)
         {
             this.width = width;
             this.height = height;
-            format = textureFormat;
             pixels = new Color[width * height];
         }
 
-        public TextureFormat format { get; private set; }
+        public TextureFormat format { get { return TextureFormat.RGBA32; } }
 
         public static Texture2D blackTexture
         {
@@ -115,8 +112,16 @@ namespace UnityEngine
         public Vector3[] vertices { get; set; } = new Vector3[0];
         public Vector3[] normals { get; set; } = new Vector3[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
+        public Vector2[] uv2 { get; set; } = new Vector2[0];
+        public Vector4[] tangents { get; set; } = new Vector4[0];
         public Color[] colors { get; set; } = new Color[0];
         public Bounds bounds { get; set; }
+
+        public Color32[] colors32
+        {
+            get { return System.Array.ConvertAll(colors, c => (Color32)c); }
+            set { colors = System.Array.ConvertAll(value, c => (Color)c); }
+        }
 
         public int[] triangles
         {
@@ -137,6 +142,8 @@ namespace UnityEngine
             vertices = new Vector3[0];
             normals = new Vector3[0];
             uv = new Vector2[0];
+            uv2 = new Vector2[0];
+            tangents = new Vector4[0];
             colors = new Color[0];
             subMeshes = new[] { new int[0] };
             bounds = default(Bounds);

@@ -1,0 +1,7 @@
+namespace ZaltaTia.Seasons {
+	//--------------------------------------------------------------------------------
+	//
+	public interface IEditorSeasonInstantChangeListener {
+		void onEditorSeasonInstantChange(Season _season);
+	}
+}

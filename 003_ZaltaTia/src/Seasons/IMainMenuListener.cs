@@ -1,0 +1,7 @@
+namespace ZaltaTia.Seasons {
+	//--------------------------------------------------------------------------------
+	//
+	public interface IMainMenuListener {
+		void onReturnToMainMenu();
+	}
+}

@@ -1,0 +1,7 @@
+namespace ZaltaTia.Seasons {
+	//--------------------------------------------------------------------------------
+	//
+	public interface ISeasonInstantChangeListener {
+		void onSeasonInstantChange(Season _season);
+	}
+}
