@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Rendering;
 
 #if UNITY_EDITOR
-using UnityEditor;
 #endif
 
 

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using Swing.Xna;
 using ZaltaTia.Seasons;
 using Debug = UnityEngine.Debug;
 

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Swing.Gfx;
-using ZaltaTia.Cinematic;
 using ZaltaTia.Seasons;
 
 namespace ZaltaTia

@@ -1,6 +1,4 @@
 using UnityEngine;
-using Swing.Gfx;
-using ZaltaTia.Cinematic;
 using ZaltaTia.Seasons;
 
 namespace ZaltaTia

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Swing.Resource;
 using Swing.Editor;
 
 namespace ZaltaTia

@@ -1,6 +1,7 @@
 using UnityEngine;
 using Swing.Editor;
 using ZaltaTia.Seasons;
+using Swing;
 
 namespace ZaltaTia
 {

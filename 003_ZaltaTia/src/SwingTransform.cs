@@ -1,7 +1,6 @@
 using UnityEngine;
 using Swing;
 using System;
-using Swing.Unity;
 using ZaltaTia;
 
 namespace ZaltaTia

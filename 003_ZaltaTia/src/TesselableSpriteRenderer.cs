@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Swing.PatchAnimation;
 using UnityEngine;
+using Swing;
+using Swing.Geometry;
 
 namespace ZaltaTia
 {

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using Swing.PatchAnimation;
 using UnityEngine;
+using Swing;
+using Swing.Geometry;
 
 namespace ZaltaTia
 {

@@ -1,6 +1,4 @@
 using UnityEngine;
-using Swing.Resource;
-using Swing.Pref;
 
 namespace ZaltaTia
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Swing;
 
 namespace ZaltaTia {
 	public abstract class WindMaskDynamicModifier : WindMaskModifier {

@@ -86,6 +86,18 @@ namespace Steamworks
 		{
 			return "";
 		}
+
+		/// <summary>False: no image is known without a client.</summary>
+		public static bool GetImageSize(int iImage, out uint pnWidth, out uint pnHeight)
+		{
+			pnWidth = pnHeight = 0u;
+			return false;
+		}
+
+		public static bool GetImageRGBA(int iImage, byte[] pubDest, int nDestBufferSize)
+		{
+			return false;
+		}
 	}
 
 	public static class SteamAppList

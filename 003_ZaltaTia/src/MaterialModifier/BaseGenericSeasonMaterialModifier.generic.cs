@@ -2,7 +2,6 @@
 
 using System;
 
-using Swing.Curves;
 using ZaltaTia.Seasons;
 
 using UnityEngine;

@@ -1,9 +1,9 @@
 #region Using Directives
 
 	using System;
-	using Swing.Curves;
 	using ZaltaTia.Seasons;
 	using UnityEngine;
+	using Swing;
 	using Object = UnityEngine.Object;
 	
 #endregion

@@ -3,6 +3,7 @@ using InControl;
 using ZaltaTia;
 using UnityEngine;
 using UnityEngine.UI;
+using Swing;
 using Math2d = Swing.Math2d;
 
 namespace ZaltaTia.Seasons

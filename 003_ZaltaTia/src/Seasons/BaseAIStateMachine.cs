@@ -1,6 +1,5 @@
 using System;
 using Swing;
-using Swing.Kairos;
 using ZaltaTia;
 
 namespace ZaltaTia.Seasons

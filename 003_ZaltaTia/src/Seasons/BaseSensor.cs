@@ -10,7 +10,7 @@ using XnaVector2 = Microsoft.Xna.Framework.Vector2;
 namespace ZaltaTia.Seasons
 {
     /// <summary>
-    /// A box sensor of size (scaled by the transform) in the physics world. While enabled it
+    /// A box sensor of size around center (scaled by the transform) in the physics world. While enabled it
     /// watches the other enabled sensors whose collision group it accepts, and calls
     /// onCollisionBegin and onCollisionEnd when one starts or stops overlapping it; its own
     /// fixture is always _fixtureA. Events about the sensor go to sendMessageRoot when set, else
@@ -18,6 +18,7 @@ namespace ZaltaTia.Seasons
     /// </summary>
     public abstract class BaseSensor : BaseMonoBehaviour, ISensor
     {
+        public Vector2 center;
         public Vector2 size = Vector2.one;
         public GameObject sendMessageRoot;
 
@@ -83,7 +84,7 @@ namespace ZaltaTia.Seasons
                 if (other == this || !accepts(other))
                     continue;
                 other.updateBody();
-                bool overlap = worldRect.Overlaps(other.worldRect);
+                bool overlap = overlaps(other) || other.overlaps(this);
                 bool wasTouching = touching.Contains(other);
                 if (overlap && !wasTouching)
                 {
@@ -123,6 +124,14 @@ namespace ZaltaTia.Seasons
             _a.onCollisionEnd(_a.fixture, _b.fixture, _a.contact);
         }
 
+        /// <summary>
+        /// Whether the two sensors' boxes overlap.
+        /// </summary>
+        protected virtual bool overlaps(BaseSensor _other)
+        {
+            return worldRect.Overlaps(_other.worldRect);
+        }
+
         private bool accepts(BaseSensor _other)
         {
             return (fixture.CollidesWith & _other.fixture.CollisionCategories) != 0
@@ -135,7 +144,8 @@ namespace ZaltaTia.Seasons
             {
                 Vector3 scale = transform.lossyScale;
                 Vector2 worldSize = new Vector2(Mathf.Abs(size.x * scale.x), Mathf.Abs(size.y * scale.y));
-                return new Rect((Vector2)transform.position - worldSize * 0.5f, worldSize);
+                Vector2 worldCenter = transform.TransformPoint(center);
+                return new Rect(worldCenter - worldSize * 0.5f, worldSize);
             }
         }
 

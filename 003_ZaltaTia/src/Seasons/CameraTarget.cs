@@ -2,7 +2,6 @@ using System;
 using Swing;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Swing.Unity;
 using ZaltaTia;
  
 namespace ZaltaTia.Seasons

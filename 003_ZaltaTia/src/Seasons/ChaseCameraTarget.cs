@@ -1,6 +1,5 @@
 using Swing;
 using UnityEngine;
-using Swing.Unity;
 using ZaltaTia;
 
 namespace ZaltaTia.Seasons

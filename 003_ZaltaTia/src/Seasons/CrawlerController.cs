@@ -7,6 +7,7 @@ using Swing.Geometry;
 using Swing.PatchAnimation;
 using UnityEngine;
 using UnityEngine.Serialization;
+using Swing;
 using EdgeType = Swing.Farseer.Stick.EdgeType;
 using Vector2 = UnityEngine.Vector2;
 using Vector3 = UnityEngine.Vector3;

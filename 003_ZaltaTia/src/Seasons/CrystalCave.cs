@@ -6,6 +6,7 @@ using Vector3 = UnityEngine.Vector3;
 using FarseerPhysics.Common.PolygonManipulation;
 using FarseerPhysics.Common;
 using UnityEngine;
+using Swing;
 using Vector2 = UnityEngine.Vector2;
 
 namespace ZaltaTia.Seasons

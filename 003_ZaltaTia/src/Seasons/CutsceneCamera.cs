@@ -1,8 +1,6 @@
 using UnityEngine;
 using Swing;
 using ZaltaTia;
-using Swing.Fx;
-using Swing.Unity;
 
 namespace ZaltaTia.Seasons
 {

@@ -1,5 +1,5 @@
-using Swing.Gameplay.Seasons;
 using UnityEngine;
+using Swing;
 
 namespace ZaltaTia.Seasons
 {

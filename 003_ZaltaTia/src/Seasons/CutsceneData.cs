@@ -10,6 +10,7 @@ namespace ZaltaTia.Seasons {
 		/// Invalid is 0, so an unset marker reads as Invalid.
 		/// </summary>
 		Invalid,
+		None = Invalid,
 		FrescoRevealBegin,
 		FrescoRevealEnd,
 		SeasonSpiritHubArrivalBegin,

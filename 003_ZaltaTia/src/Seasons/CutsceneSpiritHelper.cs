@@ -1,7 +1,6 @@
 using UnityEngine;
 using Swing;
 using ZaltaTia;
-using Swing.CompanionAi;
 
 namespace ZaltaTia.Seasons
 {

@@ -1,6 +1,5 @@
 using ZaltaTia;
 using Swing.Editor;
-using Swing.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

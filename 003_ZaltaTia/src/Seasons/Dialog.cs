@@ -1,6 +1,4 @@
 using System;
-using Swing.Anim;
-using Swing.Audio;
 using UnityEngine;
 
 namespace ZaltaTia.Seasons

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Swing.Pool;
 
 namespace ZaltaTia.Seasons
 {

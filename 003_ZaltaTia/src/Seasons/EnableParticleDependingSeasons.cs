@@ -1,4 +1,5 @@
 using UnityEngine;
+using Swing;
 
 namespace ZaltaTia.Seasons {
 	public abstract class EnableParticleDependingSeasons 

@@ -2,9 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Swing;
 using ZaltaTia;
-using Swing.Device;
-using Swing.Serialization;
-using Swing.Progression;
 using Swing.Geometry;
 
 namespace ZaltaTia.Seasons

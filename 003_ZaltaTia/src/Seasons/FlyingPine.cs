@@ -2,6 +2,7 @@ using UnityEngine;
 using Swing.Geometry;
 using System;
 using ZaltaTia;
+using Swing;
 
 namespace ZaltaTia.Seasons {
 	/// <summary>

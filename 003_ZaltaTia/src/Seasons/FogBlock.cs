@@ -3,6 +3,7 @@ using System.Collections;
 using System.Diagnostics;
 using Swing.Geometry;
 using UnityEngine;
+using Swing;
 using Debug = UnityEngine.Debug;
 
 namespace ZaltaTia.Seasons

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Swing;
-using Swing.Fx;
 using System;
 using ZaltaTia;
 

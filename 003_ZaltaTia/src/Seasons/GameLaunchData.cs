@@ -8,7 +8,8 @@ namespace ZaltaTia.Seasons {
 	public enum GameLaunchContext {
 		Game,
 		DebugMenu,
-		EditorWorking
+		EditorWorking,
+		GameOver
 	}
 
 	//--------------------------------------------------------------------------------

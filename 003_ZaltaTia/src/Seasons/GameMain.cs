@@ -566,7 +566,7 @@ namespace ZaltaTia.Seasons
 
             // Status.
             StreamingManager streaming = Manager.streaming;
-            WorldManager World = Manager.world;
+            StreamingWorld World = Manager.world;
 
             // Setup result.
             List<StreamingPage> requiredPages = new List<StreamingPage>();

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using ZaltaTia;
 using UnityEngine;
-using ZaltaTia.Animation;
 using Object = UnityEngine.Object;
 
 
@@ -89,17 +88,17 @@ namespace ZaltaTia.Seasons
 
 		public bool readContent(out string _content)
 		{
-			return Manager.platform.readAllText(file, out _content);
+			return Manager.platform.readAllText(file, out _content, true);
 		}
 
 		public void writeContent(string _content)
 		{
-			Manager.platform.writeAllText(file, _content);
+			Manager.platform.writeAllText(file, _content, true);
 		}
 
 		public void delete()
 		{
-			Manager.platform.delete(file);
+			Manager.platform.delete(file, true);
 		}
 	}
 

@@ -12,5 +12,6 @@ namespace ZaltaTia.Seasons {
 		TitleMenu,
 		InGame,
 		InIntro,
+		None = -1,
     }
 }

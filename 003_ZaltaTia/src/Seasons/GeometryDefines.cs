@@ -17,6 +17,13 @@ namespace ZaltaTia.Seasons {
 		D,
 		[ZaltaTia.Label("E - Other",null)]
 		E,
+		/// <summary>
+		/// No branch: global quests ignore the branch they are given.
+		/// </summary>
+		Invalid = -1,
+		InvalidOrUnset = Invalid,
+		Any = Invalid,
+		None = Invalid,
     }
 	
 	//--------------------------------------------------------------------------------

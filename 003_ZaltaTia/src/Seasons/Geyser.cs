@@ -6,7 +6,6 @@ using UnityEngine;
 using Boomlagoon.Json;
 using System.Linq;
 using Swing.Geometry;
-using ZaltaTia.Feedbacks;
 
 namespace ZaltaTia.Seasons
 {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Swing.Geometry;
+using Swing;
 
 namespace ZaltaTia.Seasons
 {

@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using Boomlagoon.Json;
 using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Dynamics;
-using FarseerPhysics.Factories;
 using FarseerPhysics.Unity;
 using UnityEngine;
 using Random = UnityEngine.Random;

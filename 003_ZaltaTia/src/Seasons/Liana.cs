@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Farseer.Unity;
 using Swing.Geometry;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Swing.Geometry;
 
 namespace ZaltaTia.Seasons
 {

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Swing;
 using Swing.Geometry;
-using Swing.Archive;
 using ZaltaTia;
 
 namespace ZaltaTia.Seasons

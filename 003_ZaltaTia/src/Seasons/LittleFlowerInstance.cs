@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Swing;
 using ZaltaTia;
-using Swing.Progression;
 using Swing.Geometry;
 using Swing.PatchAnimation;
 

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using Boomlagoon.Json;
 using Swing.Perlin;
+using Swing;
 
 namespace ZaltaTia.Seasons
 {

@@ -10,7 +10,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Swing;
 using ZaltaTia;
-using Swing.Serialization;
 using Boomlagoon.Json;
 
 

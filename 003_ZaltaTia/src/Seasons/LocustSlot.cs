@@ -3,7 +3,6 @@
 using UnityEngine;
 using Swing;
 using ZaltaTia;
-using Swing.Serialization;
 
 namespace ZaltaTia.Seasons
 {

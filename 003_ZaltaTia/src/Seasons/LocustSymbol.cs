@@ -9,7 +9,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Swing;
 using ZaltaTia;
-using Swing.Serialization;
 using Boomlagoon.Json;
 
 

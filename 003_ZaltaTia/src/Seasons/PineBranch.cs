@@ -2,6 +2,7 @@ using UnityEngine;
 
 using ZaltaTia;
 using Swing.Geometry;
+using Swing;
 
 namespace ZaltaTia.Seasons
 {

@@ -5,6 +5,7 @@ using InControl;
 using Steamworks;
 using Steamworks.Swing;
 using UnityEngine;
+using TextureUtility = Swing.TextureUtility;
 
 namespace ZaltaTia.Seasons
 {

@@ -7,22 +7,13 @@ using FarseerPhysics.Common;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using InControl;
-using ZaltaTia.Seasons.Graphics.Hack;
 using ZaltaTia.Story2;
-using Swing.Orientation;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UI;
 using Steamworks;
 using Swing;
-using Swing.Controllers;
-using Swing.Camera;
 using Swing.Farseer;
-using Swing.InControl;
-using Swing.Input;
-using Swing.Pausing;
-using Swing.Serialization;
-using Swing.Strings;
 
 namespace ZaltaTia.Seasons
 {

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using Swing;
-using Swing.UI;
-using Farseer.Linear;
 using InControl;
 using Swing.Farseer.Stick;
 using UnityObject = UnityEngine.Object;

@@ -1,14 +1,9 @@
 using System;
-using ZaltaTia.Buttons;
 using UnityEngine;
 using InControl;
 using FarseerPhysics.Unity;
-using ZaltaTia.Characters;
-using ZaltaTia.Seasons.Fox.Vfx;
-using ZaltaTia.Sequence;
-using ZaltaTia.Seasons.Fox;
-using ZaltaTia.Seasons.Fox.Steering;
 using Swing.Farseer.Stick;
+using Swing;
 
 namespace ZaltaTia.Seasons
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Farseer.Xna.Framework;
 using FarseerPhysics.Common;
 using FarseerPhysics.Dynamics;
 using Swing;

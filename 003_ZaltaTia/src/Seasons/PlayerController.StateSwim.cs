@@ -1,5 +1,4 @@
 using System;
-using Farseer.Xna.Framework;
 using FarseerPhysics.Common;
 using InControl;
 using Swing;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Farseer.Xna.Framework;
 using FarseerPhysics.Common;
 using ZaltaTia;
 using Swing.Farseer;

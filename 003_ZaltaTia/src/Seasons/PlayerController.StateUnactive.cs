@@ -1,4 +1,3 @@
-using Farseer.Xna.Framework;
 using FarseerPhysics.Common;
 using Swing;
 using ZaltaTia;

@@ -5,7 +5,6 @@ using Steamworks;
 using Swing;
 using ZaltaTia;
 using Swing.Farseer;
-using Swing.Logger;
 using Swing.PatchAnimation;
 using System;
 using System.Collections;

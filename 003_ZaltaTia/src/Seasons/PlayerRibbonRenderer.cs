@@ -1,5 +1,6 @@
 using Swing.Geometry;
 using UnityEngine;
+using Swing;
 
 namespace ZaltaTia.Seasons
 {

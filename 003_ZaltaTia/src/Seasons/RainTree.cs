@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using Swing.Geometry;
 using System;
-using MaxBox.Reflection;
+using Swing;
 
 namespace ZaltaTia.Seasons {
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using Swing;
 using FarseerPhysics;
 using FarseerPhysics.Dynamics;
-using FarseerPhysics.Factories;
 
 namespace ZaltaTia.Seasons {
     public class ReachSlotEvent : EventData {}

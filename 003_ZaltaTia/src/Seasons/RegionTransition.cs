@@ -104,7 +104,7 @@ namespace ZaltaTia.Seasons
 			if (inTransition)
 				return;
 
-			if (_event.state != CheckpointState.Valid)
+			if (_event.state != TriggerData.State.Enter)
 				return;
 
 			// Direction depends on which side of the trigger the player stands. A player left of

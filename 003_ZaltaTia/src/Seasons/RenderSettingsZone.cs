@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Swing;
-using Swing.Gameplay;
-using Swing.Debug;
 
 namespace ZaltaTia.Seasons
 {

@@ -1,3 +1,5 @@
+using Swing;
+using Swing.Geometry;
 namespace ZaltaTia.Seasons {
     using UnityEngine;
     using Geometry;

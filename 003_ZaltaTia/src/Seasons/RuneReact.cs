@@ -1,5 +1,4 @@
 using UnityEngine;
-using MaxBox.Reflection;
 
 namespace ZaltaTia.Seasons {
 	/// <summary>

@@ -1,9 +1,7 @@
 using UnityEngine;
 using Swing;
-using Swing.Fx;
 
 #if UNITY_EDITOR
-using UnityEditor;
 #endif
 
 namespace  ZaltaTia.Seasons

@@ -1,3 +1,4 @@
+using Swing;
 namespace ZaltaTia.Seasons
 {
     public static class SeasonMaskExtensions

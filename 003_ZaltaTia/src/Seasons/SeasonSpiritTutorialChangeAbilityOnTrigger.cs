@@ -1,9 +1,6 @@
 using UnityEngine;
 using Swing;
 using ZaltaTia;
-using Swing.Device;
-using Swing.Serialization;
-using Swing.Progression;
 using Swing.Geometry;
 
 namespace ZaltaTia.Seasons

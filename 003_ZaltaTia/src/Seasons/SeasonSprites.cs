@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Swing.Logic;
 
 namespace ZaltaTia.Seasons
 {

@@ -2,7 +2,6 @@ using InControl;
 using System;
 using System.Collections.Generic;
 using Swing;
-using Swing.Save;
 using UnityEngine;
 
 namespace ZaltaTia.Seasons

@@ -3,6 +3,7 @@ using UnityEngine;
 
 using InControl;
 using InControl.Engine.Swing;
+using Swing;
 
 namespace ZaltaTia.Seasons
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using Swing;
 using Perlin = Swing.Perlin;
 
 namespace ZaltaTia.Seasons

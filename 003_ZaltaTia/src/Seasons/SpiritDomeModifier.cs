@@ -1,5 +1,6 @@
 using ZaltaTia.MaterialModifier;
 using UnityEngine;
+using Swing;
 
 namespace ZaltaTia.Seasons
 {

@@ -2,8 +2,6 @@ using System.Collections;
 using UnityEngine;
 using Swing;
 using Swing.PatchAnimation;
-using Powerup;
-using Swing.Progression;
 using ZaltaTia;
 using Swing.Geometry;
 

@@ -5,7 +5,6 @@ using InControl;
 using JetBrains.Annotations;
 using Swing.Farseer;
 using Swing.Farseer.Stick;
-using Swing.GUI;
 using UnityEngine;
 
 namespace ZaltaTia.Seasons

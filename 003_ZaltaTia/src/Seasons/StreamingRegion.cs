@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.SceneManagement;
+using Swing;
 
 namespace ZaltaTia.Seasons {
 	public abstract class StreamingRegion : BaseMonoBehaviour {

@@ -3,9 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using ZaltaTia;
 using UnityEngine.UI;
-using Farseer.Xna.Framework;
 using System;
 using UnityEngine.EventSystems;
+using Swing;
 
 namespace ZaltaTia.Seasons {
     /// <summary>

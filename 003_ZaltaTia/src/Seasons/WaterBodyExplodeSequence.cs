@@ -4,6 +4,7 @@ using Swing.Geometry;
 using ZaltaTia;
 using Math2d = Swing.Math2d;
 using System.Collections.Generic;
+using Swing;
 
 namespace ZaltaTia.Seasons
 {

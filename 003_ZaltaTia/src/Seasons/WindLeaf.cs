@@ -4,7 +4,6 @@ using FarseerPhysics.Unity;
 using Steamworks;
 using Swing;
 using ZaltaTia;
-using Swing.Farseer.Engine;
 using Swing.Farseer.Stick;
 using Swing.Geometry;
 using System;

@@ -2,7 +2,6 @@ using System;
 using Swing;
 using ZaltaTia;
 using UnityEngine;
-using ZaltaTia.Animation;
 using Object=UnityEngine.Object;
 
 

@@ -1,13 +1,9 @@
 using System;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Swing.Gameplay;
-using Swing.Debug;
-using Swing.Prototyping;
 using Swing.Geometry;
 using ZaltaTia;
 using Swing;
-using Swing.Logic.Replay;
 
 namespace ZaltaTia.Seasons
 {

@@ -18,7 +18,7 @@ namespace ZaltaTia.UI
         /// </summary>
         public bool showRawValue;
         protected abstract Selectable field { get; }
-        public bool interactable { get { return field.interactable; } }
+        public bool interactable { get { return this.field.interactable; } }
         public new RectTransform transform { get { return (RectTransform)base.transform; } }
         public abstract void sync();
     }

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using ZaltaTia.Seasons.Localization;
 using ZaltaTia.Seasons;
 
 namespace CinemaDirector.Swing

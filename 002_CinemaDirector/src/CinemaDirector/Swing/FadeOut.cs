@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 
-using ZaltaTia.Seasons.Localization;
 using ZaltaTia.Seasons;
 using ZaltaTia;
 

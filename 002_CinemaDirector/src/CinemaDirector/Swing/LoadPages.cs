@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Swing;
+using ZaltaTia.Seasons;
 
 namespace CinemaDirector.Swing {
   /// <summary>

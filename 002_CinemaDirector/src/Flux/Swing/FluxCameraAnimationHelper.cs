@@ -1,9 +1,6 @@
 using UnityEngine;
 using Swing;
-using Swing.Maths;
-using Swing.Streaming;
 using ZaltaTia;
-using Swing.Gameplay;
 
 namespace Flux.Swing
 {

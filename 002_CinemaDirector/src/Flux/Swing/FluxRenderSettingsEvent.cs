@@ -1,5 +1,6 @@
 using Flux;
 using UnityEngine;
+using ZaltaTia.Seasons;
 
 namespace Flux.Swing
 {

@@ -1,5 +1,4 @@
 using System;
-using ZaltaTia.Animation;
 using UnityEngine;
 
 namespace Swing.Animation

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ZaltaTia.Animation;
 
 
 namespace Swing.Animation

@@ -5,5 +5,6 @@ namespace Swing.Farseer
     /// </summary>
     public interface IFixtureEdgeContainer
     {
+        bool isOpen(int _edgeIndex);
     }
 }

@@ -1,6 +1,5 @@
 using ZaltaTia;
 using UnityEngine;
-using ZaltaTia.Animation;
 
 
 

@@ -3,6 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using ZaltaTia;
 using ZaltaTia.Seasons;
+using Swing;
+using Swing.Geometry;
 
 namespace Tellelia.Geometry
 {
@@ -432,14 +434,14 @@ namespace Tellelia.Geometry
 			if (!Manager.update)
 				return;
 
-			Manager.update.register(this, Engine.Seasons.UpdateMode.OnTransformChange);
+			Manager.update.register(this, UpdateMode.OnTransformChange);
 		}
 		private void unregisterUpdate()
 		{
 			if (!Manager.update)
 				return;
 
-			Manager.update.unregister(this, Engine.Seasons.UpdateMode.OnTransformChange);
+			Manager.update.unregister(this, UpdateMode.OnTransformChange);
 		}
 
 		#endregion

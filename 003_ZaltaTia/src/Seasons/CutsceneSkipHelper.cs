@@ -1,0 +1,16 @@
+namespace ZaltaTia.Seasons
+{
+    /// <summary>
+    /// Skips the cutscene it points at.
+    /// </summary>
+    public abstract class CutsceneSkipHelper : BaseMonoBehaviour
+    {
+        [Interface(typeof(ICutscene))]
+        public BaseMonoBehaviour cutscene;
+
+        public void skip()
+        {
+            ((ICutscene)cutscene).skip();
+        }
+    }
+}

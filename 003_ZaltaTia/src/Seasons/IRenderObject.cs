@@ -1,0 +1,6 @@
+namespace ZaltaTia.Seasons
+{
+	public interface IRenderObject : IRenderElement
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace ZaltaTia.Seasons
+{
+	public interface IRenderSortingTransform
+	{
+		Transform sortingTransform { get; set; }
+	}
+}

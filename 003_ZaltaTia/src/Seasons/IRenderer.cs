@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace ZaltaTia.Seasons
+{
+	public interface IRenderer
+	{
+		MaterialPropertyBlock propertyBlock { get; set; }
+	}
+}

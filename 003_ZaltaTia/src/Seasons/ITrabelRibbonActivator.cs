@@ -1,0 +1,7 @@
+namespace ZaltaTia.Seasons {
+	//--------------------------------------------------------------------------------
+	//
+	public interface ITrabelRibbonActivator {
+		bool isTravelVisible();
+	}
+}

@@ -1,0 +1,7 @@
+namespace ZaltaTia.Seasons {
+	//--------------------------------------------------------------------------------
+	//
+	public interface ITutorialMoveStateHandler {
+		bool shouldDoMoveTutorial();
+	}
+}

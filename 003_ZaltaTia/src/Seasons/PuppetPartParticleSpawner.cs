@@ -1,0 +1,30 @@
+using UnityEngine;
+
+namespace ZaltaTia.Seasons
+{
+    /// <summary>
+    /// Starts and stops together the particle systems under a puppet part.
+    /// </summary>
+    public abstract class PuppetPartParticleSpawner : BaseMonoBehaviour
+    {
+        private ParticleSystem[] particles;
+
+        protected override void Awake()
+        {
+            base.Awake();
+            particles = GetComponentsInChildren<ParticleSystem>(true);
+        }
+
+        public void play()
+        {
+            foreach (var particle in particles)
+                particle.Play();
+        }
+
+        public void stop()
+        {
+            foreach (var particle in particles)
+                particle.Stop();
+        }
+    }
+}

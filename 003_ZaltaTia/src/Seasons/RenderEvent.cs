@@ -1,0 +1,10 @@
+namespace ZaltaTia.Seasons
+{
+	public enum RenderEvent
+	{
+		LateUpdate,
+		OnPreCull,
+		OnPreRender,
+		OnPostRender,
+	}
+}

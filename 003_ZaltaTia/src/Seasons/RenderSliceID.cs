@@ -1,0 +1,8 @@
+namespace ZaltaTia.Seasons
+{
+	public enum RenderSliceID
+	{
+		Playground,
+		Foreground1,
+	}
+}

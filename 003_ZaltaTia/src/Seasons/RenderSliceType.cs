@@ -1,0 +1,7 @@
+namespace ZaltaTia.Seasons
+{
+	public enum RenderSliceType
+	{
+		Playground,
+	}
+}

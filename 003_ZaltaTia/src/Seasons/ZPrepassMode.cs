@@ -1,0 +1,8 @@
+namespace ZaltaTia.Seasons
+{
+	public enum ZPrepassMode
+	{
+		NoPass,
+		ZPrepass,
+	}
+}
