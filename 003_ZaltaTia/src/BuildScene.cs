@@ -5,14 +5,13 @@ using UnityEngine.SceneManagement;
 namespace ZaltaTia
 {
 	/// <summary>
-	/// A scene of the build, known by its asset guid. handle is the loaded scene; it is invalid
-	/// until load or loadAsync has run.
+	/// A scene of the build, known by its asset guid and loaded by its build index. handle is the
+	/// loaded scene; it is invalid until load or loadAsync has run.
 	/// </summary>
 	[Serializable]
 	public class BuildScene
 	{
 		public string assetGuid;
-		public string name;
 		public int index;
 
 		[NonSerialized]
@@ -20,27 +19,26 @@ namespace ZaltaTia
 
 		public void load(bool _additive)
 		{
-			SceneManager.LoadScene(name, _additive ? LoadSceneMode.Additive : LoadSceneMode.Single);
-			handle = SceneManager.GetSceneByName(name);
+			SceneManager.LoadScene(index, _additive ? LoadSceneMode.Additive : LoadSceneMode.Single);
+			handle = SceneManager.GetSceneByBuildIndex(index);
 		}
 
 		public AsyncOperation loadAsync(bool _additive)
 		{
-			AsyncOperation operation = SceneManager.LoadSceneAsync(name, _additive ? LoadSceneMode.Additive : LoadSceneMode.Single);
-			handle = SceneManager.GetSceneByName(name);
+			AsyncOperation operation = SceneManager.LoadSceneAsync(index, _additive ? LoadSceneMode.Additive : LoadSceneMode.Single);
+			handle = SceneManager.GetSceneByBuildIndex(index);
 			return operation;
 		}
 
 		/// <summary>
-		/// False when the scene is not loaded, so there is nothing to unload.
+		/// False when the scene is not loaded or the engine refuses to unload it.
 		/// </summary>
 		public bool unload()
 		{
-			if (!handle.IsValid())
+			if (!handle.IsValid() || SceneManager.UnloadSceneAsync(handle) == null)
 			{
 				return false;
 			}
-			SceneManager.UnloadSceneAsync(handle);
 			handle = default(Scene);
 			return true;
 		}

@@ -4,7 +4,7 @@ namespace ZaltaTia
 {
 	/// <summary>
 	/// The scenes of the build with their asset guids, so that a scene referenced by guid can be
-	/// loaded by name.
+	/// loaded by its build index.
 	/// </summary>
 	public abstract class BuildSceneTable : BaseScriptableObject
 	{

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using _engine = ZaltaTia._;
 
-using _math = Swing.MathEx._;
 using _intX = Swing.IntExtensions;
 using _list = Swing.ListExtensions;
 using _transform = Swing.TransformExtensions;

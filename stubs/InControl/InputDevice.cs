@@ -105,5 +105,9 @@ namespace InControl
 		public void Vibrate(float _intensity)
 		{
 		}
+
+		public void Vibrate(float _leftMotor, float _rightMotor)
+		{
+		}
 	}
 }

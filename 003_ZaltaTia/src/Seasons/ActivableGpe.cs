@@ -3,6 +3,7 @@ namespace ZaltaTia.Seasons {
 	//
 	public enum ActivableGpeQueryResult {
 		Discard,
+		None = Discard,
 		SeasonActivation,
 		YapActivation,
 		/// <summary>

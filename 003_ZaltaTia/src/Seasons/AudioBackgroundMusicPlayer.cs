@@ -1,4 +1,5 @@
 using UnityEngine;
+using Engine = ZaltaTia.Seasons;
 
 
 namespace ZaltaTia.Seasons

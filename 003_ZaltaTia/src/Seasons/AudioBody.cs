@@ -1,4 +1,5 @@
 using UnityEngine;
+using Engine = ZaltaTia.Seasons;
 using UnityEngine.Audio;
 using System.Collections.Generic;
 using ZaltaTia;

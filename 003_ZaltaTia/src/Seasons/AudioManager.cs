@@ -649,10 +649,10 @@ public void updateAttenuation(bool bInit = false) {
 if (handler.AttenuationSource == null) return;
 
 if (asset.type != AudioNode.AudioNodeType.Loop) {
-float attenuationMultiplier = handler.AttenuationSource.EvaluateAttenuationMultiplier(asset);
+float _attenuationMultiplier = handler.AttenuationSource.EvaluateAttenuationMultiplier(asset);
 float minDistance = handler.AttenuationSource.EvalutateDistance(asset);
 float _panning = handler.AttenuationSource.EvaluatePanning(asset);
-forceAttenuationFactor(getAttenuationFactor(minDistance, attenuationMultiplier), _panning);
+forceAttenuationFactor(getAttenuationFactor(minDistance, _attenuationMultiplier), _panning);
 return;
 }
 

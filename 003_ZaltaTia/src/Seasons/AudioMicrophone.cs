@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Engine = ZaltaTia.Seasons;
 
 namespace ZaltaTia.Seasons
 {

@@ -23,6 +23,7 @@ namespace ZaltaTia.Seasons
 
         public virtual void onUnregister()
         {
+            Manager.camera.RemoveSubjectFromList(this);
         }
 
         public virtual void onTeleport()

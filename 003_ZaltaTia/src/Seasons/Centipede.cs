@@ -45,7 +45,7 @@ namespace ZaltaTia.Seasons
             if (retractCount >= body.retractDistances.Length)
                 return;
 
-            if (_data.state != CrystalLightShaftStim.State.Active)
+            if (_data.state != StimEventState.Enter)
                 return;
 
             // Stimuli that arrive during a step are dropped, not queued.

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Boomlagoon.Json;
+using FarseerPhysics.Dynamics;
 using FarseerPhysics.Unity;
 using Swing.Geometry;
 using Swing.PatchAnimation;
@@ -3244,7 +3245,7 @@ namespace ZaltaTia.Seasons
         void IEventListener<FullscreenYapStim>.onEvent(FullscreenYapStim _stim)
         {
             // Acts only on the Inactive stim state.
-            if (_stim.state != FullscreenYapStim.State.Inactive) { return; }
+            if (_stim.state != StimEventState.Exit) { return; }
             
             // Without activable GPE the yap explodes the crawler directly. This runs before the
             // fog check, so fog doesn't stop it.
@@ -3276,7 +3277,7 @@ namespace ZaltaTia.Seasons
         void IEventListener<WaterBuoyancyStim>.onEvent(WaterBuoyancyStim _data)
         {
             // Any state other than Collide clears the area, which ends buoyancy and frozen.
-            if (_data.state == WaterBuoyancyStim.State.Collide)
+            if (_data.state == StimEventState.Enter)
             {
                 this.buoyancyArea = _data.buoyancyArea;
                 return;

@@ -241,7 +241,7 @@ this.avg = (float)(watch.Elapsed.TotalMilliseconds / watchCount);
         }
 
         void IEventListener<YapStim>.onEvent(YapStim _stim) {
-            if (_stim.state != YapStim.State.Started) {
+            if (_stim.state != StimEventState.Enter) {
                 return;
             }
             if (state != State.NearPlayer) {

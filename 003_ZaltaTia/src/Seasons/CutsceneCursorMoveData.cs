@@ -16,6 +16,7 @@ public class CutsceneCursorMoveData
     {
         SmoothInOut,
         Linear,
+        EaseInOut = SmoothInOut,
     }
 
     public enum MovableMarkerType

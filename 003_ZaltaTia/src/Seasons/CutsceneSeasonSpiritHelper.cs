@@ -74,14 +74,14 @@ namespace ZaltaTia.Seasons
 		public void interruptTutorialMoveFast() {
 			SpiritController seasonSpiritInTutorial = SeasonsSpirit.getSeasonSpiritInTutorial();
             if (seasonSpiritInTutorial != null) {
-				seasonSpiritInTutorial.interruptTutorialMove(_speedMultiplier:10f);
+				seasonSpiritInTutorial.interruptTutorialMove(_speedFactor:10f);
 			}
 		}
 		
 		public void interruptTutorialMove() {
 			SpiritController seasonSpiritInTutorial = SeasonsSpirit.getSeasonSpiritInTutorial();
             if (seasonSpiritInTutorial != null) {
-				seasonSpiritInTutorial.interruptTutorialMove(_speedMultiplier:1.0f);
+				seasonSpiritInTutorial.interruptTutorialMove(_speedFactor:1.0f);
 			}
 		}
 		
@@ -95,14 +95,14 @@ namespace ZaltaTia.Seasons
 		public void disableSubject() {
 			SpiritController seasonSpiritInTutorial = SeasonsSpirit.getSeasonSpiritInTutorial();
             if (seasonSpiritInTutorial != null) {
-				seasonSpiritInTutorial.subjectEnabled(_enable:false);
+				seasonSpiritInTutorial.subjectEnabled(_enabled:false);
 			}
 		}
 		
 		public void enableSubject() {
 			SpiritController seasonSpiritInTutorial = SeasonsSpirit.getSeasonSpiritInTutorial();
             if (seasonSpiritInTutorial != null) {
-				seasonSpiritInTutorial.subjectEnabled(_enable:true);
+				seasonSpiritInTutorial.subjectEnabled(_enabled:true);
 			}
 		}
 	}

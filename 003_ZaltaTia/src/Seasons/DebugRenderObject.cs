@@ -1,4 +1,5 @@
 using UnityEngine;
+using Editor = Swing.Editor;
 
 namespace ZaltaTia.Seasons
 {

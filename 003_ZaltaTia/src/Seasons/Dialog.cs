@@ -15,6 +15,7 @@ namespace ZaltaTia.Seasons
 		{
 			Free,
 			RestrictedMove,
+			DoNothing = Free,
 		}
 
 		[Serializable]

@@ -114,7 +114,7 @@ namespace ZaltaTia.Seasons
 			switch (this.state) {
 				case State.Ready:
 					switch (_event.state) {
-						case YapStim.State.Started:
+						case StimEventState.Enter:
 							// The coroutine runs synchronously to its first yield, so the state is
 							// Consuming before this returns and further yaps are ignored.
 							base.StartCoroutine(this.dreamSequence());

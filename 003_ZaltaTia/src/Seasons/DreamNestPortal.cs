@@ -232,9 +232,9 @@ namespace ZaltaTia.Seasons
                 QuestManager.setCompleted(Quest.BranchCollectableDream, BranchId.D, -1, true);
             }
 
-            QuestManager.setCompleted(Quest.SpiritIntro, copy:true);
-            QuestManager.setCompleted(Quest.SpiritRealWorldIntro, copy:true);
-			QuestManager.setCompleted(Quest.Part2Ritual, copy:true);
+            QuestManager.setCompleted(Quest.SpiritIntro, _complete:true);
+            QuestManager.setCompleted(Quest.SpiritRealWorldIntro, _complete:true);
+			QuestManager.setCompleted(Quest.Part2Ritual, _complete:true);
 
             var gladePage = Manager.gameplay.global.getGameplayPageDependency(GameplayPageDependencyId.Glade);
             gladePage.ensureLoaded();

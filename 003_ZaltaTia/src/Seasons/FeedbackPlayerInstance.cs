@@ -142,7 +142,7 @@ namespace ZaltaTia.Seasons
                 // Stops every instance of a controller that has any background music, not just its
                 // music feedbacks.
                 if (instance.feedbackController.hasAnyBackgroundMusic)
-                    instance.stop(); 
+                    instance.stop(false);
             }
         }
 
@@ -353,7 +353,7 @@ namespace ZaltaTia.Seasons
             foreach (FeedbackInstance instance in instances)
             {
                 if (shouldDiscard(trackConditionChangeController, instance.conditionalFeedback, playMode, DiscardMode.FromStopping))
-                    instance.stop();
+                    instance.stop(false);
             }
             foreach (FeedbackController.ConditionalFeedback conditionalFeedback in trackConditionChangeController.feedbacks)
             {

@@ -95,7 +95,7 @@ namespace ZaltaTia.Seasons
 		void IEventListener<YapStim>.onEvent(YapStim _stim)
 		{
 			// Stims in any other state are ignored.
-			if (_stim.state != YapStim.State.Idle) {
+			if (_stim.state != StimEventState.Exit) {
 				return;
 			}
 			state	= State.On;

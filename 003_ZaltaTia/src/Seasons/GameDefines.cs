@@ -30,6 +30,7 @@ namespace ZaltaTia.Seasons {
 		/// None is 0 and the default for new fields.
 		/// </summary>
 		None,
+		Invalid = None,
 
 		TeaseAltarTallgrass,
 		TeaseAltarLake,
@@ -53,5 +54,15 @@ namespace ZaltaTia.Seasons {
 		HubNightmare,
 
         Glade,
+
+		IndoorPage,
+		IndoorHangoutPage,
+		WorldOutdoor,
+		CharacterCreationPage,
+
+		Intro,
+		EpilogueTOWR,
+		EpilogueREX,
+		EpilogueFLWR,
     }
 }

@@ -358,7 +358,7 @@ namespace ZaltaTia.Seasons
 		
 		void IEventListener<YapStim>.onEvent( YapStim _stim ) {
 			// Only hits on a yap activator resting on its receiver count.
-			if( _stim.state != YapStim.State.Hit ) { return; }
+			if( _stim.state != StimEventState.Enter ) { return; }
 			if( activationType == ActivationType.Season ) { return; }
 			if( states.current != states.onReceiver ) { return; }
 			

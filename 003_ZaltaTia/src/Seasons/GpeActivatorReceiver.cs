@@ -13,7 +13,15 @@ namespace ZaltaTia.Seasons
 		{
 			PendingQuery,
 			PengingActivation,
-			Activating
+			Activating,
+			/// <summary>
+			/// Kept by a receiver whose activator stays on it as a yap activator.
+			/// </summary>
+			YapActivation,
+			/// <summary>
+			/// A finished activation leaves the receiver ready for the next query.
+			/// </summary>
+			Done = PendingQuery
 		}
 
 		[System.Serializable]

@@ -11,7 +11,8 @@ namespace ZaltaTia.Seasons
 		{
 			None,
 			CaveLocust,
-			ForestJellyFish
+			ForestJellyFish,
+			FoliageLocust
 		}
 
 		public Category category;

@@ -11,6 +11,10 @@ namespace ZaltaTia.Seasons {
         Add,
         Remove,
         Set,
+        /// <summary>
+        /// Unlocking a power adds it.
+        /// </summary>
+        Unlock = Add,
     }
 
 }

@@ -224,7 +224,7 @@ public abstract class HubGameplayArea : BaseMonoBehaviour, IEventListener<HubGam
                 // Pushes the spirit back toward the x it had after the arrival cutscene, with
                 // strength 10. If it now stands left of that point it goes right, otherwise left.
                 var impulseDir = this.spirit.transform.positionX() < spiritInitPos.x? Vector2.right : Vector2.left;
-                this.spirit.addImpulse(impulseDir, 10f, forceYapIfNotInTarget:true);
+                this.spirit.addImpulse(impulseDir, 10f);
                 
                 player.domesticateIgnoreMoveEvent(false);
                 // First the spirit must yap, then the fox must stand on the ritual stele, before

@@ -19,7 +19,7 @@ if(lastCheckpoint == this) lastCheckpoint = null;
 }
 #region Event Listener
 public void onEvent(TriggerData _event){
-if(_event.state != Target.State.Active) return;
+if(_event.state != TriggerData.State.Enter) return;
 lastCheckpoint = this;
 // The player's facing is captured at trigger time and restored after the teleport.
 faceRight = Manager.main.player.isFacingRight;

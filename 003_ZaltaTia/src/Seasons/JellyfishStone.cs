@@ -133,7 +133,7 @@ namespace ZaltaTia.Seasons
 					turnLight(false, _instant);
 					if (entrancePath)
 					{
-						jellyfish.teleport(entrancePath.getWorldPos2dAtDistance());
+						jellyfish.teleport(entrancePath.getWorldPos2dAtDistance(0f));
 					}
 
 					break;
@@ -216,7 +216,7 @@ namespace ZaltaTia.Seasons
 		{
 			// Release needs all three: the start of a yap, a jellyfish inside, and the Spirit
 			// power.
-			if (_stim.state != YapStim.State.start) return;
+			if (_stim.state != StimEventState.Enter) return;
 			if (state != State.ContainsJellyFish) return;
 			if (Manager.main.player.hasPower(PlayerController.Power.Spirit))
 			{

@@ -271,8 +271,8 @@ namespace ZaltaTia.Seasons
 				case Phase.ParticlesPre:
 				
 					float dtPre = Time.deltaTime;
-					bool done0 = Math2d.interpolateConstantTo(propagateDistLeft, 0, dtPre, propagateSpeed * 10, ref propagateDistLeft);
-					bool done1 = Math2d.interpolateConstantTo(propagateDistRight, ribbon.totalLength, dtPre, propagateSpeed * 10, ref propagateDistRight);
+					bool done0 = Math2d.interpolateConstantTo(propagateDistLeft, 0, dtPre, propagateSpeed * 10, out propagateDistLeft);
+					bool done1 = Math2d.interpolateConstantTo(propagateDistRight, ribbon.totalLength, dtPre, propagateSpeed * 10, out propagateDistRight);
 					updateMovingEmittersPosition();
 
 					if(done0 && done1)

@@ -911,7 +911,7 @@ namespace ZaltaTia.Seasons {
 			var player = Manager.main.player;
 			player.setInactive();
 
-			yield return Manager.streaming.transitionToRegionKeep(_regionId);
+			yield return Manager.streaming.transitionToRegionKeep(_regionId, RegionId.None);
 
 			// player position
 			player.teleportTo(Manager.world[_regionId].startPosition(), null, true);

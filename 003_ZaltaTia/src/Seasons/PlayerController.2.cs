@@ -114,7 +114,7 @@ namespace ZaltaTia.Seasons
 			float maxHeight = getHighFromJumpImpulse(jumpImpulse);
 			Vector2 start = transform2D.position + upGravity * jumpShapeRadius;
 			Vector2 end = transform2D.position + upGravity * maxHeight;
-			ShapeCastResult result = stick.shapeCastEdge(start, end, StickOnShape.EdgeType.Ceiling, false, radiusOverride:jumpShapeRadius);
+			ShapeCastResult result = stick.shapeCastEdge(start, end, EdgeType.Ceiling, false, radiusOverride:jumpShapeRadius);
 			if (!result.success)
 			{
 				_height = 0f;
@@ -364,7 +364,7 @@ namespace ZaltaTia.Seasons
 				var anticipation = stick.shapeCastEdge(
 					pos, 
 					pos + dir * landingAnticipationRaycastLength,
-					 StickOnShape.EdgeType.Floor
+					 EdgeType.Floor
 				);
 				// Hits closer than the stick radius are ignored, so the lerp only runs while the
 				// player is still clearly in the air.
@@ -373,7 +373,7 @@ namespace ZaltaTia.Seasons
 					Vector2 pt;
 					Vector2 normal;
 
-					StickOnShape.StickEdge.computeContact(anticipation, out pt, out normal);
+					StickEdge.computeContact(anticipation, out pt, out normal);
 					// toi 0 gives the surface normal, toi 1 gives gravity. At toi 0.25 the target
 					// is three quarters of the way toward the normal.
 					targetAngle = Angle.lerp(normal.toAngleFast(), gravityAngle, anticipation.toi);

@@ -86,7 +86,7 @@ namespace ZaltaTia.Seasons {
 
 				Stick.StickEdge stickEdge = new Stick.StickEdge(grabEdgeParam.floor);
 				stick.stick(stickEdge, endPos);
-				stick.updateTransform(useDefaultTransform: false);
+				stick.updateTransform(_updateEdge: false);
 			}
 
 

@@ -186,7 +186,7 @@ namespace ZaltaTia.Seasons {
 			IEnumerator regionTransitionCoroutine() {
 				loading = true;
 
-				Manager.ui.loadingScreen.show(automatic: true);
+				Manager.ui.loadingScreen.show();
 				// The renderer goes back under its saved parent while loading. setupPlayerRibbon
 				// moves it under the exit spline afterwards.
 				ribbon.transform.parent = ribbonTransformParent;

@@ -133,7 +133,7 @@ namespace ZaltaTia.Seasons {
 				owner.eyesSpirit(false);
 
 				ribbon.gameObject.SetActive(true);
-				ribbon.ribbon = _spline;
+				ribbon.ribbon = (Ribbon)_spline;
 
 				// The renderer's parent and sorting transforms are saved here and restored in
 				// onStateExit.

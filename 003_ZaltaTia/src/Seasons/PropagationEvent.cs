@@ -9,7 +9,8 @@ namespace ZaltaTia.Seasons
             /// Explicit values fix each type's number independent of declaration order.
             /// </summary>
             InstantPropagate = 1,
-            DiscoverLink = 2
+            DiscoverLink = 2,
+            RequestPropagate = 3
         }
 
         public Type type;

@@ -36,7 +36,7 @@ namespace ZaltaTia.Seasons {
 					if (_complete && onQuestComplete != null) { onQuestComplete(_quest, _branch); }
 				}
 				// Every call writes the save to disk, then checks achievement progress.
-				save.saveToStorage(saveOnHardDrive: true);
+				save.saveToStorage(_forceSave: true);
 				save.checkAchievementProgress();
 			}
 			catch (Exception) { }

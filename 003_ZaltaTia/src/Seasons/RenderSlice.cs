@@ -99,9 +99,9 @@ namespace ZaltaTia.Seasons
 		[NonSerialized] readonly Group<IRenderWater> waterGroup = new Group<IRenderWater>();
 		[NonSerialized] readonly Group<IRenderLight> lightGroup = new Group<IRenderLight>();
 		[NonSerialized] readonly Group<IRenderElement> objectGroup = new Group<IRenderElement>();
-		[NonSerialized] readonly Group<RenderMask>[] maskGroups =
+		[NonSerialized] readonly Group<IRenderObject>[] maskGroups =
 		{
-			new Group<RenderMask>(), new Group<RenderMask>(), new Group<RenderMask>(), new Group<RenderMask>(),
+			new Group<IRenderObject>(), new Group<IRenderObject>(), new Group<IRenderObject>(), new Group<IRenderObject>(),
 		};
 
 		IEnumerable<Group> groups
@@ -120,10 +120,10 @@ namespace ZaltaTia.Seasons
 		public List<IRenderElement> objects { get { return objectGroup.visible; } }
 		public List<IRenderLight> lights { get { return lightGroup.visible; } }
 		public List<IRenderWater> waterReflections { get { return waterGroup.visible; } }
-		public List<RenderMask> visibilityMasks { get { return maskGroups[(int)RenderMask.Type.Visibility].visible; } }
-		public List<RenderMask> seasonMasks { get { return maskGroups[(int)RenderMask.Type.SeasonTransition].visible; } }
-		public List<RenderMask> windAreas { get { return maskGroups[(int)RenderMask.Type.WindArea].visible; } }
-		public List<RenderMask> distortionMasks { get { return maskGroups[(int)RenderMask.Type.Distortion].visible; } }
+		public List<IRenderObject> visibilityMasks { get { return maskGroups[(int)RenderMask.Type.Visibility].visible; } }
+		public List<IRenderObject> seasonMasks { get { return maskGroups[(int)RenderMask.Type.SeasonTransition].visible; } }
+		public List<IRenderObject> windAreas { get { return maskGroups[(int)RenderMask.Type.WindArea].visible; } }
+		public List<IRenderObject> distortionMasks { get { return maskGroups[(int)RenderMask.Type.Distortion].visible; } }
 		#endregion
 
 		#region Lifetime

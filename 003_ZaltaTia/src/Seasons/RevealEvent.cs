@@ -8,7 +8,8 @@ namespace ZaltaTia.Seasons
         public enum State
         {
             Show,
-            Hide
+            Hide,
+            Invisible = Hide
         }
 
         public State state;

@@ -415,7 +415,7 @@ namespace ZaltaTia.Seasons
 						Vector2 pos = owner.transform.position2d();
 						// When interpolateConstantTo returns true the target has been reached, and
 						// following continues from that path point.
-						if (Math2d.interpolateConstantTo(pos, target, _dt, owner.speed, ref pos))
+						if (Math2d.interpolateConstantTo(pos, target, _dt, owner.speed, out pos))
 						{
 							state = State.Follow;
 							followCount += 1;

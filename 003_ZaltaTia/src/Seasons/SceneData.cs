@@ -36,7 +36,7 @@ namespace ZaltaTia.Seasons {
 			_clientsInSubScene.Clear();
 			_clientsInSubSceneA.Clear();
 			_clientsInSubSceneBF.Clear();
-			roots.getComponents(_clientsInSubScene);
+			SceneUtility.getComponents(roots, _clientsInSubScene);
 			foreach(var _client in _clientsInSubScene) {
 				// LittleFlowerGroup clients go to flowers, all others to clients.
 				List<IArchiveClient> _clientsInScene = _client is LittleFlowerGroup ? _clientsInSubSceneBF : _clientsInSubSceneA; 

@@ -14,6 +14,9 @@ namespace ZaltaTia.Seasons {
 		public static bool isSpring( this Season _this ) {
 			return _this == Season.Spring;
 		}
+		public static bool hasFlag( this Season _this, SeasonMask _mask ) {
+			return _mask.hasFlag( _this );
+		}
 		public static bool isUnknown( this Season _this ) {
 			// Unknown is -1, not a declared member, so it never appears in values or names.
 			return _this == SeasonExt.Unknown;

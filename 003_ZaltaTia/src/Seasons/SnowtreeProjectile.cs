@@ -8,7 +8,6 @@ using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Unity;
 using Swing;
 using Swing.Geometry;
-using Swing.Math2d;
 using Swing.Farseer;
 using Swing.Farseer.Stick;
 

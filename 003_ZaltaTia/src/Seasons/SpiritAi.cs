@@ -87,7 +87,7 @@ namespace ZaltaTia.Seasons
 
 		void IEventListener<FullscreenYapStim>.onEvent(FullscreenYapStim _stim)
 		{
-			if (_stim.state != FullscreenYapStim.State.Begin)
+			if (_stim.state != StimEventState.Enter)
 				return;
 
 			if (!isInControl || mode != Mode.Waiting)

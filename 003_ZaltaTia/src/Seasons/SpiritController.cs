@@ -316,7 +316,7 @@ namespace ZaltaTia.Seasons
 				// from the current height.
 				h += Mathf.Sin(owner.states.currentStateTimer * oscilationSpeedMult) * oscilationSizeMult;
 
-				h = Math2d.interpolateTo(visual.localPosition.y, h, _dt);
+				h = Math2d.interpolateTo(visual.localPosition.y, h, _dt, 1f);
 
 				visual.localPosition = new Vector3(visual.localPosition.x, h);
 				emitters.localPosition = new Vector3(emitters.localPosition.x, h);

@@ -211,7 +211,7 @@ namespace ZaltaTia.Seasons
 
 		void IEventListener<YapStim>.onEvent(YapStim _stim)
 		{
-			if (_stim.state != YapStim.State.Begin)
+			if (_stim.state != StimEventState.Enter)
 				return;
 
 			// With useActivableGpe set, retraction comes only through onActivation.

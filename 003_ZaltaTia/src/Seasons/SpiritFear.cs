@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Engine = ZaltaTia;
 
 namespace ZaltaTia.Seasons
 {
@@ -16,7 +17,12 @@ namespace ZaltaTia.Seasons
 		{
 			Idle,
 			IdleNoGrab,
-			Consumed
+			Consumed,
+			GrabbableInHub = Idle,
+			/// <summary>
+			/// Entered instantly, Consumed only hides the fear.
+			/// </summary>
+			HiddenInHub = Consumed
 		}
 
 		public FeedbackPlayer feedbackPlayer;

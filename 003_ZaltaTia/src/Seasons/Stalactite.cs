@@ -159,7 +159,7 @@ namespace ZaltaTia.Seasons {
     void IEventListener<YapStim>.onEvent(YapStim _stim) {
       switch (_stim.state) {
         // Only Started starts a fall, and it is accepted in any state.
-        case YapStim.State.Started:
+        case StimEventState.Enter:
           state = State.Falling;
           break;
       }

@@ -138,7 +138,7 @@ namespace ZaltaTia.Seasons
 
         // Position related
 
-        public bool checkStick([CanBeNull] EdgeType? _edgeType)
+        public bool checkStick([CanBeNull] EdgeType? _edgeType = null)
         {
             if (!isSticked)
                 return false;

@@ -5,7 +5,7 @@ namespace ZaltaTia.Seasons {
     /// The state selects between destroying the shape and exploding it with an impulse.
     /// </summary>
     public class StickingShapeEvent : EventData {
-        public enum State { Destroy, ExplodeImpulse }
+        public enum State { Destroy, ExplodeImpulse, Hit }
         public State state;
     }
 }

@@ -212,7 +212,7 @@ namespace ZaltaTia.Seasons {
             // Forces a layout update so the positions read below are current.
             Canvas.ForceUpdateCanvases ();
             RectTransform panel = scrollRect.transform as RectTransform;
-            Vector2 currentPosition = scrollRect.transform.InverseTransformPoint (formContainer.position) - formContainer.anchoredPosition;
+            Vector2 currentPosition = (Vector2)scrollRect.transform.InverseTransformPoint (formContainer.position) - formContainer.anchoredPosition;
             float panelHeight = panel.rect.height;
             Vector2 targetPosition = scrollRect.transform.InverseTransformPoint (target.position);
             float targetHeight = target.rect.height;

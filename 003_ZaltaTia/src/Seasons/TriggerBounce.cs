@@ -34,6 +34,15 @@ namespace ZaltaTia.Seasons
 
         private GameObject activator;
 
+        /// <summary>
+        /// Half the sensor's height in world units: the distance from the pad's origin to its
+        /// top edge.
+        /// </summary>
+        public float getRadius()
+        {
+            return this.size.y * 0.5f * this.transform.lossyScale.y;
+        }
+
         #region Engine.Events
         protected override bool onCollisionBegin(FarseerPhysics.Dynamics.Fixture _fixtureA, FarseerPhysics.Dynamics.Fixture _fixtureB, FarseerPhysics.Dynamics.Contacts.Contact _contact)
         {

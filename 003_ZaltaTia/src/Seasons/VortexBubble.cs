@@ -377,7 +377,7 @@ namespace ZaltaTia.Seasons
 
             switch(_data.state)
             {
-            case VortexWindStim.State.Outside:
+            case StimEventState.Exit:
                 expulseParam.from = transform.position2d();
                 expulseParam.to = _data.targetPos;
 				goToMoveState(MoveState.Expulse);

@@ -16,7 +16,12 @@ namespace ZaltaTia.Seasons
         {
             Water,
             Ice,
-            Unactive
+            Unactive,
+            Active = Water,
+            /// <summary>
+            /// Frozen water carries without buoyancy.
+            /// </summary>
+            Passive = Ice
         }
 
         public Transform buoyancyLevel;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using Swing.Geometry;
+using Tellelia.Geometry;
 using System.Collections.Generic;
 
 namespace ZaltaTia.Seasons {

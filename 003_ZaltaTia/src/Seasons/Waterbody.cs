@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using ZaltaTia;
 using Swing.Geometry;
+using Tellelia.Geometry;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

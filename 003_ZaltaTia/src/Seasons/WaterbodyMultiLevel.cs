@@ -4,6 +4,7 @@ namespace ZaltaTia.Seasons
     using System.Collections.Generic;
 
     using Swing.Geometry;
+    using Tellelia.Geometry;
 
     using UnityEngine;
 

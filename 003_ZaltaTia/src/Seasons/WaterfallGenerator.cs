@@ -117,7 +117,7 @@ public abstract class WaterfallGenerator : BaseMonoBehaviour, IActivableGpe
         waitingActivation = false;
 
         // Other activation types only clear the waiting flag and report done.
-        if(_activator.activationType == GpeActivator.Type.SeasonPress)
+        if(_activator.activationType == GpeActivator.ActivationType.Season)
         {
             switch(_activator.season)
             {

@@ -215,7 +215,7 @@ namespace ZaltaTia.Seasons
     {
       // Any stimulus state other than Active drops the wind, and both states treat that as no
       // wind.
-      this.wind = _data.state == WindStim.State.Active ? _data.wind : null;
+      this.wind = _data.state == StimEventState.Enter ? _data.wind : null;
     }
 
     protected override void Start()

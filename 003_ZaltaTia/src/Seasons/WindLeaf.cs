@@ -315,7 +315,7 @@ namespace ZaltaTia.Seasons {
 		void IEventListener<WindStim>.onEvent(WindStim _data) {
 			// Any stim that isn't `Entering` clears the attractor, even if the leaf is still
 			// inside another wind.
-			attractor = _data.state == WindStim.State.Entering ? _data.wind : null;
+			attractor = _data.state == StimEventState.Enter ? _data.wind : null;
 		}
 		void IEventListener<BaseYapStim>.onEvent(BaseYapStim _stim) {
 			var t = states.current as IEventListener<BaseYapStim>;

@@ -119,7 +119,7 @@ goToState(State.Idle);
 #region Event Listener
 void IEventListener<TriggerData>.onEvent(TriggerData _event){
 // Only activation of the trigger starts the fall.
-if(_event.state != Target.State.Active) return;
+if(_event.state != TriggerData.State.Enter) return;
 goToState(State.PlayerTeleportStart);
 }
 #endregion

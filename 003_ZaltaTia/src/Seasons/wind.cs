@@ -127,7 +127,7 @@ namespace ZaltaTia.Seasons
 			Animating,
 		};
 				
-		public enum 		Type								{ Regular, Spirit };
+		public enum 		Type								{ Regular, Spirit, None };
 		public enum			PowerControlMode					{ PowerOnSeasonTransitionStart, PowerOnSeasonTransitionEnd, PowerFromController, PowerFromAnimation };
 
 		public Type					type = Type.Regular;

@@ -107,6 +107,10 @@ namespace Swing {
 			return Mathf.Abs(m_rad) * _radius;
 		}
 
+		public bool approx(Angle _other, float _epsilon = 0.00001f) {
+			return m_rad.approx(_other.m_rad, _epsilon);
+		}
+
 		public static Angle operator +(Angle _a, Angle _b) { return new Angle(_a.m_rad + _b.m_rad); }
 		public static Angle operator -(Angle _a, Angle _b) { return new Angle(_a.m_rad - _b.m_rad); }
 		public static Angle operator -(Angle _a) { return new Angle(-_a.m_rad); }

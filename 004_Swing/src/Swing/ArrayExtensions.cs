@@ -83,6 +83,17 @@ namespace Swing {
 			return Array.Find(_this, _predicate);
 		}
 
+		public static bool contains<T>(this T[] _this, T _item) {
+			return Array.IndexOf(_this, _item) >= 0;
+		}
+
+		/// <summary>
+		/// A random element; the array must not be empty.
+		/// </summary>
+		public static T element<T>(this T[] _this) {
+			return _this[UnityEngine.Random.Range(0, _this.Length)];
+		}
+
 		public static int indexOf<T>(this T[] _this, T _item) {
 			return Array.IndexOf(_this, _item);
 		}

@@ -54,6 +54,14 @@ namespace Swing {
 		public static bool hasFlag(this int _mask, int _flag) {
 			return (_mask & _flag) == _flag;
 		}
+
+		public static bool hasAnyFlag(this int _mask, int _flags) {
+			return BitMaskUtility.hasAnyFlag(_mask, _flags);
+		}
+
+		public static int setFlag(this int _mask, int _flag) {
+			return BitMaskUtility.setFlag(_mask, _flag);
+		}
 	}
 
 	public static class BoolExtensions {

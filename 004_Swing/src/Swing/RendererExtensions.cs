@@ -89,6 +89,30 @@ namespace Swing {
 		public static Vector2 worldOffsetMax(this RectTransform _this) {
 			return _this.TransformPoint(_this.rect.max);
 		}
+
+		/// <summary>
+		/// True when the world point lies inside the rectangle.
+		/// </summary>
+		public static bool contains(this RectTransform _this, Vector2 _worldPos) {
+			return _this.rect.Contains(_this.InverseTransformPoint(_worldPos));
+		}
+
+		/// <summary>
+		/// The world point brought back into the rectangle's world bounds on each axis, as on a
+		/// torus: leaving past the right side comes back from the left.
+		/// </summary>
+		public static Vector2 wrap(this RectTransform _this, Vector2 _worldPos) {
+			Vector2 min = _this.worldOffsetMin(), max = _this.worldOffsetMax();
+			return new Vector2(min.x + Mathf.Repeat(_worldPos.x - min.x, max.x - min.x), min.y + Mathf.Repeat(_worldPos.y - min.y, max.y - min.y));
+		}
+
+		/// <summary>
+		/// The mesh drawn: the MeshFilter's beside the renderer, or null.
+		/// </summary>
+		public static Mesh sharedMesh(this Renderer _this) {
+			var filter = _this.GetComponent<MeshFilter>();
+			return filter ? filter.sharedMesh : null;
+		}
 	}
 
 	public static class ColorExtensions {
@@ -124,6 +148,14 @@ namespace Swing {
 		/// </summary>
 		public static Rect scale(this Rect _this, Vector2 _scale) {
 			return new Rect(_this.x * _scale.x, _this.y * _scale.y, _this.width * _scale.x, _this.height * _scale.y);
+		}
+
+		public static Rect encapsulate(this Rect _this, Vector2 _point) {
+			return Rect.MinMaxRect(Mathf.Min(_this.xMin, _point.x), Mathf.Min(_this.yMin, _point.y), Mathf.Max(_this.xMax, _point.x), Mathf.Max(_this.yMax, _point.y));
+		}
+
+		public static Rect encapsulate(this Rect _this, Rect _other) {
+			return _this.encapsulate(_other.min).encapsulate(_other.max);
 		}
 	}
 

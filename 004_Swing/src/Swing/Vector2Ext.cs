@@ -57,6 +57,21 @@ namespace Swing {
 		/// <summary>
 		/// The angle of a unit direction.
 		/// </summary>
+		/// <summary>
+		/// Both coordinates within _epsilon of _other's.
+		/// </summary>
+		public static bool approx(this Vector2 _this, Vector2 _other, float _epsilon = 0.00001f) {
+			return _this.x.approx(_other.x, _epsilon) && _this.y.approx(_other.y, _epsilon);
+		}
+
+		public static Vector2 interpolateTo(this Vector2 _current, Vector2 _target, float _dt, float _speed) {
+			return Math2d.interpolateTo(_current, _target, _dt, _speed);
+		}
+
+		public static float getAngleFast(this Vector2 _this) {
+			return Math2d.getAngleFast(_this);
+		}
+
 		public static Angle toAngleFast(this Vector2 _this) {
 			return new Angle(Math2d.getAngleFast(_this));
 		}
@@ -144,6 +159,17 @@ namespace Swing {
 		public static Vector3 rotate(this Vector3 _this, Angle _angle) {
 			float c = _angle.cos, s = _angle.sin;
 			return new Vector3(_this.x * c - _this.y * s, _this.x * s + _this.y * c, _this.z);
+		}
+
+		public static Vector3 rotate(this Vector3 _this, float _cos, float _sin) {
+			return new Vector3(_this.x * _cos - _this.y * _sin, _this.x * _sin + _this.y * _cos, _this.z);
+		}
+
+		/// <summary>
+		/// The angle of the XY part.
+		/// </summary>
+		public static Angle toAngleFast(this Vector3 _this) {
+			return ((Vector2)_this).toAngleFast();
 		}
 
 		public static Vector3 normalized(this Vector3 _this, out float _length) {

@@ -64,6 +64,7 @@ namespace UnityEngine
 
     public sealed class AudioListener : Behaviour
     {
+        public static float volume { get; set; } = 1f;
         public static void GetOutputData(float[] samples, int channel) { System.Array.Clear(samples, 0, samples.Length); }
     }
 }

@@ -159,3 +159,12 @@ namespace UnityEngine
         public Matrix4x4 GetMatrix(string name) { return GetMatrix(Shader.PropertyToID(name)); }
     }
 }
+
+namespace UnityEngine
+{
+    // Stand-in for the engine's shader variant collection: there are no shaders to warm up.
+    public sealed class ShaderVariantCollection : Object
+    {
+        public void WarmUp() { }
+    }
+}
