@@ -75,7 +75,7 @@ namespace ZaltaTia
 				teleportData.facingRight,						// Facing
 				true,											// Retake control
 				true,											// Force face
-				minimumFallingDuration: 20);					// Force falling, stay spawned in the cutscene to proper grid loading
+				_tryStickCastDist: 20);					// Force falling, stay spawned in the cutscene to proper grid loading
 		}
 		
 		public void teleportFall() {
@@ -91,7 +91,7 @@ namespace ZaltaTia
 				teleportData.facingRight,						// Facing
 				true,											// Retake control
 				false,											// Force face
-				minimumFallingDuration: 20);					// Force falling, stay spawned in the cutscene to proper grid loading
+				_tryStickCastDist: 20);					// Force falling, stay spawned in the cutscene to proper grid loading
 		}
 		
 		public void resetLock() {

@@ -53,7 +53,7 @@ namespace CinemaDirector {
     /// </summary>
     public bool isCutscenePlaying {
       get {
-        ICutscene swingcutscene = getCutscene();
+        ICutscene swingcutscene = getCutscene() as ICutscene;
         if(swingcutscene == null) {
           return false;
         }
@@ -101,7 +101,7 @@ namespace CinemaDirector {
       }
 
       var altarHandler = Manager.gameplay.getAltarTeaseHandler(
-        nightmareContext.branchId, teaseAltar1: context == Context.TeaseAltar1);
+        nightmareContext.branchId, _previousAltar: context == Context.TeaseAltar1);
 
       if (!altarHandler) {
         return null;
@@ -117,7 +117,7 @@ namespace CinemaDirector {
       }
 
       var altarHandler = Manager.gameplay.getAltarTeaseHandler(
-        nightmareContext.branchId, teaseAltar1: context == Context.TeaseAltar1);
+        nightmareContext.branchId, _previousAltar: context == Context.TeaseAltar1);
 
       if (!altarHandler) {
         return;

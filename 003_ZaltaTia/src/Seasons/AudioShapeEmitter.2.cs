@@ -462,6 +462,66 @@ namespace ZaltaTia.Seasons
 	}
 
 
+	public class FeedbackShapeEmitterDataCircle : FeedbackShapeEmitterDataPoint
+	{
+		/// <summary>
+		/// Full volume inside the circle that fits the rect; outside, the point rule applies from
+		/// the circle's edge.
+		/// </summary>
+		public override float evaluateAttenuationMultiplier(Vector2 _position)
+		{
+			float radius = Mathf.Min(rectTransform.rect.width, rectTransform.rect.height) * 0.5f;
+			Vector2 center = rectTransform.position2d();
+			Vector2 delta = _position - center;
+			float dist = delta.magnitude;
+			if (dist <= radius)
+			{
+				return 1f;
+			}
+			return base.evaluateAttenuationMultiplier(center + delta * ((dist - radius) / dist));
+		}
+	}
+
+	public class FeedbackShapeEmitterDataRect : FeedbackShapeEmitterDataPoint
+	{
+		/// <summary>
+		/// Full volume inside the rect; outside, the point rule applies from its nearest point.
+		/// </summary>
+		public override float evaluateAttenuationMultiplier(Vector2 _position)
+		{
+			Rect rect = rectTransform.rect;
+			Vector2 center = rectTransform.position2d();
+			Vector2 local = _position - center;
+			Vector2 nearest = new Vector2(Mathf.Clamp(local.x, rect.xMin, rect.xMax), Mathf.Clamp(local.y, rect.yMin, rect.yMax));
+			return base.evaluateAttenuationMultiplier(center + local - nearest);
+		}
+	}
+
+	public class FeedbackShapeEmitterDataSpline : FeedbackShapeEmitterDataPoint
+	{
+		private Swing.Geometry.Spline spline;
+
+		public override void init(IFeedbackShapeEmitter _owner)
+		{
+			base.init(_owner);
+			spline = _owner.transform.GetComponent<Swing.Geometry.Spline>();
+		}
+
+		/// <summary>
+		/// The point rule applies from the spline's nearest point; without a spline, from the
+		/// emitter's position.
+		/// </summary>
+		public override float evaluateAttenuationMultiplier(Vector2 _position)
+		{
+			if (spline == null)
+			{
+				return base.evaluateAttenuationMultiplier(_position);
+			}
+			Vector2 nearest = spline.getClosestPoint(_position).point;
+			return base.evaluateAttenuationMultiplier(rectTransform.position2d() + _position - nearest);
+		}
+	}
+
 	public class FeedbackShapeEmitterDataPoint : FeedbackShapeEmitterData
 	{
 		public override float evaluateAttenuationMultiplier(Vector2 _position)

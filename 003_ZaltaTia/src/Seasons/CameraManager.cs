@@ -355,7 +355,7 @@ namespace ZaltaTia.Seasons
             castParams.callback = filterConstraintPolylineCallback;
             castParams.depth = mainSubject.position.z;
             castParams.startPos = mainSubject.position;
-            castParams.collisionGroup = (int)CollisionGroup.PolylineCollision;
+            castParams.collisionGroup = CollisionGroup.PolylineCollision;
 
             RayCastResult results;
             var cMin = constraintMin;

@@ -266,7 +266,7 @@ namespace ZaltaTia.Seasons
 				yield return Wait.forNextFrame;
 			}
 			
-			Manager.main.player.setPower(PlayerController.Power.Spirit);
+			Manager.main.player.setPower(PlayerController.Power.Spirit, true);
 			QuestManager.setCompleted(Quest.Part1Ritual);
 			
 			var teaseHandler = Manager.gameplay.getAltarTeaseHandler(_branchId, false);

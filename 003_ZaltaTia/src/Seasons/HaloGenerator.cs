@@ -2,11 +2,6 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 
-using _engine = ZaltaTia._;
-
-using _math = Swing.MathEx._;
-using _easing = Swing._.Easing;
-using _geometry = Swing.Geometry._;
 
 namespace ZaltaTia.Seasons
 {

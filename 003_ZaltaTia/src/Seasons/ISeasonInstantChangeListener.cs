@@ -1,7 +1,7 @@
 namespace ZaltaTia.Seasons {
 	//--------------------------------------------------------------------------------
 	//
-	public interface ISeasonInstantChangeListener {
+	public interface ISeasonInstantChangeListener : IEditorSeasonInstantChangeListener {
 		void onSeasonInstantChange(Season _season);
 	}
 }

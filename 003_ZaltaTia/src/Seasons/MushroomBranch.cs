@@ -1,7 +1,6 @@
 using Swing.Geometry;
 using UnityEngine;
 using System;
-using System.Runtime.Remoting.Messaging;
 
 
 namespace ZaltaTia.Seasons

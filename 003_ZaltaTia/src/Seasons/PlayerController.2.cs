@@ -7,7 +7,6 @@ using FarseerPhysics.Common;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using InControl;
-using ZaltaTia.Story2;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UI;
@@ -114,7 +113,7 @@ namespace ZaltaTia.Seasons
 			float maxHeight = getHighFromJumpImpulse(jumpImpulse);
 			Vector2 start = transform2D.position + upGravity * jumpShapeRadius;
 			Vector2 end = transform2D.position + upGravity * maxHeight;
-			ShapeCastResult result = stick.shapeCastEdge(start, end, EdgeType.Ceiling, false, radiusOverride:jumpShapeRadius);
+			ShapeCastResult result = stick.shapeCastEdge(start, end, EdgeType.Ceiling, false, _customRadius:jumpShapeRadius);
 			if (!result.success)
 			{
 				_height = 0f;
@@ -1111,7 +1110,7 @@ namespace ZaltaTia.Seasons
 					{
 						// revert changes
 						yield return Manager.streaming.transitionToRegion(regionIdTo, regionFrom);
-						owner.teleportTo(posBeforeInactive, _isFacingRight: true, _teleportFollowers: true);
+						owner.teleportTo(posBeforeInactive, _faceRight: true, _teleportCamera: true);
 						Manager.ui.loadingScreen.hide(0.2f);
 						Manager.ui.loadingScreen.hide();
 						yield break;
@@ -1122,7 +1121,7 @@ namespace ZaltaTia.Seasons
 
 					// One unit above the exit puddle.
 					Vector2 teleportPos = exit.transform.position2d() + Vector2.up; // 1 unit above puddle
-					owner.teleportTo(teleportPos, _isFacingRight: owner.isFacingRight, _teleportFollowers: true);
+					owner.teleportTo(teleportPos, _faceRight: owner.isFacingRight, _teleportCamera: true);
 
 					Vector2 playerPos = owner.transform.position2d();
 					Checkpoint checkpoint = CheckpointManager.getNearestCheckpoint(playerPos, regionIdTo);

@@ -691,6 +691,16 @@ namespace ZaltaTia.Seasons
         [Serializable]
         protected partial class StateIdle : State
         {
+            public override bool canOpenSeasonSelector()
+            {
+                return true;
+            }
+
+            public override bool canYap()
+            {
+                return true;
+            }
+
             public bool useIdleSpeedForAnimation = false;
 
             [SerializeField]

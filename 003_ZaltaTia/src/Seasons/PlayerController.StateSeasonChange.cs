@@ -99,7 +99,7 @@ namespace ZaltaTia.Seasons
             public override void onStateUpdate(float _dt)
             {
                 base.onStateUpdate(_dt);
-                owner.updateOffset();
+                owner.updateOffset(0f, 5f);
                 // Move Scrooll km19
                 if (moveRelativeToFixture != null && moveRelativeToFixture.owner)
                 {

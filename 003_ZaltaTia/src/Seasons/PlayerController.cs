@@ -184,7 +184,7 @@ namespace ZaltaTia.Seasons {
 			yield return Wait.forSeconds(_delayHide);
 			// Movement is locked only after the delay, while the feedback started earlier keeps
 			// playing.
-			subject.lockMove();
+			subject.lockMove(true);
 			setInactive();
 		}
 

@@ -26,5 +26,14 @@ namespace ZaltaTia.Seasons
             foreach (var particle in particles)
                 particle.Stop();
         }
+
+        /// <summary>
+        /// Removes the particles already emitted, as after a teleport; playing systems go on.
+        /// </summary>
+        public void reset()
+        {
+            foreach (var particle in particles)
+                particle.Clear();
+        }
     }
 }

@@ -1,6 +1,4 @@
 using UnityEngine;
-using _engine = ZaltaTia._;
-using _geometry = Swing.Geometry._;
 
 namespace ZaltaTia.Seasons {
 

@@ -413,7 +413,7 @@ namespace ZaltaTia.Seasons
 
             IEnumerator move()
             {   
-                ClosestPointToPolyLineResult closetPoint = owner.wind.spline.getClosestPoint(owner.transform.position);
+                Math2d.ClosestPointToPolyLineResult closetPoint = owner.wind.spline.getClosestPoint(owner.transform.position);
                 Vector3 dir = owner.wind.spline.getDirAtDistance(closetPoint.distance);
                 // Only the sign of the wind direction's x at the start is used. The slide
                 // direction then stays fixed for the whole coroutine.

@@ -13,7 +13,6 @@ using Swing;
 using ZaltaTia;
 using Swing.Farseer;
 using Swing.Farseer.Stick;
-using Swing.Math2dStructs;
 using InControl;
 
 namespace ZaltaTia.Seasons

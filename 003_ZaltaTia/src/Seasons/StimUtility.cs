@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using FarseerPhysics.Dynamics;
 using FarseerPhysics.Unity;
 using UnityEngine;
 

@@ -1,3 +1,5 @@
+using UnityEngine.UI;
+
 namespace ZaltaTia.Seasons {
 	/// <summary>
 	/// Adds no members; only a distinct Mask subtype.

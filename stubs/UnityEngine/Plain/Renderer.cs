@@ -73,6 +73,7 @@ namespace UnityEngine
 
     public class TrailRenderer : Renderer
     {
+        public float time { get; set; } = 5f;
     }
 
     public sealed class MeshFilter : Component

@@ -26,6 +26,10 @@ namespace UnityEngine.UI
     {
     }
 
+    public class Mask : UIBehaviour
+    {
+    }
+
     public class Image : MaskableGraphic
     {
     }

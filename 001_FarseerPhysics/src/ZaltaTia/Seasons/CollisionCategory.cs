@@ -77,6 +77,11 @@ namespace ZaltaTia.Seasons
                     _collisionCategories = Category.Camera;
                     _collidesWith = Category.Camera;
                     break;
+
+                case CollisionGroup.NoCollision:
+                    _collisionCategories = 0;
+                    _collidesWith = 0;
+                    break;
                 
                 default:
                     throw new ArgumentOutOfRangeException(nameof(_group));

@@ -27,8 +27,8 @@ namespace CinemaDirector.Swing {
 
       ICutscene cutscene = Cutscene as ICutscene;
       // The line is flagged as cutscene dialog only when the owning cutscene is skippable.
-      Manager.audio.dialog.play(dialog, playerHeadphonesOnly: false,
-        disableIfMuted: false, stackAfterCurrent: stack, isCutsceneDialog: cutscene != null && cutscene.isSkipable());
+      Manager.audio.dialog.play(dialog, false,
+        false, stack, cutscene != null && cutscene.isSkipable());
     }
 
     public override void End() {
