@@ -10,9 +10,7 @@ namespace Boomlagoon.Json
 	{
 		public override string ToString()
 		{
-			var builder = new StringBuilder();
-			write(builder, false, 0);
-			return builder.ToString();
+			return new JsonValue(this).ToString();
 		}
 
 		internal void write(StringBuilder _builder, bool _pretty, int _depth)

@@ -96,9 +96,7 @@ namespace Boomlagoon.Json
 
 		public string ToString(bool _pretty)
 		{
-			var builder = new StringBuilder();
-			write(builder, _pretty, 0);
-			return builder.ToString();
+			return new JsonValue(this).ToString(_pretty);
 		}
 
 		internal void write(StringBuilder _builder, bool _pretty, int _depth)
