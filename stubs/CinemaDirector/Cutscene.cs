@@ -53,31 +53,6 @@ namespace CinemaDirector
 			}
 		}
 
-		public virtual void Pause()
-		{
-			if (State != CutsceneState.Playing)
-			{
-				return;
-			}
-			State = CutsceneState.Paused;
-		}
-
-		/// <summary>Stops the running items and rewinds; nothing more runs until Play.</summary>
-		public virtual void Stop()
-		{
-			foreach (TimelineItem item in items)
-			{
-				if (item.isRunning)
-				{
-					item.Stop();
-				}
-				item.reset();
-			}
-			runningTime = 0f;
-			syncCount = 0;
-			State = CutsceneState.Inactive;
-		}
-
 		/// <summary>Runs to the end at once: what has not run triggers and ends, then the cutscene finishes.</summary>
 		public virtual void Skip()
 		{

@@ -43,7 +43,6 @@ namespace Flux
 		private FSequence sequence;
 
 		public int StartFrame { get { return startFrame; } set { startFrame = value; } }
-		public int EndFrame { get { return endFrame; } set { endFrame = value; } }
 
 		private int frameRate { get { return sequence != null ? sequence.FrameRate : 60; } }
 		public float StartTime { get { return (float)startFrame / frameRate; } }

@@ -22,7 +22,6 @@ namespace Flux
 		public float LengthTime { get { return (float)Length / FrameRate; } }
 		public bool IsInit { get { return events != null; } }
 		public bool IsPlaying { get { return playing && !paused; } }
-		public bool IsPaused { get { return paused; } }
 
 		public virtual void Init()
 		{

@@ -54,8 +54,6 @@ namespace InControl
 		public bool IsPressed { get { return Value > PressThreshold; } }
 		public bool LastState { get { return LastValue > PressThreshold; } }
 		public bool WasPressed { get { return IsPressed && !LastState; } }
-		public bool WasReleased { get { return !IsPressed && LastState; } }
-		public bool HasChanged { get { return Value != LastValue; } }
 
 		public static implicit operator bool(InputControl _control) { return _control.IsPressed; }
 	}
@@ -76,11 +74,6 @@ namespace InControl
 			Down = _down;
 		}
 
-		public float X { get { return Right.Value - Left.Value; } }
-		public float Y { get { return Up.Value - Down.Value; } }
-		public Vector2 Value { get { return new Vector2(X, Y); } }
-		public bool IsPressed { get { return Left.IsPressed || Right.IsPressed || Up.IsPressed || Down.IsPressed; } }
-
 		/// <summary>Feeds the stick: x and y in -1..1 are split onto the direction controls' RawValue.</summary>
 		public void Set(float _x, float _y)
 		{
@@ -89,7 +82,5 @@ namespace InControl
 			Up.RawValue = Mathf.Max(_y, 0f);
 			Down.RawValue = Mathf.Max(-_y, 0f);
 		}
-
-		public static implicit operator Vector2(TwoAxisInputControl _control) { return _control.Value; }
 	}
 }

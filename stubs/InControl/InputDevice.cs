@@ -47,15 +47,12 @@ namespace InControl
 
 		public InputControl Action1 { get { return controls[InputControlType.Action1]; } }
 		public InputControl Action2 { get { return controls[InputControlType.Action2]; } }
-		public InputControl Action3 { get { return controls[InputControlType.Action3]; } }
 		public InputControl Action4 { get { return controls[InputControlType.Action4]; } }
 		public InputControl LeftTrigger { get { return controls[InputControlType.LeftTrigger]; } }
-		public InputControl RightTrigger { get { return controls[InputControlType.RightTrigger]; } }
 
 		// The game's names for the action buttons of a pad.
 		public InputControl buttonA { get { return Action1; } }
 		public InputControl buttonB { get { return Action2; } }
-		public InputControl buttonX { get { return Action3; } }
 		public InputControl buttonY { get { return Action4; } }
 
 		/// <summary>True when any control of the device is past its press threshold this tick.</summary>

@@ -39,8 +39,6 @@ namespace InControl
 		public bool IsPressed { get { return Value > InputControl.PressThreshold; } }
 		public bool LastState { get { return LastValue > InputControl.PressThreshold; } }
 		public bool WasPressed { get { return IsPressed && !LastState; } }
-		public bool WasReleased { get { return !IsPressed && LastState; } }
-		public bool HasChanged { get { return Value != LastValue; } }
 
 		public BindingSourceType LastInputType
 		{
@@ -74,7 +72,6 @@ namespace InControl
 		public bool IsPressed { get { return Left.IsPressed || Right.IsPressed || Down.IsPressed || Up.IsPressed; } }
 		public bool LastState { get { return Left.LastState || Right.LastState || Down.LastState || Up.LastState; } }
 		public bool WasPressed { get { return IsPressed && !LastState; } }
-		public bool WasReleased { get { return !IsPressed && LastState; } }
 		public bool HasChanged { get { return Value != LastValue; } }
 
 		public static implicit operator Vector2(PlayerTwoAxisAction _action) { return _action.Value; }

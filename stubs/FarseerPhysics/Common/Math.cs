@@ -9,12 +9,6 @@ namespace FarseerPhysics.Common.Transforms
         public float s;
         public float c;
 
-        public Rot(float angle)
-        {
-            s = MathF.Sin(angle);
-            c = MathF.Cos(angle);
-        }
-
         public void Set(float angle)
         {
             s = MathF.Sin(angle);
@@ -26,32 +20,12 @@ namespace FarseerPhysics.Common.Transforms
             s = 0f;
             c = 1f;
         }
-
-        public float GetAngle() => MathF.Atan2(s, c);
     }
 
     public struct Transform
     {
         public Vector2 p;
         public Rot q;
-
-        public Transform(ref Vector2 position, ref Rot rotation)
-        {
-            p = position;
-            q = rotation;
-        }
-
-        public void SetIdentity()
-        {
-            p = Vector2.Zero;
-            q.SetIdentity();
-        }
-
-        public void Set(Vector2 position, float angle)
-        {
-            p = position;
-            q.Set(angle);
-        }
     }
 
     /// <summary>Motion of a body over a step: centre and angle at t=0 (C0, A0) and t=1 (C, A).</summary>

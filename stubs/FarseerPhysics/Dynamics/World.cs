@@ -27,7 +27,6 @@ namespace FarseerPhysics.Dynamics
     {
         public Vector2 Gravity;
         public readonly List<Body> BodyList = new List<Body>(32);
-        public readonly ContactManager ContactManager = new ContactManager();
 
         private readonly List<Body> bodyAddList = new List<Body>(32);
         private readonly HashSet<Body> bodyRemoveList = new HashSet<Body>();

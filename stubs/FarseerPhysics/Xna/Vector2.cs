@@ -14,16 +14,7 @@ namespace Microsoft.Xna.Framework
             Y = y;
         }
 
-        public Vector2(float value)
-        {
-            X = value;
-            Y = value;
-        }
-
         public static Vector2 Zero => new Vector2(0f, 0f);
-        public static Vector2 One => new Vector2(1f, 1f);
-        public static Vector2 UnitX => new Vector2(1f, 0f);
-        public static Vector2 UnitY => new Vector2(0f, 1f);
 
         public float Length() => MathF.Sqrt(X * X + Y * Y);
         public float LengthSquared() => X * X + Y * Y;
@@ -41,9 +32,7 @@ namespace Microsoft.Xna.Framework
         public float magnitude => Length();
 
         public static float Dot(Vector2 a, Vector2 b) => a.X * b.X + a.Y * b.Y;
-        public static float Distance(Vector2 a, Vector2 b) => (a - b).Length();
         public static float DistanceSquared(Vector2 a, Vector2 b) => (a - b).LengthSquared();
-        public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => a + (b - a) * t;
         public static Vector2 Min(Vector2 a, Vector2 b) => new Vector2(MathF.Min(a.X, b.X), MathF.Min(a.Y, b.Y));
         public static Vector2 Max(Vector2 a, Vector2 b) => new Vector2(MathF.Max(a.X, b.X), MathF.Max(a.Y, b.Y));
 
@@ -51,8 +40,6 @@ namespace Microsoft.Xna.Framework
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.X - b.X, a.Y - b.Y);
         public static Vector2 operator -(Vector2 a) => new Vector2(-a.X, -a.Y);
         public static Vector2 operator *(Vector2 a, float f) => new Vector2(a.X * f, a.Y * f);
-        public static Vector2 operator *(float f, Vector2 a) => new Vector2(a.X * f, a.Y * f);
-        public static Vector2 operator *(Vector2 a, Vector2 b) => new Vector2(a.X * b.X, a.Y * b.Y);
         public static Vector2 operator /(Vector2 a, float f) => new Vector2(a.X / f, a.Y / f);
         public static Vector2 operator +(Vector2 a, UnityEngine.Vector2 b) => new Vector2(a.X + b.x, a.Y + b.y);
         public static bool operator ==(Vector2 a, Vector2 b) => a.X == b.X && a.Y == b.Y;

@@ -23,7 +23,6 @@ namespace UnityEngine
         public bool isDone { get; private set; }
         public float progress { get { return isDone ? 1f : m_Progress; } }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
 
         internal void SetProgress(float p) { m_Progress = p; }

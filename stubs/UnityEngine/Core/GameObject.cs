@@ -14,11 +14,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object", false) { }
         public GameObject(string name) : this(name, false) { }
-        public GameObject(string name, params Type[] components) : this(name, Array.Exists(components, t => t == typeof(RectTransform)))
-        {
-            foreach (var t in components)
-                if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
-        }
         internal GameObject(string name, bool rectTransform)
         {
             this.name = name;
@@ -99,12 +94,6 @@ namespace UnityEngine
                 if (c is T t) return t;
             return default(T);
         }
-        public Component GetComponent(Type type)
-        {
-            foreach (var c in components)
-                if (type.IsInstanceOfType(c)) return c;
-            return null;
-        }
         public T[] GetComponents<T>() { var l = new List<T>(); GetComponents(l); return l.ToArray(); }
         public void GetComponents<T>(List<T> results)
         {
@@ -112,15 +101,7 @@ namespace UnityEngine
             foreach (var c in components)
                 if (c is T t) results.Add(t);
         }
-        public Component[] GetComponents(Type type)
-        {
-            var l = new List<Component>();
-            foreach (var c in components)
-                if (type.IsInstanceOfType(c)) l.Add(c);
-            return l.ToArray();
-        }
 
-        public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy) return default(T);
@@ -139,16 +120,8 @@ namespace UnityEngine
             Collect(l, includeInactive);
             return l.Find(type.IsInstanceOfType);
         }
-        public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); GetComponentsInChildren(includeInactive, l); return l.ToArray(); }
-        public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); Collect(results, includeInactive); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            var l = new List<Component>();
-            Collect(l, includeInactive);
-            return l.FindAll(type.IsInstanceOfType).ToArray();
-        }
         void Collect<T>(List<T> results, bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy) return;
@@ -168,15 +141,6 @@ namespace UnityEngine
                 if (r != null) return r;
             }
             return default(T);
-        }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var l = new List<T>();
-            for (var t = m_Transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy)
-                    foreach (var c in t.gameObject.components)
-                        if (c is T x) l.Add(x);
-            return l.ToArray();
         }
         #endregion
 

@@ -21,13 +21,10 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData data) { m_Handle = data != null ? data.handle : 0; }
         internal SceneData data { get { return SceneManager.Find(m_Handle); } }
 
-        public int handle { get { return m_Handle; } }
         public string name { get { return data?.name; } }
         public int buildIndex { get { return data != null ? data.buildIndex : -1; } }
-        public bool isLoaded { get { return data != null && data.isLoaded; } }
         public int rootCount { get { return data != null ? data.roots.Count : 0; } }
         public bool IsValid() { return data != null; }
-        public GameObject[] GetRootGameObjects() { return data != null ? data.roots.ToArray() : new GameObject[0]; }
         public void GetRootGameObjects(List<GameObject> rootGameObjects)
         {
             rootGameObjects.Clear();
@@ -39,8 +36,6 @@ namespace UnityEngine.SceneManagement
             if (d != null) ((List<GameObject>)resultRootList).AddRange(d.roots);
         }
 
-        public static bool operator ==(Scene lhs, Scene rhs) { return lhs.m_Handle == rhs.m_Handle; }
-        public static bool operator !=(Scene lhs, Scene rhs) { return lhs.m_Handle != rhs.m_Handle; }
         public override bool Equals(object other) { return other is Scene s && s.m_Handle == m_Handle; }
         public override int GetHashCode() { return m_Handle; }
     }
@@ -51,7 +46,7 @@ namespace UnityEngine.SceneManagement
 
         static readonly List<SceneData> scenes = new List<SceneData>();
         static readonly List<Request> requests = new List<Request>();
-        static SceneData active, dontDestroy;
+        static SceneData active;
 
         static SceneManager() { Reset(); }
 
@@ -59,7 +54,6 @@ namespace UnityEngine.SceneManagement
         {
             scenes.Clear();
             requests.Clear();
-            dontDestroy = null;
             active = new SceneData { name = "", isLoaded = true };
             scenes.Add(active);
         }
@@ -67,18 +61,13 @@ namespace UnityEngine.SceneManagement
         internal static SceneData Find(int handle)
         {
             foreach (var s in scenes) if (s.handle == handle) return s;
-            return dontDestroy != null && dontDestroy.handle == handle ? dontDestroy : null;
+            return null;
         }
         internal static IEnumerable<SceneData> AllSceneData()
         {
             foreach (var s in scenes.ToArray()) yield return s;
-            if (dontDestroy != null) yield return dontDestroy;
         }
         internal static SceneData ActiveSceneData() { return active; }
-        internal static SceneData DontDestroyScene()
-        {
-            return dontDestroy ?? (dontDestroy = new SceneData { name = "DontDestroyOnLoad", isLoaded = true });
-        }
         internal static void AddRoot(GameObject go, SceneData scene)
         {
             go.sceneData = scene ?? active;
@@ -89,41 +78,17 @@ namespace UnityEngine.SceneManagement
             go.sceneData?.roots.Remove(go);
             go.sceneData = null;
         }
-        internal static void MoveToScene(GameObject root, SceneData scene)
-        {
-            RemoveRoot(root);
-            AddRoot(root, scene);
-        }
 
         public static int sceneCount { get { return scenes.Count; } }
         public static Scene GetSceneAt(int index) { return new Scene(scenes[index]); }
-        public static Scene GetActiveScene() { return new Scene(active); }
-        public static bool SetActiveScene(Scene scene)
-        {
-            var d = scene.data;
-            if (d == null || !d.isLoaded || d == dontDestroy) return false;
-            active = d;
-            return true;
-        }
-        public static Scene GetSceneByName(string name)
-        {
-            foreach (var s in scenes) if (s.name == name) return new Scene(s);
-            return default(Scene);
-        }
         public static Scene GetSceneByBuildIndex(int buildIndex)
         {
             foreach (var s in scenes) if (s.buildIndex == buildIndex) return new Scene(s);
             return default(Scene);
         }
-        public static void MoveGameObjectToScene(GameObject go, Scene scene) { MoveToScene(go, scene.data); }
 
         public static void LoadScene(string sceneName) { Load(sceneName, -1, LoadSceneMode.Single, null); }
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { Load(sceneName, -1, mode, null); }
-        public static void LoadScene(int sceneBuildIndex) { Load("", sceneBuildIndex, LoadSceneMode.Single, null); }
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { Load("", sceneBuildIndex, mode, null); }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return Load(sceneName, -1, LoadSceneMode.Single, new AsyncOperation()); }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Load(sceneName, -1, mode, new AsyncOperation()); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return Load("", sceneBuildIndex, LoadSceneMode.Single, new AsyncOperation()); }
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { return Load("", sceneBuildIndex, mode, new AsyncOperation()); }
 
         static AsyncOperation Load(string name, int buildIndex, LoadSceneMode mode, AsyncOperation op)
@@ -134,13 +99,11 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        public static AsyncOperation UnloadSceneAsync(string sceneName) { return Unload(GetSceneByName(sceneName).data); }
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return Unload(GetSceneByBuildIndex(sceneBuildIndex).data); }
         public static AsyncOperation UnloadSceneAsync(Scene scene) { return Unload(scene.data); }
 
         static AsyncOperation Unload(SceneData scene)
         {
-            if (scene == null || !scene.isLoaded || scene == dontDestroy) return null;
+            if (scene == null || !scene.isLoaded) return null;
             int loaded = 0;
             foreach (var s in scenes) if (s.isLoaded) loaded++;
             if (loaded <= 1)

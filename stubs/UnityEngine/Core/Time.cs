@@ -9,12 +9,9 @@ namespace UnityEngine
         static bool s_InFixed;
 
         public static float deltaTime { get { return s_InFixed ? fixedDeltaTime : s_DeltaTime; } }
-        public static float smoothDeltaTime { get { return s_DeltaTime; } }
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get { return s_InFixed ? (float)s_FixedTime : (float)s_Time; } }
-        public static float unscaledTime { get { return (float)s_Unscaled; } }
         public static float realtimeSinceStartup { get { return (float)s_Unscaled; } }
-        public static float fixedTime { get { return (float)s_FixedTime; } }
         public static float fixedDeltaTime { get; set; } = (float)frameStep;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }

@@ -57,26 +57,6 @@ namespace UnityEngine
 
         public Keyframe this[int index] => m_Keys[index];
 
-        public int AddKey(Keyframe key)
-        {
-            for (int i = 0; i < m_Keys.Length; i++)
-            {
-                if (m_Keys[i].time == key.time)
-                    return -1;
-            }
-            Keyframe[] k = new Keyframe[m_Keys.Length + 1];
-            int at = 0;
-            while (at < m_Keys.Length && m_Keys[at].time < key.time)
-                at++;
-            Array.Copy(m_Keys, 0, k, 0, at);
-            k[at] = key;
-            Array.Copy(m_Keys, at, k, at + 1, m_Keys.Length - at);
-            m_Keys = k;
-            return at;
-        }
-
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-
         public float Evaluate(float time)
         {
             int n = m_Keys.Length;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Random: a System.Random with a fixed seed (set again by InitState).
+// Stand-in for the Unity engine's Random: a System.Random with a fixed seed.
 using System;
 
 namespace UnityEngine
@@ -6,11 +6,6 @@ namespace UnityEngine
     public static class Random
     {
         static System.Random s_Random = new System.Random(0);
-
-        public static void InitState(int seed)
-        {
-            s_Random = new System.Random(seed);
-        }
 
         // Uniform in [0, 1], both ends included.
         public static float value => (float)(s_Random.Next(0, 16777217) / 16777216.0);

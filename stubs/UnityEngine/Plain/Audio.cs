@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine's audio (clips, sources, listener, mixers): plain objects that keep their settings and play state; no sound is played or mixed.
-using System.Collections.Generic;
 using UnityEngine.Audio;
 
 namespace UnityEngine
@@ -73,16 +72,6 @@ namespace UnityEngine.Audio
 {
     public class AudioMixer : Object
     {
-        private readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
-
-        public bool SetFloat(string name, float value)
-        {
-            parameters[name] = value;
-            return true;
-        }
-
-        public bool GetFloat(string name, out float value) { return parameters.TryGetValue(name, out value); }
-
         public void TransitionToSnapshots(AudioMixerSnapshot[] snapshots, float[] weights, float timeToReach) { }
     }
 

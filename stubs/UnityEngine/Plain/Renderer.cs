@@ -8,48 +8,15 @@ namespace UnityEngine
     {
         private readonly MaterialPropertyBlock propertyBlock = new MaterialPropertyBlock();
         private Material[] materialArray = new Material[0];
-        private bool ownsMaterials;
 
         public bool enabled { get; set; } = true;
         public Bounds bounds { get; set; }
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
 
         public Material sharedMaterial
         {
             get { return materialArray.Length > 0 ? materialArray[0] : null; }
-            set { materialArray = new[] { value }; ownsMaterials = false; }
-        }
-
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])materialArray.Clone(); }
-            set { materialArray = (Material[])value.Clone(); ownsMaterials = false; }
-        }
-
-        /// <summary>The renderer's own copies of its materials, made on first use as Unity does.</summary>
-        public Material[] materials
-        {
-            get
-            {
-                if (!ownsMaterials)
-                {
-                    for (int i = 0; i < materialArray.Length; i++)
-                    {
-                        if (materialArray[i] != null) materialArray[i] = new Material(materialArray[i]);
-                    }
-                    ownsMaterials = true;
-                }
-                return (Material[])materialArray.Clone();
-            }
-            set { materialArray = (Material[])value.Clone(); ownsMaterials = true; }
-        }
-
-        public Material material
-        {
-            get { var all = materials; return all.Length > 0 ? all[0] : null; }
-            set { materialArray = new[] { value }; ownsMaterials = true; }
+            set { materialArray = new[] { value }; }
         }
 
         public void SetPropertyBlock(MaterialPropertyBlock properties)

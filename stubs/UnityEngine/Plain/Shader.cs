@@ -33,11 +33,8 @@ namespace UnityEngine
         public static void DisableKeyword(string keyword) { globalKeywords.Remove(keyword); }
 
         public static void SetGlobalFloat(int nameID, float value) { globals.floats[nameID] = value; }
-        public static void SetGlobalFloat(string name, float value) { SetGlobalFloat(PropertyToID(name), value); }
         public static void SetGlobalVector(int nameID, Vector4 value) { globals.vectors[nameID] = value; }
-        public static void SetGlobalVector(string name, Vector4 value) { SetGlobalVector(PropertyToID(name), value); }
         public static void SetGlobalTexture(int nameID, Texture value) { globals.textures[nameID] = value; }
-        public static void SetGlobalTexture(string name, Texture value) { SetGlobalTexture(PropertyToID(name), value); }
     }
 
     /// <summary>Property values by id, shared by Material, MaterialPropertyBlock and the shader globals.</summary>
@@ -76,7 +73,6 @@ namespace UnityEngine
     {
         internal readonly PropertyValues values = new PropertyValues();
         private readonly HashSet<string> keywords = new HashSet<string>();
-        private static readonly int mainTexId = Shader.PropertyToID("_MainTex");
 
         public Material(Shader shader) { this.shader = shader; }
 
@@ -89,8 +85,6 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = -1;
 
-        public Texture mainTexture { get { return GetTexture(mainTexId); } set { SetTexture(mainTexId, value); } }
-
         public void CopyPropertiesFromMaterial(Material mat)
         {
             shader = mat.shader;
@@ -102,33 +96,16 @@ namespace UnityEngine
 
         public void EnableKeyword(string keyword) { keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
         public bool SetPass(int pass) { return true; }
 
         public void SetFloat(int nameID, float value) { values.floats[nameID] = value; }
         public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
-        public float GetFloat(int nameID) { return values.get(values.floats, nameID); }
-        public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
-        public void SetInt(int nameID, int value) { SetFloat(nameID, value); }
-        public void SetInt(string name, int value) { SetFloat(name, value); }
-        public int GetInt(int nameID) { return (int)GetFloat(nameID); }
-        public int GetInt(string name) { return (int)GetFloat(name); }
         public void SetColor(int nameID, Color value) { values.vectors[nameID] = value; }
         public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
-        public Color GetColor(int nameID) { return values.get(values.vectors, nameID); }
-        public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
         public void SetVector(int nameID, Vector4 value) { values.vectors[nameID] = value; }
         public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
-        public Vector4 GetVector(int nameID) { return values.get(values.vectors, nameID); }
-        public Vector4 GetVector(string name) { return GetVector(Shader.PropertyToID(name)); }
         public void SetTexture(int nameID, Texture value) { values.textures[nameID] = value; }
         public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
-        public Texture GetTexture(int nameID) { return values.get(values.textures, nameID); }
-        public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
-        public void SetMatrix(int nameID, Matrix4x4 value) { values.matrices[nameID] = value; }
-        public void SetMatrix(string name, Matrix4x4 value) { SetMatrix(Shader.PropertyToID(name), value); }
-        public Matrix4x4 GetMatrix(int nameID) { return values.get(values.matrices, nameID); }
-        public Matrix4x4 GetMatrix(string name) { return GetMatrix(Shader.PropertyToID(name)); }
     }
 
     public sealed class MaterialPropertyBlock
@@ -139,24 +116,17 @@ namespace UnityEngine
         public void Clear() { values.clear(); }
 
         public void SetFloat(int nameID, float value) { values.floats[nameID] = value; }
-        public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
         public float GetFloat(int nameID) { return values.get(values.floats, nameID); }
-        public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
         public void SetColor(int nameID, Color value) { values.vectors[nameID] = value; }
         public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
-        public Color GetColor(int nameID) { return values.get(values.vectors, nameID); }
         public void SetVector(int nameID, Vector4 value) { values.vectors[nameID] = value; }
         public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
         public Vector4 GetVector(int nameID) { return values.get(values.vectors, nameID); }
         public Vector4 GetVector(string name) { return GetVector(Shader.PropertyToID(name)); }
         public void SetTexture(int nameID, Texture value) { values.textures[nameID] = value; }
-        public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
         public Texture GetTexture(int nameID) { return values.get(values.textures, nameID); }
-        public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
         public void SetMatrix(int nameID, Matrix4x4 value) { values.matrices[nameID] = value; }
-        public void SetMatrix(string name, Matrix4x4 value) { SetMatrix(Shader.PropertyToID(name), value); }
         public Matrix4x4 GetMatrix(int nameID) { return values.get(values.matrices, nameID); }
-        public Matrix4x4 GetMatrix(string name) { return GetMatrix(Shader.PropertyToID(name)); }
     }
 }
 

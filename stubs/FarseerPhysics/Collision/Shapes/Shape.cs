@@ -223,11 +223,6 @@ namespace FarseerPhysics.Collision.Shapes
             _radius = Settings.PolygonRadius;
         }
 
-        public ChainShape(Vertices vertices) : this()
-        {
-            Vertices = vertices;
-        }
-
         public override int ChildCount => Vertices == null ? 0 : Math.Max(0, Vertices.Count - 1);
 
         public override void ComputeAABB(out AABB aabb, ref Transform transform, int childIndex)
