@@ -6,6 +6,8 @@ using UnityEngine;
 
 namespace ZaltaTia
 {
+    using Dialog = ZaltaTia.Seasons.Dialog;
+
     /// <summary>
     /// A stone goes through two phases. First, repairStepDone climbs to repairStepCount. Then twist
     /// input raises windReleaseStepDone to windReleaseStepCount. Both counters are saved through

@@ -4,6 +4,8 @@ using SimplexNoise = Swing.Perlin.SimplexNoise;
 
 namespace ZaltaTia
 {
+	using FeedbackCamera = ZaltaTia.Seasons.FeedbackCamera;
+
 	/// <summary>
 	/// One running camera shake. update gives the offset for the elapsed time; a shake that does
 	/// not loop ends after its duration, a looping one runs until stop.

@@ -9,7 +9,7 @@ namespace ZaltaTia
 	/// </summary>
 	public interface IGameMaterialSolver
 	{
-		FeedbackMaterial solveFeedbackMaterial();
+		Seasons.FeedbackMaterial solveFeedbackMaterial();
 		bool hasOrientation { get; }
 		Vector2 upOrientation { get; }
 	}

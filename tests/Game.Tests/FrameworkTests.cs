@@ -64,7 +64,7 @@ namespace Game.Tests
             Text label = go.AddComponent<Text>();
             foreach (var (name, value) in new (string, object)[] { ("m_field", slider), ("m_fieldLabel", label), ("prev", new GameObject("prev").AddComponent<Button>()), ("next", new GameObject("next").AddComponent<Button>()) })
             {
-                typeof(EnumField).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(field, value);
+                typeof(ZaltaTia.UI.EnumField).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(field, value);
             }
             field.setAvailableValues(new[] { 10, 20, 30 }, new[] { "ten", "twenty", "thirty" });
             int written = 0;

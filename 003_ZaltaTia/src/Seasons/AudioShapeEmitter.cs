@@ -35,7 +35,7 @@ namespace ZaltaTia.Seasons
 				var tr = go.AddComponent<RectTransform>();
 				tr.localScale = Vector3.one;
 
-				emitter = go.addComponent<FeedbackCustomEmitter>();
+				emitter = go.addComponent<global::FeedbackCustomEmitter>();
 			}
 
 			var emitterTransform = emitter.gameObject.transform;

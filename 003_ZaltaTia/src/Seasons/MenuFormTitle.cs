@@ -8,6 +8,8 @@ using ZaltaTia;
 using System;
 
 namespace ZaltaTia.Seasons {
+	using ButtonField = ZaltaTia.UI.ButtonField;
+
 	public class MenuFormTitle {
 
 		#region Static

@@ -195,7 +195,7 @@ public abstract class PineBranch : BaseMonoBehaviour, IEventListener<AttachPoint
     /// Only Grow and Deploy follow the trunk normal. In other states the rotation belongs to the
     /// state machine.
     /// </summary>
-    void RibbonAttachPoint.ICustomRotationProvider.updatePivot(RibbonAttachPoint _attach, SplinePoint _point, Vector3 _pos, Vector3 _normal, float _scale)
+    void RibbonAttachPoint.ICustomRotationProvider.updatePivot(Swing.Geometry.RibbonAttachPoint _attach, SplinePoint _point, Vector3 _pos, Vector3 _normal, float _scale)
     {
         switch (state)
         {

@@ -5,6 +5,8 @@ using Swing;
 using ZaltaTia.Seasons;
 
 namespace CinemaDirector.Swing {
+  using StreamingPage = ZaltaTia.Seasons.StreamingPage;
+
   /// <summary>
   /// Preloads pages for the owning cutscene. Trigger collects tease altar entrance pages and
   /// dependency pages, or starts a region transition instead. allResourceLoaded reports when they

@@ -7,6 +7,8 @@ using Manager = ZaltaTia.Seasons.Manager;
 
 namespace CinemaDirector.Swing
 {
+    using StreamingPage = ZaltaTia.Seasons.StreamingPage;
+
     /// <summary>
     /// On its first trigger in play mode, unloads or switches regions for a gameplay page
     /// dependency and unloads the pages of a LoadPages.

@@ -2,6 +2,8 @@ using ZaltaTia.Seasons;
 
 namespace Swing.Geometry
 {
+    using GameMaterial = ZaltaTia.Seasons.GameMaterial;
+
     /// <summary>
     /// Marks a ribbon as solid for the game, with the material its surface is made of.
     /// </summary>

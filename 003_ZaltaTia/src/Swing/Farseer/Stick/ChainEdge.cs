@@ -6,6 +6,8 @@ using UnityEngine;
 
 namespace Swing.Farseer.Stick
 {
+    using GameMaterial = ZaltaTia.Seasons.GameMaterial;
+
     /// <summary>
     /// Identifies one edge of a chain fixture by index. Every accessor casts `fixture.Shape` to
     /// `ChainShape`, so a fixture of any other shape throws InvalidCastException.

@@ -9,6 +9,8 @@ using UnityEngine;
 
 namespace Swing.Farseer.Stick
 {
+    using GameMaterial = ZaltaTia.Seasons.GameMaterial;
+
     /// <summary>
     /// Finds a floor edge whose end vertex meets a wall hill corner within the grab radius.
     /// </summary>

@@ -10,6 +10,8 @@ using UnityEngine;
 
 namespace Swing.Farseer.Stick
 {
+    using GameMaterial = ZaltaTia.Seasons.GameMaterial;
+
     /// <summary>
     /// One edge of a chain fixture, with its world-space vertices, direction, normal, angle, type
     /// and the corners at both ends. The prev corner sits at p0 and the next corner at p1.
