@@ -20,13 +20,13 @@ namespace ZaltaTia
 		public void load(bool _additive)
 		{
 			SceneManager.LoadScene(index, _additive ? LoadSceneMode.Additive : LoadSceneMode.Single);
-			handle = SceneManager.GetSceneByBuildIndex(index);
+			handle = SceneManager.GetSceneAt(SceneManager.sceneCount - 1);
 		}
 
 		public AsyncOperation loadAsync(bool _additive)
 		{
 			AsyncOperation operation = SceneManager.LoadSceneAsync(index, _additive ? LoadSceneMode.Additive : LoadSceneMode.Single);
-			handle = SceneManager.GetSceneByBuildIndex(index);
+			handle = SceneManager.GetSceneAt(SceneManager.sceneCount - 1);
 			return operation;
 		}
 

@@ -16,7 +16,7 @@ namespace CinemaDirector
 	/// time passes its Firetime, gets UpdateTime while it runs and End once the time passes its EndTime. While a sync
 	/// is held (beginSync .. endSync) the time stops at the sync point.
 	/// </summary>
-	public class Cutscene : MonoBehaviour
+	public partial class Cutscene : MonoBehaviour
 	{
 		public float Duration = 30f;
 		public float PlaybackSpeed = 1f;
@@ -51,6 +51,28 @@ namespace CinemaDirector
 			{
 				State = CutsceneState.Playing;
 			}
+		}
+
+		public void Pause()
+		{
+			if (State == CutsceneState.Playing)
+			{
+				State = CutsceneState.Paused;
+			}
+		}
+
+		/// <summary>Stops the items that run and rewinds to the start.</summary>
+		public void Stop()
+		{
+			foreach (TimelineItem item in items)
+			{
+				if (item.isRunning)
+				{
+					item.Stop();
+				}
+			}
+			runningTime = 0f;
+			State = CutsceneState.Inactive;
 		}
 
 		/// <summary>Runs to the end at once: what has not run triggers and ends, then the cutscene finishes.</summary>

@@ -8,7 +8,7 @@ namespace Flux
 	/// Plays its events as frames pass: CurrentTime moves by Time.deltaTime * Speed in Update while playing, and
 	/// each event triggers when the time reaches its start, updates while it lasts and finishes at its end.
 	/// </summary>
-	public class FSequence : MonoBehaviour
+	public partial class FSequence : MonoBehaviour
 	{
 		public int FrameRate = 60;
 		public int Length = 600;
@@ -22,6 +22,7 @@ namespace Flux
 		public float LengthTime { get { return (float)Length / FrameRate; } }
 		public bool IsInit { get { return events != null; } }
 		public bool IsPlaying { get { return playing && !paused; } }
+		public bool IsPaused { get { return paused; } }
 
 		public virtual void Init()
 		{

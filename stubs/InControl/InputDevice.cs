@@ -1,4 +1,4 @@
-// Stand-in for the InControl input library: a device is a set of controls fed by the host, a test or the game's AI; it reads no hardware and does not vibrate.
+// Stand-in for the InControl input library: a device is a set of controls fed by the host, a test or the game's AI; it reads no hardware, and vibrating only keeps the motor values last set.
 using System.Collections.Generic;
 
 namespace InControl
@@ -99,12 +99,18 @@ namespace InControl
 			AnyButton.ClearValues();
 		}
 
+		public float LeftMotor { get; private set; }
+		public float RightMotor { get; private set; }
+
 		public void Vibrate(float _intensity)
 		{
+			Vibrate(_intensity, _intensity);
 		}
 
 		public void Vibrate(float _leftMotor, float _rightMotor)
 		{
+			LeftMotor = _leftMotor;
+			RightMotor = _rightMotor;
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the InControl input library: the manager updates its devices once a tick; it finds no hardware, and no device is attached (nothing feeds one yet).
+// Stand-in for the InControl input library: the manager keeps the devices the host or a test attaches and updates them once a tick; it finds no hardware.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
@@ -16,6 +16,28 @@ namespace InControl
 		public static ulong CurrentTick { get; private set; }
 		public static bool IsSetup { get; private set; }
 		public static bool EnableXInput { get; set; }
+
+		public static void AttachDevice(InputDevice _device)
+		{
+			if (devices.Contains(_device))
+			{
+				return;
+			}
+			devices.Add(_device);
+			if (ActiveDevice == InputDevice.Null)
+			{
+				ActiveDevice = _device;
+			}
+		}
+
+		public static void DetachDevice(InputDevice _device)
+		{
+			devices.Remove(_device);
+			if (ActiveDevice == _device)
+			{
+				ActiveDevice = devices.Count > 0 ? devices[0] : InputDevice.Null;
+			}
+		}
 
 		public static bool SetupInternal()
 		{

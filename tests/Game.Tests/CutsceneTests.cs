@@ -1,6 +1,7 @@
 using CinemaDirector;
 using CinemaDirector.Swing;
 using UnityEngine;
+using ZaltaTia.Seasons;
 using Xunit;
 
 namespace Game.Tests
@@ -29,6 +30,39 @@ namespace Game.Tests
             Assert.True(particles.isPlaying);
             EngineLoop.Run(60);
             Assert.False(particles.isPlaying);
+        }
+
+        // Job 10: a cutscene found by its identifier plays through the manager; pause holds its timeline, a sync
+        // point holds it while an inner cutscene plays, and holding skip runs it to its end.
+        [Fact]
+        public void identifiedCutscenePausesWaitsAtItsSyncPointAndIsSkippedByHoldingSkip()
+        {
+            GameTest.start();
+            Cutscene inner = GameTest.add<Cutscene>("inner", null, ("Duration", 10f));
+            Cutscene outer = GameTest.add<Cutscene>("outer", null, ("Duration", 2f));
+            GameTest.add<PlaySeasonsCutscene>("play", outer.transform, ("cutscene", inner), ("skipPlay", new QuestProgressEvaluator()), ("firetime", 0.1f));
+            GameTest.add<SynchronizationPoint>("sync", outer.transform, ("waitFor", new SynchronizationPoint.WaitFor { cutscenes = true }), ("firetime", 0.5f), ("duration", 0.1f));
+            GameTest.add<CutsceneIdentifier>("id", null, ("m_cutscene", outer), ("id", CutsceneId.AltarSwamp));
+
+            CutsceneManager.getCutscene(CutsceneId.AltarSwamp).play();
+            GameTest.frames(3);
+            Assert.True(Manager.cutscene.isPlayingCutscene);
+            float time = outer.RunningTime;
+            Manager.cutscene.pause();
+            GameTest.frames(20);
+            Assert.Equal(time, outer.RunningTime);
+            Manager.cutscene.unpause();
+            GameTest.frames(60);
+            Assert.Equal(0.5f, outer.RunningTime);
+            Assert.True(inner.isPlaying);
+
+            InControl.InputDevice pad = GameTest.pad();
+            pad.Action1.RawValue = 1f;
+            GameTest.frames(240);
+            pad.Action1.RawValue = 0f;
+            Assert.False(outer.isPlaying);
+            Assert.Equal(2f, outer.RunningTime);
+            Assert.True(inner.isPlaying);
         }
     }
 }

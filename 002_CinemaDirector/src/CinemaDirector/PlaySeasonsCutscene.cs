@@ -53,7 +53,7 @@ namespace CinemaDirector {
     /// </summary>
     public bool isCutscenePlaying {
       get {
-        ICutscene swingcutscene = getCutscene() as ICutscene;
+        ICutscene swingcutscene = getCutscene();
         if(swingcutscene == null) {
           return false;
         }

@@ -40,13 +40,15 @@ namespace ZaltaTia.Seasons
             {
                 body = new Body(XnaVector2.Zero);
                 body.setCollisionGroup(collisionGroup);
-                Vector2 half = size * 0.5f;
+                Vector2 scale = transform.lossyScale;
+                Vector2 min = Vector2.Scale(center - size * 0.5f, scale);
+                Vector2 max = Vector2.Scale(center + size * 0.5f, scale);
                 Vertices box = new Vertices(4)
                 {
-                    new XnaVector2(-half.x, -half.y),
-                    new XnaVector2(half.x, -half.y),
-                    new XnaVector2(half.x, half.y),
-                    new XnaVector2(-half.x, half.y)
+                    new XnaVector2(min.x, min.y),
+                    new XnaVector2(max.x, min.y),
+                    new XnaVector2(max.x, max.y),
+                    new XnaVector2(min.x, max.y)
                 };
                 fixture = body.CreateFixtureNoShapeClone(new PolygonShape(box, 0), this);
                 contact = Contact.CreateBlank(null);

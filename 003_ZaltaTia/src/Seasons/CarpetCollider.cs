@@ -14,7 +14,7 @@ namespace ZaltaTia.Seasons
     /// Solid chain along the carpet's edges in the physics world, present while enabled. It keeps
     /// the list of the objects stuck on it.
     /// </summary>
-    public abstract class CarpetCollider : CarpetComponent, ICollider, IEventListener<StickEvent>
+    public abstract class CarpetCollider : CarpetComponent, ICollider, IFixtureEdgeContainer, IEventListener<StickEvent>
     {
         public CollisionGroup collisionGroup;
         public GameMaterial gameMaterial;
@@ -73,6 +73,11 @@ namespace ZaltaTia.Seasons
         {
             if (!gameMaterial) return Manager.data.defaultGameMaterial;
             return gameMaterial;
+        }
+
+        public bool isOpen(int _edgeIndex)
+        {
+            return carpet.edges[_edgeIndex].open;
         }
 
         /// <summary>

@@ -1,3 +1,5 @@
+using UnityEngine;
+
 namespace ZaltaTia.Seasons
 {
     /// <summary>
@@ -6,7 +8,7 @@ namespace ZaltaTia.Seasons
     public abstract class CutsceneSkipHelper : BaseMonoBehaviour
     {
         [Interface(typeof(ICutscene))]
-        public BaseMonoBehaviour cutscene;
+        public MonoBehaviour cutscene;
 
         public void skip()
         {

@@ -929,6 +929,7 @@ namespace ZaltaTia.Seasons
         public void onIntroCutsceneFinished()
         {
             // End.            
+            introEnd();
             Manager.streaming.unloadIntro();
             // No page index is given, so the default -1 is used.
             launch(GameLaunchContext.Game, RegionId.E3);

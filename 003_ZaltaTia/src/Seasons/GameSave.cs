@@ -313,7 +313,7 @@ namespace ZaltaTia.Seasons
 
 			public void saveToStorage(float _notificationDelay, bool _checkpointOnly = false, bool _forceSave = false)
 			{
-				Manager.save.saveToStorage(this, true, _notificationDelay, false, _forceSave);
+				Manager.save.saveToStorage(this, true, _notificationDelay, _checkpointOnly, _forceSave);
 			}
 			
 			

@@ -43,7 +43,7 @@ namespace ZaltaTia.Seasons
 
 
 				DateTime _save_datetime;
-				if (_loaded && !_save.date.isNullOrEmpty() && DateTime.TryParse(_save.date, out _save_datetime))
+				if (_loaded && !_save.date.isNullOrEmpty() && DateTime.TryParse(_save.date, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out _save_datetime))
 					lastWriteTime = _save_datetime;
 
 				lastRegion = (_loaded) ? _save.lastRegion : RegionId.None;

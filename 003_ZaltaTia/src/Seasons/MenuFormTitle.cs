@@ -649,7 +649,7 @@ namespace ZaltaTia.Seasons {
 		}
 
 		private void populate_Audio() {
-			Component element1 = this.form.addPercentSliderField(getEntry("volume"), () => UserOptions.voiceVolume, (float _value) => {
+			Component element1 = this.form.addPercentSliderField(getEntry("volume"), () => UserOptions.generalVolume, (float _value) => {
 				UserOptions.generalVolume = _value;
 				var titleMenu = this.owner as TitleMenu;
 				if (titleMenu) {
@@ -919,7 +919,7 @@ namespace ZaltaTia.Seasons {
 			player.teleportTo(Manager.world[_regionId].startPosition(), null, true);
 
 			Manager.ui.loadingScreen.hide();
-			yield return Manager.ui.fade.fadeOut(1f);
+			yield return Manager.ui.fade.fadeIn(1f);
 			InputManager.endDisableInGameInput();
 			InputManager.endDisableInMenuInput();
 			this.teleporting = false;

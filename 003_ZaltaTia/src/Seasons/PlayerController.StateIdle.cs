@@ -62,6 +62,7 @@ namespace ZaltaTia.Seasons
                 if (Mathf.Abs(input) > 0f)
                 {
                     targetSpeed = Mathf.Sign(input) * runSpeed.lerp(Mathf.Abs(input)) * runSpeedFactor;
+                    idleTime = 0f;
                 }
 
                 // Walking deeper into fog slows down along fogSlowCurve, read at the depth past the

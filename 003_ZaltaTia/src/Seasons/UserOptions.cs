@@ -85,7 +85,7 @@ namespace ZaltaTia.Seasons
 			}
 
 			Screen.SetResolution(resolutionWidth, resolutionHeight, fullscreen);
-			RenderOptions.vSync = vsync;
+			QualitySettings.vSyncCount = vsync ? 1 : 0;
 			RenderOptions.capFrameRate = capFps;
 		}
 	}

@@ -57,6 +57,10 @@ namespace ZaltaTia.Seasons
 
 		public void saveAllSubScenes()
 		{
+			if (!Manager.world)
+			{
+				return;
+			}
 			foreach (StreamingRegion region in Manager.world.allRegions)
 			{
 				foreach (StreamingPage page in region.allPages)

@@ -29,10 +29,11 @@ namespace Swing {
 		}
 
 		/// <summary>
-		/// The z of the 3D cross product: positive when _b turns counter-clockwise from _a.
+		/// The z of _b × _a, as the stick code's corner test reads it: positive when _b turns
+		/// clockwise from _a.
 		/// </summary>
-		public static float cross(this Vector2 _a, Vector2 _b) {
-			return _a.x * _b.y - _a.y * _b.x;
+		public static float cross(Vector2 _a, Vector2 _b) {
+			return _a.y * _b.x - _a.x * _b.y;
 		}
 
 		/// <summary>
@@ -138,6 +139,15 @@ namespace Swing {
 		/// </summary>
 		public static Vector2 rotateAround(this Vector2 _this, Vector2 _center, Angle _angle) {
 			return _center + (_this - _center).rotate(_angle);
+		}
+	}
+
+	public static class Vector2CrossExt {
+		/// <summary>
+		/// The z of _a × _b: positive when _b turns counter-clockwise from _a.
+		/// </summary>
+		public static float cross(this Vector2 _a, Vector2 _b) {
+			return _a.x * _b.y - _a.y * _b.x;
 		}
 	}
 

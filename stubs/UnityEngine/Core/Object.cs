@@ -77,8 +77,9 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent, false, null); }
 
         // A GameObject hierarchy (or a component's) is copied whole; references into the copied
-        // hierarchy are re-pointed to the copies. Engine types are copied field by field; the game's
-        // types get their serialized fields (public or [SerializeField]) copied, as Unity does.
+        // hierarchy are re-pointed to the copies. Engine types are copied field by field, each event
+        // into an event of its own with the same listeners; the game's types get their serialized
+        // fields (public or [SerializeField]) copied, as Unity does.
         static Object Clone(Object original, Transform parent, bool worldSpace, Tuple<Vector3, Quaternion> placement)
         {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
@@ -193,6 +194,7 @@ namespace UnityEngine
         {
             if (v == null) return null;
             if (v is Object o) return map.TryGetValue(o, out var m) ? m : o;
+            if (v is Events.UnityEventBase ev) return ev.Copy();
             var t = v.GetType();
             if (t.IsPrimitive || t.IsEnum || v is string || v is Delegate) return v;
             if (v is Array arr)

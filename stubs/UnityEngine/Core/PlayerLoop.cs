@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's player loop: sends the script messages in Unity's order and runs frames; no rendering, physics, input or animation step.
+// Stand-in for the Unity engine's player loop: sends the script messages in Unity's order (the camera messages after LateUpdate to the scripts on each enabled camera) and runs frames, advancing playing audio sources; nothing is drawn, no physics, input or animation step.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -37,7 +37,7 @@ namespace UnityEngine
         {
             var key = (type, name, argCount);
             if (messages.TryGetValue(key, out var found)) return found;
-            for (var t = type; t != null && t.Assembly != typeof(Object).Assembly && found == null; t = t.BaseType)
+            for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && found == null; t = t.BaseType)
                 foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (m.Name == name && !m.IsGenericMethodDefinition && m.GetParameters().Length == argCount) { found = m; break; }
             messages[key] = found;
@@ -206,6 +206,8 @@ namespace UnityEngine
             RunInvokes();
             Coroutine.ResumeAll(Coroutine.Wait.Frame);
             Pass("LateUpdate");
+            RenderCameras();
+            AudioSource.Advance(Time.unscaledDeltaTime);
             Coroutine.ResumeAll(Coroutine.Wait.EndOfFrame);
             ProcessDestroy();
             behaviours.RemoveAll(b => b.destroyed);
@@ -215,6 +217,27 @@ namespace UnityEngine
                 Application.hasQuit = true;
                 foreach (var mb in behaviours.ToArray())
                     if (!mb.destroyed && mb.isActiveAndEnabled) Send(mb, "OnApplicationQuit");
+            }
+        }
+
+        // Each enabled camera's scripts get OnPreCull and OnPostRender, then OnRenderImage in turn, each
+        // effect's destination the next one's source, the last one writing to the camera's target.
+        static void RenderCameras()
+        {
+            foreach (var camera in Object.FindObjectsOfType<Camera>())
+            {
+                if (!camera.isActiveAndEnabled) continue;
+                var list = Array.FindAll(camera.GetComponents<MonoBehaviour>(), Runs);
+                foreach (var mb in list) Send(mb, "OnPreCull");
+                foreach (var mb in list) Send(mb, "OnPostRender");
+                var effects = Array.FindAll(list, mb => FindMessage(mb.GetType(), "OnRenderImage", 2) != null);
+                var source = RenderTexture.GetTemporary(camera.pixelWidth, camera.pixelHeight, 24);
+                for (int i = 0; i < effects.Length; i++)
+                {
+                    var destination = i == effects.Length - 1 ? camera.targetTexture : RenderTexture.GetTemporary(camera.pixelWidth, camera.pixelHeight, 24);
+                    SendMessage(effects[i], "OnRenderImage", source, destination);
+                    source = destination;
+                }
             }
         }
 

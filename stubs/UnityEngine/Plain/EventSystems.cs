@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's UnityEngine.EventSystems: the event system keeps the current selection and triggers keep their entries; no input module sends pointer or navigation events.
+// Stand-in for the Unity engine's UnityEngine.EventSystems: an enabled event system is the current one and keeps the current selection; triggers keep their entries; no input module sends pointer or navigation events.
 using System.Collections.Generic;
 using UnityEngine.Events;
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's UnityEngine.Events: plain events that keep their listeners and call them on Invoke; no serialized (inspector) listeners.
+// Stand-in for the Unity engine's UnityEngine.Events: plain events that keep their listeners and call them on Invoke (a copy made by Instantiate gets its own event holding the same listeners); no serialized (inspector) listeners.
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
@@ -8,18 +8,34 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
+        internal abstract UnityEventBase Copy();
     }
 
     public class UnityEvent : UnityEventBase
     {
-        private readonly List<UnityAction> listeners = new List<UnityAction>();
+        private List<UnityAction> listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { listeners.Add(call); }
+
+        public void Invoke()
+        {
+            foreach (var listener in listeners.ToArray())
+            {
+                listener();
+            }
+        }
+
+        internal override UnityEventBase Copy()
+        {
+            var copy = (UnityEvent)MemberwiseClone();
+            copy.listeners = new List<UnityAction>(listeners);
+            return copy;
+        }
     }
 
     public class UnityEvent<T0> : UnityEventBase
     {
-        private readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+        private List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
 
@@ -29,6 +45,13 @@ namespace UnityEngine.Events
             {
                 listener(arg0);
             }
+        }
+
+        internal override UnityEventBase Copy()
+        {
+            var copy = (UnityEvent<T0>)MemberwiseClone();
+            copy.listeners = new List<UnityAction<T0>>(listeners);
+            return copy;
         }
     }
 }

@@ -40,5 +40,6 @@ namespace UnityEngine
     {
         public static int asyncUploadBufferSize { get; set; } = 4;
         public static int asyncUploadTimeSlice { get; set; } = 2;
+        public static int vSyncCount { get; set; } = 1;
     }
 }

@@ -25,7 +25,7 @@ namespace CinemaDirector.Swing {
         return;
       }
 
-      ICutscene cutscene = Cutscene as ICutscene;
+      ICutscene cutscene = Cutscene;
       // The line is flagged as cutscene dialog only when the owning cutscene is skippable.
       Manager.audio.dialog.play(dialog, false,
         false, stack, cutscene != null && cutscene.isSkipable());

@@ -1,0 +1,77 @@
+using InControl;
+using UnityEngine;
+using Xunit;
+using ZaltaTia.Seasons;
+
+namespace Game.Tests
+{
+    // Job 5: launching into the world.
+    [Collection("engine")]
+    public class LaunchTests
+    {
+        // The player scene's content: the player and the parts it drives, as the scene wires them.
+        static PlayerController player()
+        {
+            var go = new GameObject("player");
+            go.SetActive(false);
+            var p = go.AddComponent<PlayerController>();
+            var visual = new GameObject("visual");
+            visual.transform.SetParent(go.transform, false);
+            (p.visual, p.animator, p.puppet) = (visual.transform, visual.AddComponent<Animator>(), visual.AddComponent<Puppet>());
+            (p.stick, p.ai, p.phantom, p.subject) = (go.AddComponent<StickOnShape>(), go.AddComponent<PlayerAI>(), go.AddComponent<Phantom>(), go.AddComponent<PlayerCameraSubject>());
+            (p.feedbackPlayer, p.microphone) = (go.AddComponent<FeedbackPlayer>(), go.AddComponent<AudioMicrophone>());
+            foreach (var c in go.GetComponentsInChildren<Component>(true))
+                Program.fillDefaults(c, 0);
+            go.SetActive(true);
+            return p;
+        }
+
+        [Fact]
+        public void continueSpawnsAtTheSavedCheckpointOrElseAtThePageSpawnPoint()
+        {
+            foreach (var (checkpointId, x) in new[] { (7, 25f), (8, 20f) })
+            {
+                GameTest.start();
+                var save = GameSave.createNew();
+                save.setCompleted(Quest.CutsceneIntro);
+                (save.lastRegion, save.lastPage, save.checkpointId) = (RegionId.A1, 1, checkpointId);
+                var (pages, _) = GameTest.continueGame(save);
+                // Checkpoint 7 of page 1; scenes load empty here, so it is given the page its scene would give.
+                var checkpoint = GameTest.add<Checkpoint>("checkpoint", pages[1].transform, ("id", 7), ("m_page", pages[1]));
+                checkpoint.transform.position = new Vector3(25, 3, 0);
+                var p = player();
+                GameTest.frames(30);
+
+                Assert.True(pages[0].allLoaded && pages[1].allLoaded);
+                Assert.Equal(GameScreen.InGame, Manager.main.gameScreen);
+                Assert.True(InputManager.inGameInputEnabled && InputManager.inMenuInputEnabled);
+                Assert.Equal(x, p.transform.position.x);
+            }
+
+            // The page left and entered again in one frame loads again.
+            var loader = GameTest.add<StreamingPageLoader>("loader", null, ("page", Manager.world[RegionId.A1, 1]));
+            loader.gameObject.sendEvent(new TriggerData { state = TriggerData.State.Exit });
+            loader.gameObject.sendEvent(new TriggerData { state = TriggerData.State.Enter });
+            GameTest.frames(3);
+            Assert.True(Manager.world[RegionId.A1, 1].allLoaded);
+        }
+
+        [Fact]
+        public void theIntrosEndGivesTheInputBack()
+        {
+            GameTest.start();
+            var (title, _) = GameTest.menus();
+            // "Start game" with no slot used: a new game in slot 0, then the intro scene's cutscene.
+            title.formContainer.GetChild(0).GetComponent<ButtonField>().onClick.Invoke();
+            var sequence = GameTest.add<Flux.FSequence>("intro", null, ("Length", 60));
+            GameTest.add<IntroCutsceneFlux>("introCutscene", null, ("m_introFluxSequence", sequence));
+            GameTest.frames(30);
+            Assert.True(Manager.main.isInIntro && !InputManager.inMenuInputEnabled);
+
+            for (int i = 0; i < 60 && Manager.main.isInIntro; i++)
+                GameTest.frames(1);
+            Assert.Equal(GameScreen.InGame, Manager.main.gameScreen);
+            Assert.True(InputManager.inGameInputEnabled && InputManager.inMenuInputEnabled);
+        }
+    }
+}
