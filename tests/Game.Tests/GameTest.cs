@@ -12,6 +12,7 @@ namespace Game.Tests
     {
         static string data;
 
+        // The start, then a new game's save as the current one.
         public static void start(int _frames = 120)
         {
             if (data != null && Directory.Exists(data))
@@ -21,6 +22,7 @@ namespace Game.Tests
             EngineLoop.Reset();
             Program.buildScene();
             EngineLoop.Run(_frames);
+            ZaltaTia.Seasons.GameSave.current = ZaltaTia.Seasons.GameSave.createNew();
         }
 
         // A component on a GameObject of its own, its serialized fields set as the scene would, then awake.
@@ -132,10 +134,9 @@ namespace Game.Tests
         }
 
         // The player as its prefab holds it (the controller, the parts its init reads, a phantom around the body
-        // above the stick circle, a fog slow-down curve), in a new game, set down standing on the floor under _pos.
+        // above the stick circle, a fog slow-down curve), set down standing on the floor under _pos.
         public static PlayerController player(Vector3 _pos)
         {
-            ZaltaTia.Seasons.GameSave.current = ZaltaTia.Seasons.GameSave.createNew();
             var go = new GameObject("Player");
             go.SetActive(false);
             var p = serialized<PlayerController>(go);

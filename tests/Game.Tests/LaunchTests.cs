@@ -9,23 +9,6 @@ namespace Game.Tests
     [Collection("engine")]
     public class LaunchTests
     {
-        // The player scene's content: the player and the parts it drives, as the scene wires them.
-        static PlayerController player()
-        {
-            var go = new GameObject("player");
-            go.SetActive(false);
-            var p = go.AddComponent<PlayerController>();
-            var visual = new GameObject("visual");
-            visual.transform.SetParent(go.transform, false);
-            (p.visual, p.animator, p.puppet) = (visual.transform, visual.AddComponent<Animator>(), visual.AddComponent<Puppet>());
-            (p.stick, p.ai, p.phantom, p.subject) = (go.AddComponent<StickOnShape>(), go.AddComponent<PlayerAI>(), go.AddComponent<Phantom>(), go.AddComponent<PlayerCameraSubject>());
-            (p.feedbackPlayer, p.microphone) = (go.AddComponent<FeedbackPlayer>(), go.AddComponent<AudioMicrophone>());
-            foreach (var c in go.GetComponentsInChildren<Component>(true))
-                Program.fillDefaults(c, 0);
-            go.SetActive(true);
-            return p;
-        }
-
         [Fact]
         public void continueSpawnsAtTheSavedCheckpointOrElseAtThePageSpawnPoint()
         {
@@ -39,7 +22,7 @@ namespace Game.Tests
                 // Checkpoint 7 of page 1; scenes load empty here, so it is given the page its scene would give.
                 var checkpoint = GameTest.add<Checkpoint>("checkpoint", pages[1].transform, ("id", 7), ("m_page", pages[1]));
                 checkpoint.transform.position = new Vector3(25, 3, 0);
-                var p = player();
+                var p = GameTest.player(Vector3.zero);
                 GameTest.frames(30);
 
                 Assert.True(pages[0].allLoaded && pages[1].allLoaded);

@@ -44,7 +44,6 @@ namespace Game.Tests
         {
             GameTest.start();
             Manager.render.slices = new[] { new RenderSlice() };
-            Manager.data.render.defaultFogRamp = new Texture2D(4, 4);
             Manager.seasons.register((ISeasonInstantChangeListener)this);
             var from = Manager.seasons.season;
             var to = from == Season.Winter ? Season.Spring : Season.Winter;

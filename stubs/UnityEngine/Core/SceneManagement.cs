@@ -81,11 +81,6 @@ namespace UnityEngine.SceneManagement
 
         public static int sceneCount { get { return scenes.Count; } }
         public static Scene GetSceneAt(int index) { return new Scene(scenes[index]); }
-        public static Scene GetSceneByBuildIndex(int buildIndex)
-        {
-            foreach (var s in scenes) if (s.buildIndex == buildIndex) return new Scene(s);
-            return default(Scene);
-        }
 
         public static void LoadScene(string sceneName) { Load(sceneName, -1, LoadSceneMode.Single, null); }
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { Load("", sceneBuildIndex, mode, null); }
