@@ -142,15 +142,6 @@ namespace Swing {
 		}
 	}
 
-	public static class Vector2CrossExt {
-		/// <summary>
-		/// The z of _a × _b: positive when _b turns counter-clockwise from _a.
-		/// </summary>
-		public static float cross(this Vector2 _a, Vector2 _b) {
-			return _a.x * _b.y - _a.y * _b.x;
-		}
-	}
-
 	public static class Vector3Ext {
 		public static Vector3 uniform(float _value) {
 			return new Vector3(_value, _value, _value);
