@@ -6,7 +6,8 @@ namespace Flux
 {
 	/// <summary>
 	/// Plays its events as frames pass: CurrentTime moves by Time.deltaTime * Speed in Update while playing, and
-	/// each event triggers when the time reaches its start, updates while it lasts and finishes at its end.
+	/// each event triggers when the time reaches its start, updates while it lasts and finishes at its end. A
+	/// sequence that reaches its end stops as Stop does.
 	/// </summary>
 	public partial class FSequence : MonoBehaviour
 	{
@@ -92,7 +93,7 @@ namespace Flux
 			moveTo(Mathf.Clamp(CurrentTime + Time.deltaTime * Speed, 0f, LengthTime));
 			if (Speed >= 0f ? CurrentTime >= LengthTime : CurrentTime <= 0f)
 			{
-				playing = false;
+				Stop();
 			}
 		}
 

@@ -64,5 +64,22 @@ namespace Game.Tests
             Assert.Equal(2f, outer.RunningTime);
             Assert.True(inner.isPlaying);
         }
+
+        // A sequence that reaches its end stops its events: the camera shake it ran leaves no offset.
+        [Fact]
+        public void aSequenceWithACameraShakeLeavesNoShakeOffsetOnceItEnds()
+        {
+            GameTest.start();
+            var sequence = GameTest.add<Flux.FSequence>("sequence", null, ("Length", 60));
+            var shake = GameTest.add<Flux.Swing.FluxCameraShakeEvent>("shake", sequence.transform, ("endFrame", 60));
+            shake.amplitude = new Vector2(2f, 1f);
+
+            sequence.play();
+            GameTest.frames(30);
+            Assert.NotEqual(Vector3.zero, Manager.camera.cutsceneShakeOffset);
+            GameTest.frames(60);
+            Assert.False(sequence.isPlaying);
+            Assert.Equal(Vector3.zero, Manager.camera.cutsceneShakeOffset);
+        }
     }
 }

@@ -40,5 +40,37 @@ namespace Game.Tests
             Assert.Equal(new[] { "line a", "line b", "" }, shown);
             Assert.False(Manager.audio.dialog.isPlaying);
         }
+
+        // An entry of two lines timed within one voice clip: the second line shows at its appear time, and
+        // the clip is not started again for it.
+        [Fact]
+        public void aVoicedEntrysSecondLineShowsAtItsAppearTimeWithinOnePlayOfTheClip()
+        {
+            GameTest.start();
+            var entry = new ZaltaTia.Seasons.TextDatabase.Entry { id = "v", lines = new[] { "one", "two" }, appearTimes = new[] { 0f, 1f }, duration = 2f };
+            var voices = database();
+            voices.entries = new[] { new ZaltaTia.Seasons.TextDatabase.Entry { id = "v", lines = entry.lines, appearTimes = entry.appearTimes, duration = 2f, audioClip = new AudioClip { length = 2f } } };
+            var texts = database();
+            texts.entries = new[] { entry };
+            (Manager.data.languagesDatabases, Manager.data.voicesDatabases) = (new[] { texts }, new[] { voices });
+            var dialog = ScriptableObject.CreateInstance<Dialog>();
+            dialog.items = new[] { new ZaltaTia.Seasons.Dialog.Item { textID = "v" } };
+            var text = (UnityEngine.UI.Text)Program.get(Manager.ui.subtitle, "text");
+            var source = (AudioSource)Program.get(Manager.audio.dialog, "audioSource");
+
+            Manager.audio.dialog.play(dialog);
+            float clipTime = 0f;
+            int frame = 0;
+            for (; frame < 120 && text.text != "two"; frame++)
+            {
+                GameTest.frames(1);
+                Assert.True(source.time >= clipTime);
+                clipTime = source.time;
+            }
+
+            Assert.InRange(frame * Time.deltaTime, 0.95f, 1.1f);
+            Assert.True(source.isPlaying);
+            Assert.InRange(source.time, 0.95f, 1.1f);
+        }
     }
 }

@@ -56,5 +56,24 @@ namespace Game.Tests
             Assert.Equal(GameScreen.InGame, Manager.main.gameScreen);
             Assert.True(InputManager.inGameInputEnabled && InputManager.inMenuInputEnabled);
         }
+
+        // After the part 1 ritual the player continues as a spirit: its init plays the spirit particles.
+        [Fact]
+        public void aSaveAfterThePart1RitualContinuesWithAWorkingPlayer()
+        {
+            GameTest.start();
+            var save = GameSave.createNew();
+            save.setCompleted(Quest.CutsceneIntro);
+            save.setCompleted(Quest.Part1Ritual);
+            save.lastRegion = RegionId.A1;
+            GameTest.continueGame(save);
+            GameTest.floor(new Vector2(-50f, 0f), new Vector2(50f, 0f));
+            var p = GameTest.player(Vector3.zero);
+            GameTest.frames(30);
+
+            Assert.True(p.hasPower(PlayerController.Power.Spirit));
+            Assert.Equal("StateSit", GameTest.state(p));
+            Assert.Equal(10f, p.transform.position.x, 2);
+        }
     }
 }

@@ -220,10 +220,13 @@ public abstract class DialogPlayer : ZaltaTia.BaseMonoBehaviour
                 {
                     progress.lineCount = voiceEntry.lines.Length;
 
-                    // play
-                    audioSource.clip = voiceEntry.audioClip;
-                    audioSource.time = 0;
-                    audioSource.Play();
+                    // play: the entry's lines follow their appear times within one play of the clip
+                    if (progress.lineId == 0)
+                    {
+                        audioSource.clip = voiceEntry.audioClip;
+                        audioSource.time = 0;
+                        audioSource.Play();
+                    }
 
                     // display
                     float current = (voiceEntry.appearTimes.isNullOrEmpty()) ? 0 : voiceEntry.appearTimes[progress.lineId];
@@ -247,7 +250,11 @@ public abstract class DialogPlayer : ZaltaTia.BaseMonoBehaviour
                     return;
                 }
                 else if (progress.lineId < progress.lineCount - 1)
+                {
                     progress.lineId++;
+                    goToStepState(StepState.ConsumingLine);
+                    return;
+                }
                 else
                 {
                     if (oneStepAtATime)
@@ -436,9 +443,11 @@ public abstract class DialogPlayer : ZaltaTia.BaseMonoBehaviour
                 var item = dialog.items[progress.dialogItemId];
                 var voiceEntry = voiceDatabase.getEntry(item.textID);
                 bool hasClip = voiceEntry.audioClip != null;
-                // Without a clip, the line ends once the entry's duration has elapsed in this
-                // state.
-                bool next = hasClip ? !audioSource.isPlaying : (voiceEntry.duration < timeInStepState);
+                bool lastLine = progress.lineId >= progress.lineCount - 1;
+                // A line ends at the next line's appear time; the last one when the clip has
+                // stopped or, without a clip, once the entry's duration has elapsed.
+                float end = lastLine ? voiceEntry.duration : voiceEntry.appearTimes[progress.lineId + 1];
+                bool next = (hasClip && lastLine) ? !audioSource.isPlaying : (end < voiceEntry.appearTimes[progress.lineId] + timeInStepState);
                 if (next)
                     goToStepState(StepState.FindNextLine);
             }

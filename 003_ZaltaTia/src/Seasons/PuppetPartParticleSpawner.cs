@@ -7,13 +7,12 @@ namespace ZaltaTia.Seasons
     /// </summary>
     public abstract class PuppetPartParticleSpawner : BaseMonoBehaviour
     {
-        private ParticleSystem[] particles;
+        private ParticleSystem[] m_particles;
 
-        protected override void Awake()
-        {
-            base.Awake();
-            particles = GetComponentsInChildren<ParticleSystem>(true);
-        }
+        /// <summary>
+        /// Looked up on first use, since the player may play this before its Awake has run.
+        /// </summary>
+        private ParticleSystem[] particles { get { return m_particles ?? (m_particles = GetComponentsInChildren<ParticleSystem>(true)); } }
 
         public void play()
         {
