@@ -6,6 +6,8 @@ using UnityEngine;
 
 namespace ZaltaTia
 {
+    using BoxCameraSubject = ZaltaTia.Seasons.BoxCameraSubject;
+
     using Dialog = ZaltaTia.Seasons.Dialog;
 
     /// <summary>

@@ -3,6 +3,8 @@ using ZaltaTia.Seasons;
 
 namespace ZaltaTia
 {
+	using FeedbackPrefab = ZaltaTia.Seasons.FeedbackPrefab;
+
 	// Normalized time means really the state time, not the current playing clip
 	public abstract class FeedbackAnimation : FeedbackPrefab
 	{

@@ -3,6 +3,8 @@ using ZaltaTia.Seasons;
 
 namespace ZaltaTia
 {
+	using FeedbackPrefab = ZaltaTia.Seasons.FeedbackPrefab;
+
 	[System.Serializable]
 	public class FeedbackData
 	{

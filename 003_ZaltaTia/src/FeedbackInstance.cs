@@ -4,6 +4,8 @@ using ZaltaTia.Seasons;
 
 namespace ZaltaTia
 {
+	using FeedbackPrefab = ZaltaTia.Seasons.FeedbackPrefab;
+
 	/// <summary>
 	/// One played occurrence of a conditional feedback. It holds the audio, prefab, camera shake
 	/// and rumble it started.

@@ -43,7 +43,7 @@ namespace Game.Tests
             emitter.audio.usePanner = false;
             go.SetActive(true);
             var feedback = sound(AudioNode.AudioNodeType.Loop, 1f);
-            GameTest.add<BirdAchievementSoundscape>("soundscape", null, ("feedbackController", feedback), ("shapeEmitter", emitter));
+            GameTest.add<Soundscape>("soundscape", null, ("feedbackController", feedback), ("shapeEmitter", emitter));
 
             // Half the emitter's 17 unit range away: half the volume.
             GameTest.frames(2);

@@ -51,7 +51,7 @@ namespace Game.Tests
             var db = ZaltaTia.Seasons.Manager.data.formControlDatabaseGame;
             Program.set(db, "space", part("space", assets.transform).AddComponent<LayoutElement>());
             foreach (var (name, type, widget) in new[] { ("label", typeof(LabelControl), null), ("button", typeof(ButtonField), typeof(Button)),
-                ("toggleField", typeof(ToggleField), typeof(Toggle)), ("percentSliderField", typeof(FloatSliderField), typeof(Slider)), ("enumField", typeof(EnumField), typeof(Slider)) })
+                ("toggleField", typeof(ToggleField), typeof(Toggle)), ("percentSliderField", typeof(FloatSliderField), typeof(Slider)), ("enumField", typeof(EnumField), typeof(Slider)), ("controlDisplay", typeof(ControlsDisplayField), typeof(Button)) })
             {
                 var go = part(name, assets.transform);
                 go.AddComponent<UnityEngine.EventSystems.EventTrigger>();
@@ -65,6 +65,9 @@ namespace Game.Tests
             Program.set(e, "m_fieldLabel", part("value", e.transform).AddComponent<Text>());
             Program.set(e, "prev", part("prev", e.transform).AddComponent<Button>());
             Program.set(e, "next", part("next", e.transform).AddComponent<Button>());
+            var controls = (Component)Program.get(db, "controlDisplay");
+            foreach (var f in new[] { "m_move", "m_seasons", "m_yap", "m_jump" })
+                Program.set(controls, f, part(f, controls.transform).AddComponent<Text>());
             var menus = (menu(true), menu(false));
             frames(1);
             return menus;

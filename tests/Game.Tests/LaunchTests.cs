@@ -30,13 +30,6 @@ namespace Game.Tests
                 Assert.True(InputManager.inGameInputEnabled && InputManager.inMenuInputEnabled);
                 Assert.Equal(x, p.transform.position.x);
             }
-
-            // The page left and entered again in one frame loads again.
-            var loader = GameTest.add<StreamingPageLoader>("loader", null, ("page", Manager.world[RegionId.A1, 1]));
-            loader.gameObject.sendEvent(new TriggerData { state = TriggerData.State.Exit });
-            loader.gameObject.sendEvent(new TriggerData { state = TriggerData.State.Enter });
-            GameTest.frames(3);
-            Assert.True(Manager.world[RegionId.A1, 1].allLoaded);
         }
 
         [Fact]

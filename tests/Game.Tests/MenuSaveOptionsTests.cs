@@ -188,5 +188,19 @@ namespace Game.Tests
             Assert.Equal((0.3f, 1280, false), (UserOptions.generalVolume, UserOptions.resolutionWidth, UserOptions.vsync));
             Screen.SetResolution(1920, 1080, true);
         }
+
+        [Fact]
+        public void theControlsPageWithAPadAttachedShowsThePadsControlsAndABackButton()
+        {
+            GameTest.start();
+            GameTest.pad();
+            var (title, _) = GameTest.menus();
+            foreach (var entry in new[] { "settings", "controls" })
+                TitleMenuTests.click(title, entry);
+
+            var controls = title.formContainer.GetComponentInChildren<ControlsDisplayField>();
+            Assert.Equal(MenuFormTitle.getEntry("move"), ((UnityEngine.UI.Text)Program.get(controls, "m_move")).text);
+            Assert.Equal(MenuFormTitle.getEntry("back"), TitleMenuTests.buttons(title).Last().label.text);
+        }
     }
 }

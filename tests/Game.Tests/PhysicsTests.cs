@@ -54,7 +54,7 @@ namespace Game.Tests
             ground.carpet.forceUpdate();
             GameObject wall = new GameObject("wall");
             wall.SetActive(false);
-            wall.AddComponent<SpiralRibbon>().nodes = new[] { new Swing.Geometry.SplineNode { pos = new Vector3(10f, 0f, 0f) }, new Swing.Geometry.SplineNode { pos = new Vector3(10f, 5f, 0f) } };
+            wall.AddComponent<Ribbon>().nodes = new[] { new Swing.Geometry.SplineNode { pos = new Vector3(10f, 0f, 0f) }, new Swing.Geometry.SplineNode { pos = new Vector3(10f, 5f, 0f) } };
             RibbonCollider ribbon = wall.AddComponent<RibbonCollider>();
             wall.SetActive(true);
 

@@ -1,3 +1,4 @@
+using UnityEngine;
 using Xunit;
 using ZaltaTia.Seasons;
 
@@ -7,23 +8,50 @@ namespace Game.Tests
     [Collection("engine")]
     public class QuestTests
     {
+        // A trigger sensor at _x on the floor, sending its events to _listener's object.
+        static Trigger sensor(float _x, Component _listener)
+        {
+            var trigger = GameTest.add<Trigger>("trigger", null, ("sendMessageRoot", _listener.gameObject));
+            trigger.transform.position = new Vector3(_x, 1f, 0f);
+            return trigger;
+        }
+
+        // The player runs from page 0's spawn point through the triggers of the world: leaving the first unloads
+        // page 1, the quest is completed once in the save however many of its triggers are crossed, and the last
+        // trigger loads page 1 again as the player reaches it.
         [Fact]
-        public void aQuestTriggerCompletesItsQuestOnceInTheSave()
+        public void thePlayerRunningThroughTriggersCompletesTheQuestOnceAndUnloadsAndLoadsAPage()
         {
             GameTest.start();
-            GameSave.current = Manager.save.load(0);
+            var save = GameSave.createNew();
+            save.setCompleted(Quest.CutsceneIntro);
+            save.lastRegion = RegionId.A1;
+            var (pages, _) = GameTest.continueGame(save);
+            GameTest.floor(new Vector2(-50f, 0f), new Vector2(50f, 0f));
+            var player = GameTest.player(Vector3.zero);
+            var questId = new QuestId(Quest.BranchSeason, BranchId.B);
+            sensor(10f, GameTest.add<StreamingPageLoader>("leave", null, ("page", pages[1])));
+            sensor(14f, GameTest.add<QuestTrigger>("quest", null, ("questId", questId)));
+            sensor(16f, GameTest.add<QuestTrigger>("quest again", null, ("questId", questId)));
+            sensor(22f, GameTest.add<StreamingPageLoader>("enter", null, ("page", pages[1])));
+            GameTest.frames(30);
+            Assert.True(pages[1].allLoaded);
             int completed = 0;
             QuestManager.QuestComplete count = (_quest, _branch) => completed++;
             QuestManager.onQuestComplete += count;
             try
             {
-                var trigger = GameTest.add<QuestTrigger>("trigger", null, ("questId", new QuestId(Quest.BranchSeason, BranchId.B)));
-                trigger.gameObject.sendEvent(new TriggerData { state = TriggerData.State.Enter });
-                trigger.gameObject.sendEvent(new TriggerData { state = TriggerData.State.Enter });
-
+                GameTest.pad().LeftStick.Set(1f, 0f);
+                while (player.transform.position.x < 18f)
+                    GameTest.frames(1);
+                Assert.False(pages[1].isLoaded);
                 Assert.Equal(1, completed);
                 Assert.True(Manager.save.load(0).isCompleted(Quest.BranchSeason, BranchId.B));
                 Assert.False(Manager.save.load(0).isCompleted(Quest.BranchSeason, BranchId.A));
+
+                while (player.transform.position.x < 22f)
+                    GameTest.frames(1);
+                Assert.True(pages[1].allLoaded);
             }
             finally
             {

@@ -4,6 +4,8 @@ using UnityEngine;
 
 namespace ZaltaTia.MaterialModifier
 {
+    using RibbonRenderer = Swing.Geometry.RibbonRenderer;
+
     /// <summary>
     /// Helper class which push properties to renderers component.
     /// </summary>

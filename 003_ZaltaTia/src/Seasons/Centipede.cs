@@ -6,6 +6,8 @@ using System.Collections;
 
 namespace ZaltaTia.Seasons
 {
+    using Ribbon = Swing.Geometry.Ribbon;
+
     //----------------------------------------------------------------------------------------------------------------
     public abstract class Centipede : BaseMonoBehaviour, IEventListener<CrystalLightShaftStim>
     {

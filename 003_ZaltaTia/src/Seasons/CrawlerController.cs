@@ -14,9 +14,10 @@ using Vector2 = UnityEngine.Vector2;
 using Vector3 = UnityEngine.Vector3;
 using BitMaskUtility = Swing.BitMaskUtility;
 
-
 namespace ZaltaTia.Seasons
 {
+    using Ribbon = Swing.Geometry.Ribbon;
+
     public abstract class CrawlerController : BaseMonoBehaviour
         , IEventListener<FullscreenYapStim>
         , IEventListener<WaterBuoyancyStim>

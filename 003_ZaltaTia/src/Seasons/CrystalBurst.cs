@@ -4,6 +4,8 @@ using Swing.Geometry;
 
 namespace ZaltaTia.Seasons
 {
+    using RibbonRenderer = Swing.Geometry.RibbonRenderer;
+
     /// <summary>
     /// One-shot burst. It destroys its object once every trail is done and no particle system is
     /// still playing.

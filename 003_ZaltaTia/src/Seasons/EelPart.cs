@@ -7,6 +7,7 @@ using UnityEngine;
 
 namespace ZaltaTia.Seasons
 {
+using Ribbon = Swing.Geometry.Ribbon;
 
 /// <summary>
 /// Drives a ribbon along a CinematicPath by rewriting its node positions each move, and tells the

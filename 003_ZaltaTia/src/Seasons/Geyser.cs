@@ -9,6 +9,8 @@ using Swing.Geometry;
 
 namespace ZaltaTia.Seasons
 {
+    using RibbonRenderer = Swing.Geometry.RibbonRenderer;
+
     /// <summary>
     /// Ribbon-driven geyser. Its length follows a season size, it is solid in winter
     /// (solidLiquidFactor 0) and liquid otherwise (1), and it archives its size and whether its one

@@ -3,6 +3,8 @@ using Swing.Geometry;
 
 namespace ZaltaTia.Seasons
 {
+	using Ribbon = Swing.Geometry.Ribbon;
+
 	public abstract class HubBranchBlocker : BaseMonoBehaviour , IEventListener<TriggerData>
 	{
 		enum State

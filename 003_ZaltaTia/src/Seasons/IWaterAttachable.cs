@@ -1,6 +1,8 @@
 using Swing.Geometry;
 
 namespace ZaltaTia.Seasons {
+	using Ribbon = Swing.Geometry.Ribbon;
+
 	//--------------------------------------------------------------------------------
 	//
 	public interface IWaterAttachable {

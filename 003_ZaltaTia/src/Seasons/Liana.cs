@@ -6,6 +6,8 @@ using UnityEngine.UI;
 
 namespace ZaltaTia.Seasons
 {
+	using Ribbon = Swing.Geometry.Ribbon;
+
 	/// <summary>
 	/// Corruption is cleared from higher ribbon distances toward lower ones. corruptionDistance
 	/// falls from the start point and pauses at each earlier item until that item is bounced.

@@ -3,6 +3,8 @@ using UnityEngine;
 
 namespace ZaltaTia.Seasons
 {
+    using MaterialPropertyBlockProvider = ZaltaTia.MaterialModifier.MaterialPropertyBlockProvider;
+
     /// <summary>
     /// A 2D light drawn in the front pass, the other pass or both, by type. It fills its own
     /// renderers, or acts as a modifier through propertyBlockProvider.

@@ -5,6 +5,8 @@ using UnityEngine;
 
 namespace ZaltaTia.Seasons
 {
+	using RibbonRenderer = Swing.Geometry.RibbonRenderer;
+
 	public abstract class LightBurst : FeedbackPrefab
 	{
 		[Serializable]

@@ -3,6 +3,8 @@ using Swing.Geometry;
 
 namespace ZaltaTia.Seasons
 {
+	using Ribbon = Swing.Geometry.Ribbon;
+
 	/// <summary>
 	/// A ribbon drawn between two symbol points. It fades in and out by growing its length
 	/// cursor, and its animator shows one symbol state per link type.

@@ -4,6 +4,8 @@ using Swing.Geometry;
 
 namespace ZaltaTia.Seasons
 {
+	using Ribbon = Swing.Geometry.Ribbon;
+
 	/// <summary>
 	/// One end of a meteor travel: the hero rides travelSpline into an entrance, the pages of
 	/// its dependency are loaded, then the hero rides out of the exit holding the same link id.

@@ -6,6 +6,8 @@ using UnityEngine;
 
 namespace ZaltaTia.Seasons
 {
+    using Ribbon = Swing.Geometry.Ribbon;
+
     /// <summary>
     /// Bends the last tipDeformationLength of the visible ribbon toward world up.
     /// </summary>

@@ -6,6 +6,8 @@ using Swing;
 
 namespace ZaltaTia.Seasons
 {
+using Ribbon = Swing.Geometry.Ribbon;
+
 /// <summary>
 /// Branch carried by a ribbon attach point. It goes Hidden or Appear, then Grow, Deploy,
 /// DeployRotate and Idle. It can start growing from the ribbon cursor or from an AttachPointEvent.

@@ -9,6 +9,8 @@ using UnityEngine;
 
 namespace ZaltaTia.Seasons
 {
+    using Ribbon = Swing.Geometry.Ribbon;
+
     public partial class PlayerController : BaseMonoBehaviour<PlayerController>
     {
         /// <summary>

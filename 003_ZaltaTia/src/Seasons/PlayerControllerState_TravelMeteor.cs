@@ -4,6 +4,7 @@ using UnityEngine;
 
 
 namespace ZaltaTia.Seasons {
+	using Ribbon = Swing.Geometry.Ribbon;
 
 	public abstract partial class PlayerController {
 		/// <summary>

@@ -2,6 +2,8 @@ using Swing.Geometry;
 using UnityEngine;
 
 namespace ZaltaTia.Seasons {
+	using Ribbon = Swing.Geometry.Ribbon;
+
 	public abstract partial class PlayerController {
 		/// <summary>
 		/// Rides a twist spline, alternating a steady crawl with bursts the player triggers by

@@ -4,6 +4,8 @@ using Swing;
 
 namespace ZaltaTia.Seasons
 {
+    using RibbonRenderer = Swing.Geometry.RibbonRenderer;
+
     public abstract class TwistRibbonRenderer : RibbonRenderer
     {}
 

@@ -5,6 +5,7 @@ using System;
 using Swing;
 
 namespace ZaltaTia.Seasons {
+	using Ribbon = Swing.Geometry.Ribbon;
 
 	[MaterialModifier.MaterialModifier("RainTree",107)]
 	[DisallowMultipleComponent]

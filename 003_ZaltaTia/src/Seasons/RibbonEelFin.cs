@@ -1,6 +1,8 @@
 using Swing;
 using Swing.Geometry;
 namespace ZaltaTia.Seasons {
+    using Ribbon = Swing.Geometry.Ribbon;
+
     using UnityEngine;
     using Geometry;
 

@@ -7,6 +7,8 @@ using Swing.Geometry;
 
 namespace ZaltaTia.Seasons
 {
+	using Ribbon = Swing.Geometry.Ribbon;
+
 	public abstract class SpiritEaterCompost : BaseMonoBehaviour
 	{
 		[Header("internal")]

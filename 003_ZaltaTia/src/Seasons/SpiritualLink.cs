@@ -4,6 +4,9 @@ using Swing.Geometry;
 using ZaltaTia.MaterialModifier;
 
 namespace ZaltaTia.Seasons {
+  using Ribbon = Swing.Geometry.Ribbon;
+  using RibbonRenderer = Swing.Geometry.RibbonRenderer;
+
   /// <summary>
   /// Draws a ribbon between two transforms. Each LateUpdate rewrites the first and last spline
   /// nodes in the ribbon's local space according to mode, then rebuilds the ribbon.

@@ -2,6 +2,8 @@ using ZaltaTia.MaterialModifier;
 using UnityEngine;
 namespace ZaltaTia.Seasons
 {
+	using MaterialPropertyBlockProvider = ZaltaTia.MaterialModifier.MaterialPropertyBlockProvider;
+
 	/// <summary>
 	/// Provides seasonal control over which Sprite gets assigned to a sprite renderer. It will immedietely set the sprite while in editor, and switch sprites during runtime if season changes.
 	/// </summary>

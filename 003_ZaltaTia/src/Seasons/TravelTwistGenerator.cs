@@ -3,6 +3,8 @@ using UnityEngine;
 
 namespace ZaltaTia.Seasons
 {
+    using Ribbon = Swing.Geometry.Ribbon;
+
     /// <summary>
     /// Drives the ribbon through Close, WaitingToOpen, Opening, Open and back through Closing.
     /// Progress is a 0..1 fraction of the ribbon's total length.

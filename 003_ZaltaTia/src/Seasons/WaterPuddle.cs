@@ -5,6 +5,8 @@ using Tellelia.Geometry;
 using System.Collections.Generic;
 
 namespace ZaltaTia.Seasons {
+    using Ribbon = Swing.Geometry.Ribbon;
+
     /// <summary>
     /// place an empty gameobject as a child: it is used to location the graphical element of the puddle
     /// </summary>

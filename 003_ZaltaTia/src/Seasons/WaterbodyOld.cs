@@ -6,6 +6,8 @@ using Swing.Geometry;
 
 namespace ZaltaTia.Seasons
 {
+	using Ribbon = Swing.Geometry.Ribbon;
+
 	/// <summary>
 	/// A factor of 0 is the winter end: liquid renderers hidden, solid renderers fully shown
 	/// (_AppearFactor 1) and the ice material. A factor of 1 is the opposite end, with the water

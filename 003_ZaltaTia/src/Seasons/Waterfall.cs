@@ -11,6 +11,7 @@ using System.Collections;
 
 
 namespace ZaltaTia.Seasons {
+	using RibbonRenderer = Swing.Geometry.RibbonRenderer;
 
 	/// <summary>
 	/// Blends between frozen and flowing. solidLiquidFactor is 1 when liquid and 0 when solid;

@@ -1,4 +1,5 @@
 namespace ZaltaTia.Seasons {
+    using Ribbon = Swing.Geometry.Ribbon;
 
     using System.Collections.Generic;
     using UnityEngine;

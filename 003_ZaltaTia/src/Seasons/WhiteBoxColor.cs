@@ -3,6 +3,8 @@ using Swing.Geometry;
 using UnityEngine;
 namespace ZaltaTia.Seasons
 {
+	using RibbonRenderer = Swing.Geometry.RibbonRenderer;
+
 	public abstract class WhiteBoxColor :BaseMonoBehaviour, ISeasonInstantChangeListener, IEditorSeasonInstantChangeListener
 	{
 		public SeasonColors color = Color.white;

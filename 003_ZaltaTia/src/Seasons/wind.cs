@@ -7,6 +7,9 @@ using Swing;
 
 namespace ZaltaTia.Seasons
 {
+	using Ribbon = Swing.Geometry.Ribbon;
+	using RibbonRenderer = Swing.Geometry.RibbonRenderer;
+
 	/// <summary>
 	/// A wind along a ribbon spline. Power (0..1) drives the slice colors, UV scroll, mask and idle
 	/// feedback. Power comes from the season, a controller or an animation, and can be scaled by a

@@ -1,0 +1,15 @@
+using UnityEngine;
+using UnityEngine.Rendering;
+
+#if UNITY_EDITOR
+using UnityEditor;
+#endif
+
+
+using ZaltaTia;
+using ZaltaTia.Seasons;
+
+public class WaterfallSpawnAI : ZaltaTia.Seasons.WaterfallSpawnAI
+{
+
+}
