@@ -146,6 +146,8 @@ namespace Game.Tests
             p.visual = new GameObject("visual").transform;
             p.visual.SetParent(go.transform, false);
             p.animator = p.visual.gameObject.AddComponent<Animator>();
+            p.animator.runtimeAnimatorController = playerController();
+            serialized<PlayerAnimationEventBridge>(p.visual.gameObject).controller = p;
             p.puppet = serialized<Puppet>(p.visual.gameObject);
             (p.stick, p.ai, p.feedbackPlayer, p.gameMaterialSolver) = (serialized<StickOnShape>(go), serialized<PlayerAI>(go), serialized<FeedbackPlayer>(go), serialized<GameMaterialSolver>(go));
             (p.subject, p.microphone, p.phantom, p.spiritParticleSpawner) = (serialized<PlayerCameraSubject>(go), serialized<AudioMicrophone>(go), serialized<Phantom>(go), serialized<PuppetPartParticleSpawner>(go));
@@ -155,6 +157,30 @@ namespace Game.Tests
             go.SetActive(true);
             p.teleportTo(_pos, null, true, false, true, 20f, false);
             return p;
+        }
+
+        // The player's animator controller as its asset holds it: idle, the take-off clip with its Jump event, the
+        // U-turn clip with its EndUturn event and the climb clip with its EndClimb event, each back to idle at its end.
+        static RuntimeAnimatorController playerController()
+        {
+            var controller = new RuntimeAnimatorController { name = "Player" };
+            var idle = controller.AddState("idle", new AnimationClip { length = 1f, isLooping = true });
+            controller.AddState("jump loop", clip(1f, 0.1f, PlayerController.AnimationEventType.Jump)).AddTransition(idle, true);
+            var uTurn = controller.AddState("u-turn", clip(0.4f, 0.3f, PlayerController.AnimationEventType.EndUturn));
+            uTurn.AddStateMachineBehaviour<PlayerAnimatorStateProxy>().state = PlayerController.AnimatorState.UTurn;
+            uTurn.AddTransition(idle, true);
+            foreach (var trigger in new[] { "u-turn", "u-turn run" })
+                idle.AddTransition(uTurn).AddCondition(RuntimeAnimatorController.ConditionMode.If, 0f, trigger);
+            var climb = controller.AddState("climbing", clip(0.6f, 0.5f, PlayerController.AnimationEventType.EndClimb));
+            climb.AddStateMachineBehaviour<PlayerAnimatorStateProxy>().state = PlayerController.AnimatorState.Climb;
+            climb.AddTransition(idle, true);
+            return controller;
+        }
+
+        static AnimationClip clip(float _length, float _time, PlayerController.AnimationEventType _event)
+        {
+            var e = new AnimationEvent { time = _time, functionName = "ANIM_PlayerAnimationEvent", intParameter = (int)_event };
+            return new AnimationClip { length = _length, events = new[] { e } };
         }
 
         // The name of the player's current state (StateIdle, StateFall...).

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Component, Behaviour, MonoBehaviour, ScriptableObject and StateMachineBehaviour; messages are sent by PlayerLoop, and no animator calls the state machine callbacks.
+// Stand-in for the Unity engine's Component, Behaviour, MonoBehaviour, ScriptableObject and StateMachineBehaviour; messages are sent by PlayerLoop, the state machine callbacks by an Animator running its controller.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's player loop: sends the script messages in Unity's order (the camera messages after LateUpdate to the scripts on each enabled camera) and runs frames, advancing playing audio sources; nothing is drawn, no physics, input or animation step.
+// Stand-in for the Unity engine's player loop: sends the script messages in Unity's order (the camera messages after LateUpdate to the scripts on each enabled camera) and runs frames, advancing playing audio sources and the animators that have a controller; nothing is drawn, no physics or input step.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -33,7 +33,7 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string, int), MethodInfo> messages = new Dictionary<(Type, string, int), MethodInfo>();
 
         #region Messages
-        static MethodInfo FindMessage(Type type, string name, int argCount)
+        internal static MethodInfo FindMessage(Type type, string name, int argCount)
         {
             var key = (type, name, argCount);
             if (messages.TryGetValue(key, out var found)) return found;
@@ -205,6 +205,7 @@ namespace UnityEngine
             Pass("Update");
             RunInvokes();
             Coroutine.ResumeAll(Coroutine.Wait.Frame);
+            Animator.UpdateAll();
             Pass("LateUpdate");
             RenderCameras();
             AudioSource.Advance(Time.unscaledDeltaTime);
@@ -270,6 +271,7 @@ namespace UnityEngine
             behaviours.Clear();
             pendingDestroy.Clear();
             Coroutine.Clear();
+            Animator.Clear();
             SceneManager.Reset();
             Time.Reset();
             Application.quitRequested = Application.hasQuit = false;
