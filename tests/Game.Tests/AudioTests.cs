@@ -30,11 +30,6 @@ namespace Game.Tests
         public void aSoundscapeVolumeFollowsTheCameraDistanceToItsEmitter()
         {
             GameTest.start();
-            var curve = ScriptableObject.CreateInstance<SpatializationCurve>();
-            curve.type = ZaltaTia.SpatializationCurve.Type.Volume;
-            curve.animCurve = AnimationCurve.Linear(0f, 1f, 1f, 0f);
-            Program.set(Manager.audio, "volumeCamera", curve);
-            GameTest.add<AudioMicrophone>("camera microphone");
             var go = new GameObject("emitter");
             go.SetActive(false);
             go.AddComponent<RectTransform>().position = Manager.camera.position + new Vector3(8.5f, 0f, 0f);
@@ -63,6 +58,7 @@ namespace Game.Tests
             Manager.feedback.globalFeedbackPlayer.play(feedback);
             GameTest.frames(1);
             Assert.True(sourceOf(feedback).isPlaying);
+            Assert.Equal(1f, sourceOf(feedback).volume, 3);
             GameTest.frames(10);
             Assert.Null(sourceOf(feedback));
         }

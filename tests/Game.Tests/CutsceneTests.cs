@@ -58,7 +58,9 @@ namespace Game.Tests
 
             InControl.InputDevice pad = GameTest.pad();
             pad.Action1.RawValue = 1f;
-            GameTest.frames(240);
+            GameTest.frames(10);
+            Assert.True(Manager.cutscene.skipNotificationUI.root.activeSelf);
+            GameTest.frames(230);
             pad.Action1.RawValue = 0f;
             Assert.False(outer.isPlaying);
             Assert.Equal(2f, outer.RunningTime);

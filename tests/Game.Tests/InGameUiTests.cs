@@ -33,6 +33,29 @@ namespace Game.Tests
             Assert.Equal(1f, Time.timeScale);
         }
 
+        // The loading screen shown for the way back is hidden by its animator, after which the title menu takes input.
+        [Fact]
+        public void backToTitleFromThePauseMenuEndsWithTheTitleMenuTakingInput()
+        {
+            GameTest.start();
+            var save = GameSave.createNew();
+            save.setCompleted(Quest.CutsceneIntro);
+            save.lastRegion = RegionId.A1;
+            var (pages, ingame) = GameTest.continueGame(save);
+            GameTest.frames(30);
+            var command = GameTest.pad().GetControl(InputControlType.Command);
+            command.RawValue = 1;
+            GameTest.frames(2);
+            command.RawValue = 0;
+            foreach (var entry in new[] { "backTitle", "yes" })
+                TitleMenuTests.click(ingame, entry);
+            GameTest.frames(240);
+
+            Assert.Equal(GameScreen.TitleMenu, Manager.main.gameScreen);
+            Assert.False(Manager.ui.loadingScreen.isVisible || pages[0].isLoaded);
+            Assert.True(InputManager.inGameInputEnabled && InputManager.inMenuInputEnabled);
+        }
+
         [Fact]
         public void aSecondSaveNoticeWithinTheCooldownIsDropped()
         {

@@ -68,5 +68,45 @@ namespace Game.Tests
             Assert.Equal("StateSit", GameTest.state(p));
             Assert.Equal(10f, p.transform.position.x, 2);
         }
+
+        static Transform point(string _name, float _x)
+        {
+            var t = new GameObject(_name).transform;
+            t.position = new Vector3(_x, 1f, 0f);
+            return t;
+        }
+
+        // Walking into a region transition: the player is walked on under a fade and the loading screen, set down
+        // in the next region, walked out, and given its input back; the region's name shows.
+        [Fact]
+        public void aRegionTransitionEndsWithThePlayerInTheNextRegionAndItsInputBack()
+        {
+            GameTest.start();
+            var save = GameSave.createNew();
+            save.setCompleted(Quest.CutsceneIntro);
+            save.lastRegion = RegionId.A1;
+            GameTest.continueGame(save);
+            Manager.data.streaming.debugUseFadeBetweenRegions = true;
+            GameTest.floor(new Vector2(-50f, 0f), new Vector2(100f, 0f));
+            var player = GameTest.player(Vector3.zero);
+            var transition = GameTest.add<RegionTransition>("transition", null,
+                ("left", new RegionTransition.Info { regionId = RegionId.A1, enterTo = point("enter to", 33f) }),
+                ("right", new RegionTransition.Info { regionId = RegionId.A2, exitFrom = point("exit from", 60f), exitTo = point("exit to", 64f), validSubject = point("subject", 62f) }));
+            var sensor = transition.gameObject.AddComponent<Trigger>();
+            transition.transform.position = new Vector3(30f, 1f, 0f);
+            GameTest.frames(30);
+            var pad = GameTest.pad();
+            pad.LeftStick.Set(1f, 0f);
+            for (int i = 0; i < 900 && (player.ai.isInControl || player.transform.position.x < 60f); i++)
+                GameTest.frames(1);
+
+            Assert.True(player.transform.position.x > 64f);
+            Assert.False(player.ai.isInControl || Manager.ui.loadingScreen.isVisible);
+            Assert.Equal(RegionId.A2.localizedName(), Manager.ui.regionName.text.text);
+            float x = player.transform.position.x;
+            pad.LeftStick.Set(-1f, 0f);
+            GameTest.frames(90);
+            Assert.True(player.transform.position.x < x - 1f);
+        }
     }
 }

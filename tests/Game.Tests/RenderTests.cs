@@ -43,7 +43,6 @@ namespace Game.Tests
         public void theCameraRendererDrawsBothSeasonsOfATransitionFromTheCameraPosition()
         {
             GameTest.start();
-            Manager.render.slices = new[] { new RenderSlice() };
             Manager.seasons.register((ISeasonInstantChangeListener)this);
             var from = Manager.seasons.season;
             var to = from == Season.Winter ? Season.Spring : Season.Winter;
