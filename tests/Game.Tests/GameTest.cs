@@ -97,6 +97,15 @@ namespace Game.Tests
             return go;
         }
 
+        // A save past the intro, last played in region A1.
+        public static ZaltaTia.Seasons.GameSave worldSave()
+        {
+            var save = ZaltaTia.Seasons.GameSave.createNew();
+            save.setCompleted(ZaltaTia.Seasons.Quest.CutsceneIntro);
+            save.lastRegion = ZaltaTia.Seasons.RegionId.A1;
+            return save;
+        }
+
         // "Continue" on the title menu, _save in the last used slot; then the world scene's content: a world of one
         // region (A1) of two pages, each page's three sub-scenes scenes of the build, its spawn point at x = 10, 20.
         public static (StreamingPage[] pages, TitleMenu ingame) continueGame(ZaltaTia.Seasons.GameSave _save)

@@ -13,10 +13,7 @@ namespace Game.Tests
         public void thePauseActionOpensTheInGameMenuAndPausesUnpauseResumes()
         {
             GameTest.start();
-            var save = GameSave.createNew();
-            save.setCompleted(Quest.CutsceneIntro);
-            save.lastRegion = RegionId.A1;
-            var (_, ingame) = GameTest.continueGame(save);
+            var (_, ingame) = GameTest.continueGame(GameTest.worldSave());
             GameTest.frames(30);
             var command = GameTest.pad().GetControl(InputControlType.Command);
 
@@ -38,10 +35,7 @@ namespace Game.Tests
         public void backToTitleFromThePauseMenuEndsWithTheTitleMenuTakingInput()
         {
             GameTest.start();
-            var save = GameSave.createNew();
-            save.setCompleted(Quest.CutsceneIntro);
-            save.lastRegion = RegionId.A1;
-            var (pages, ingame) = GameTest.continueGame(save);
+            var (pages, ingame) = GameTest.continueGame(GameTest.worldSave());
             GameTest.frames(30);
             var command = GameTest.pad().GetControl(InputControlType.Command);
             command.RawValue = 1;

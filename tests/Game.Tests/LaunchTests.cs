@@ -55,10 +55,8 @@ namespace Game.Tests
         public void aSaveAfterThePart1RitualContinuesWithAWorkingPlayer()
         {
             GameTest.start();
-            var save = GameSave.createNew();
-            save.setCompleted(Quest.CutsceneIntro);
+            var save = GameTest.worldSave();
             save.setCompleted(Quest.Part1Ritual);
-            save.lastRegion = RegionId.A1;
             GameTest.continueGame(save);
             GameTest.floor(new Vector2(-50f, 0f), new Vector2(50f, 0f));
             var p = GameTest.player(Vector3.zero);
@@ -82,10 +80,7 @@ namespace Game.Tests
         public void aRegionTransitionEndsWithThePlayerInTheNextRegionAndItsInputBack()
         {
             GameTest.start();
-            var save = GameSave.createNew();
-            save.setCompleted(Quest.CutsceneIntro);
-            save.lastRegion = RegionId.A1;
-            GameTest.continueGame(save);
+            GameTest.continueGame(GameTest.worldSave());
             Manager.data.streaming.debugUseFadeBetweenRegions = true;
             GameTest.floor(new Vector2(-50f, 0f), new Vector2(100f, 0f));
             var player = GameTest.player(Vector3.zero);

@@ -23,10 +23,7 @@ namespace Game.Tests
         public void thePlayerRunningThroughTriggersCompletesTheQuestOnceAndUnloadsAndLoadsAPage()
         {
             GameTest.start();
-            var save = GameSave.createNew();
-            save.setCompleted(Quest.CutsceneIntro);
-            save.lastRegion = RegionId.A1;
-            var (pages, _) = GameTest.continueGame(save);
+            var (pages, _) = GameTest.continueGame(GameTest.worldSave());
             GameTest.floor(new Vector2(-50f, 0f), new Vector2(50f, 0f));
             var player = GameTest.player(Vector3.zero);
             var questId = new QuestId(Quest.BranchSeason, BranchId.B);
