@@ -107,7 +107,8 @@ namespace UnityEngine
         private readonly Dictionary<int, AnimatorStateInfo> states = new Dictionary<int, AnimatorStateInfo>();
 
         // The running controller's state, its time in seconds, the state Play asked for, the triggers set and this
-        // animator's own copies of the states' behaviours.
+        // animator's own copies of the states' behaviours; a copy made by Instantiate starts again on its own.
+        private Animator runner;
         private RuntimeAnimatorController.State current, next;
         private float time, nextTime;
         private HashSet<int> triggers;
@@ -232,6 +233,12 @@ namespace UnityEngine
 
         private void step(float _dt)
         {
+            if (runner != this)
+            {
+                runner = this;
+                current = null;
+                behaviours = null;
+            }
             if (current == null && next == null && runtimeAnimatorController.states.Count > 0)
                 next = runtimeAnimatorController.states[0];
             if (next != null)
@@ -247,7 +254,7 @@ namespace UnityEngine
             if (current.motion != null)
             {
                 bool loop = current.motion.isLooping;
-                for (float cycle = loop ? Mathf.Floor(from / len) * len : 0f; cycle < time && current != null; cycle += len)
+                for (float cycle = loop ? Mathf.Floor(from / len) * len : 0f; cycle < time; cycle += len)
                 {
                     foreach (var e in current.motion.events)
                         if (from <= cycle + e.time && cycle + e.time < time)
@@ -256,7 +263,7 @@ namespace UnityEngine
                         break;
                 }
             }
-            if (current == null || next != null)
+            if (next != null)
                 return;
             var state = current;
             foreach (var b in behavioursOf(state))
