@@ -55,10 +55,18 @@ namespace UnityEngine
 
         public sealed class State
         {
-            public string name;
+            public readonly string name;
+            public readonly int shortNameHash, fullPathHash;
             public AnimationClip motion;
             public readonly List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
             public readonly List<Transition> transitions = new List<Transition>();
+
+            internal State(string _name)
+            {
+                name = _name;
+                shortNameHash = Animator.StringToHash(_name);
+                fullPathHash = Animator.StringToHash("Base Layer." + _name);
+            }
 
             public T AddStateMachineBehaviour<T>() where T : StateMachineBehaviour
             {
@@ -79,7 +87,7 @@ namespace UnityEngine
 
         public State AddState(string name, AnimationClip motion = null)
         {
-            var state = new State { name = name, motion = motion };
+            var state = new State(name) { motion = motion };
             states.Add(state);
             return state;
         }
@@ -157,7 +165,7 @@ namespace UnityEngine
             if (runtimeAnimatorController != null)
             {
                 // Entered at the next update, as Unity does.
-                next = runtimeAnimatorController.states.Find(s => StringToHash(s.name) == stateNameHash || StringToHash("Base Layer." + s.name) == stateNameHash);
+                next = runtimeAnimatorController.states.Find(s => s.shortNameHash == stateNameHash || s.fullPathHash == stateNameHash);
                 nextTime = float.IsNegativeInfinity(normalizedTime) || next == null ? 0f : normalizedTime * length(next);
                 return;
             }
@@ -206,8 +214,8 @@ namespace UnityEngine
         {
             return new AnimatorStateInfo
             {
-                fullPathHash = StringToHash("Base Layer." + _state.name),
-                shortNameHash = StringToHash(_state.name),
+                fullPathHash = _state.fullPathHash,
+                shortNameHash = _state.shortNameHash,
                 normalizedTime = _time / length(_state),
                 loop = _state.motion != null && _state.motion.isLooping,
             };
