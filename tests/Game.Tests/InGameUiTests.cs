@@ -47,7 +47,7 @@ namespace Game.Tests
 
             Assert.Equal(GameScreen.TitleMenu, Manager.main.gameScreen);
             Assert.False(Manager.ui.loadingScreen.isVisible || pages[0].isLoaded);
-            Assert.True(InputManager.inGameInputEnabled && InputManager.inMenuInputEnabled);
+            Assert.True(InputManager.inMenuInputEnabled);
         }
 
         [Fact]

@@ -75,7 +75,8 @@ namespace Game.Tests
         }
 
         // Walking into a region transition: the player is walked on under a fade and the loading screen, set down
-        // in the next region, walked out, and given its input back; the region's name shows.
+        // in the next region, walked out, and given its input back; the region's name shows, then hides; the
+        // next region's checkpoint near the transition is saved facing the way the player walked on.
         [Fact]
         public void aRegionTransitionEndsWithThePlayerInTheNextRegionAndItsInputBack()
         {
@@ -89,6 +90,9 @@ namespace Game.Tests
                 ("right", new RegionTransition.Info { regionId = RegionId.A2, exitFrom = point("exit from", 60f), exitTo = point("exit to", 64f), validSubject = point("subject", 62f) }));
             var sensor = transition.gameObject.AddComponent<Trigger>();
             transition.transform.position = new Vector3(30f, 1f, 0f);
+            var page = GameTest.add<StreamingPage>("A2 page");
+            page.region = GameTest.add<StreamingRegion>("A2", null, ("id", RegionId.A2));
+            GameTest.add<Checkpoint>("checkpoint", page.transform, ("id", 3), ("m_page", page)).transform.position = new Vector3(62f, 1f, 0f);
             GameTest.frames(30);
             var pad = GameTest.pad();
             pad.LeftStick.Set(1f, 0f);
@@ -102,6 +106,11 @@ namespace Game.Tests
             pad.LeftStick.Set(-1f, 0f);
             GameTest.frames(90);
             Assert.True(player.transform.position.x < x - 1f);
+            var saved = Manager.save.load(0);
+            Assert.True(saved.checkpointId == 3 && saved.checkpointFacingRight);
+            pad.LeftStick.Set(0f, 0f);
+            GameTest.frames(300);
+            Assert.False(Manager.ui.regionName.canvas.gameObject.activeSelf);
         }
     }
 }

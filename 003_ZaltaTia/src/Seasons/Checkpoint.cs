@@ -10,7 +10,8 @@ namespace ZaltaTia.Seasons
     public abstract class Checkpoint : BaseMonoBehaviour
     {
         /// <summary>
-        /// How validate picks the facing stored with the checkpoint.
+        /// How validate picks the facing stored with the checkpoint. Left and Right name the side
+        /// the player comes from, so it faces away from it.
         /// </summary>
         public enum FacingMode
         {
@@ -74,10 +75,10 @@ namespace ZaltaTia.Seasons
                     facingRight = Manager.main.player.isFacingRight;
                     break;
                 case FacingMode.ForceRight:
-                case FacingMode.Right:
+                case FacingMode.Left:
                     facingRight = true;
                     break;
-                case FacingMode.Left:
+                case FacingMode.Right:
                     facingRight = false;
                     break;
             }
