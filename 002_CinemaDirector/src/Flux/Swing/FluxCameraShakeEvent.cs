@@ -74,5 +74,14 @@ namespace Flux.Swing
 				global::ZaltaTia.Seasons.Manager.camera.cutsceneShakeOffset = Vector2.zero;
 			}
 		}
+
+		protected override void OnFinish()
+		{
+			base.OnFinish();
+			if (checkManager())
+			{
+				global::ZaltaTia.Seasons.Manager.camera.cutsceneShakeOffset = Vector2.zero;
+			}
+		}
 	}
 }
