@@ -224,9 +224,9 @@ namespace ZaltaTia
                         animParams.setTrigger(AnimParams.released);
                         skipToRepaired();
                         skipToWindReleased();
-                        // Unlike the two skip contexts, a released stone restored from the archive
-                        // keeps travelEntrance hidden.
-                        travelEntrance.hide(true);
+                        // As in the two skip contexts, a released stone restored from the archive
+                        // shows travelEntrance.
+                        travelEntrance.show(true);
                         enableTwistReleaseTrigger(false);
                     }
                     else if (repaired)
@@ -476,8 +476,8 @@ namespace ZaltaTia
 
                 GameSave.current.setCompleted(Quest.BranchWind, branchId, -1, true);
                 Dialog[] releaseDialogs = Dialog.bank.windstone.releases;
-                // With no dialog bank, no matching entry or a null dialog, no subject state change
-                // is made and the player keeps control.
+                // With no dialog bank, no matching entry or a null dialog, the subject is set
+                // inactive and the player keeps control.
                 if (!releaseDialogs.isNullOrEmpty() && windCount < releaseDialogs.Length)
                 {
                     Dialog dialog = releaseDialogs[windCount];
@@ -497,6 +497,7 @@ namespace ZaltaTia
                     }
                 }
             }
+            goToSubjectState(SubjectState.Inactive);
         }
 
         #endregion
