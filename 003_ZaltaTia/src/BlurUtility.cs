@@ -89,7 +89,7 @@ namespace ZaltaTia
 
 			var passOffs = _param.type == BlurType.StandardGauss ? 0 : 2;
 
-			for (var iteration = 0; iteration < _param.iterations; iteration++)
+			for (var iteration = 0; iteration < Mathf.Min(_param.iterations, blurMaterials.Length); iteration++)
 			{
 				var step = stepX + iteration;
 				
