@@ -60,7 +60,7 @@ namespace ZaltaTia
 				break;
 			case State.Disappearing:
 				var currInfoDisappearing = animator.GetCurrentAnimatorStateInfo(0);
-				if(currInfoDisappearing.normalizedTime >= 1f) {
+				if(currInfoDisappearing.shortNameHash == disappearStateHash && currInfoDisappearing.normalizedTime >= 1f) {
 					goToState(State.Disappeared);
 				}
 				break;
