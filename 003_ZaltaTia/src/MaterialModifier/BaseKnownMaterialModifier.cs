@@ -66,7 +66,7 @@ namespace ZaltaTia.MaterialModifier
 		{
 			get
 			{
-				return this.value.spring.a;
+				return this.value.spring.r;
 			}
 
 			set
