@@ -104,6 +104,7 @@ namespace ZaltaTia
         }
         public void release(T _item, bool _resetParent = true)
         {
+            if (!_item) return;
             items.Push(_item);
             onReleaseItem(_item, _resetParent);
         }
