@@ -354,7 +354,7 @@ namespace ZaltaTia.Seasons
                 yield return Wait.forSeconds(0.5f);
 
                 //activation cutscene
-                if (Manager.gameplay.hub)
+                if (Manager.gameplay && Manager.gameplay.hub)
                 {
                     var info = Manager.gameplay.hub.getAltarActivationInfo(questId.branch);
                     if (info != null && info.cutscene != null)
