@@ -61,6 +61,11 @@ namespace ZaltaTia.Seasons {
                 // disabled are not used.
                 body.Enabled = true;
             }
+            else {
+                if (shape == null)
+                    createShape();
+                createBody();
+            }
         }
 
         protected override void OnDisable() {
