@@ -757,6 +757,8 @@ applyVolume();
 }
 else {
 tryStart();
+// A node dropped in tryStart is reported once so the handler lowers its counter.
+if (state == State.Done) return true;
 }
 
 
@@ -1185,7 +1187,7 @@ var a = new NodeInstance();
 a.setup(this, n, asset, onlyLoop);
 nodeInstances.Add(a);
 
-counters[(int)n.type]++;
+if (!a.done) counters[(int)n.type]++;
 }
 
 // Run at setup so that, without Start nodes, Loop nodes start at once, and without Loop nodes Stop
