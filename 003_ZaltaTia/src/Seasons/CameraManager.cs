@@ -334,7 +334,7 @@ namespace ZaltaTia.Seasons
 
         public bool contains(Bounds _bounds)
         {
-            return currentRect.Overlaps(new Rect(_bounds.center,_bounds.size));
+            return currentRect.Overlaps(new Rect(_bounds.min,_bounds.size));
         }
 
         public bool contains(Vector2 _point)
@@ -918,7 +918,7 @@ namespace ZaltaTia.Seasons
                 position += (posIntermediate - position) * speed;
 
                 // When using a CutsceneCamera, the camera isn't driven by the current sub-rect
-                if (!useCutsceneCamera && cutsceneCameraLerpState != LerpState.None)
+                if (!useCutsceneCamera && cutsceneCameraLerpState == LerpState.None)
                 {
                     var subjectDepth = 0.0f;
                     Vector2 normalOffset = Vector2.zero;
@@ -1034,7 +1034,10 @@ namespace ZaltaTia.Seasons
                 pushMainSubject(_subject);
                 // smooth is always true, so only the first main subject skips the blend setup.
                 if (!smooth || mainSubjectStack.Count == 1)
+                {
+                    _subject.onRegister();
                     return;
+                }
 
                 if (_transitionDuration.approx(0))
                     instantRect = true;
