@@ -3753,7 +3753,7 @@ namespace ZaltaTia.Seasons
         internal void inflate(bool _inflated)
         {
             this.checkStart();
-            this.goToBodyState(_inflated ? BodyState.Idle : BodyState.ReadyToExplode, true);
+            this.goToBodyState(_inflated ? BodyState.ReadyToExplode : BodyState.Idle, true);
         }
 
         private static readonly List<CrawlerController> crawlers = new List<CrawlerController>();
