@@ -76,7 +76,7 @@ namespace ZaltaTia.Seasons
                     done = true;
                     timeLeft = 0;
                 }
-                ribbon.uvStartOffset.x = Mathf.Lerp(startEndUvOffset.x, startEndUvOffset.y, 1 - timeLeft);
+                ribbon.uvStartOffset.x = Mathf.Lerp(startEndUvOffset.x, startEndUvOffset.y, 1 - (time > 0 ? timeLeft / time : 0));
             }
         }
     }
