@@ -24,10 +24,9 @@ namespace ZaltaTia.Seasons
         CrystalLightShaftItem itemPrefab;
         CrystalLightShaftItem itemInstance;
         /// <summary>
-        /// Starts On, yet Start doesn't launch the item, and turnOn returns early while On. The
-        /// glow moves only after a turnOff then turnOn.
+        /// Starts Off, as Start doesn't launch the item. The glow moves only after a turnOn.
         /// </summary>
-        State state = State.On;
+        State state = State.Off;
         
         public Vector3 startPos => transform.position + transform.up * distanceBeg;
         public Vector3 endPos => transform.position + transform.up * distanceEnd;
