@@ -215,7 +215,7 @@ public abstract class EelPart : BaseMonoBehaviour
                 moveDone = true;
             }
 
-            float t = timeElapsed / time;
+            float t = time > 0.0f ? timeElapsed / time : 1.0f;
 
             followPath.cursor = Mathf.Lerp(from, to, t.smooth());
             updateFollowPath();
