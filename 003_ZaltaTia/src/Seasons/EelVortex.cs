@@ -36,7 +36,7 @@ public abstract class EelVortex : BaseMonoBehaviour
 
         public void triggerOpen(bool _instant)
         {
-            animator.SetTrigger(openHash);
+            animator.SetTrigger(_instant ? openInstantHash : openHash);
         }
 
         public void triggerClose(bool _instant)
@@ -105,7 +105,7 @@ public abstract class EelVortex : BaseMonoBehaviour
     /// Does nothing while Invalid, so a vortex reacts only after its first open or close. Opens
     /// when the attach point lies past the body's back and at most openDistance beyond its front,
     /// e.g. body at 4..6 m with openDistance 1 opens for 4 &lt; attach &lt;= 7. Closes when the
-    /// attach point is outside the span.
+    /// attach point is before the body's back or more than openDistance beyond its front.
     /// </summary>
     public void onEelMove(float _distMin, float _distMax)
     {
@@ -123,7 +123,7 @@ public abstract class EelVortex : BaseMonoBehaviour
                 break;
 
             case State.Opened:
-                if (attach < _distMin || _distMax < attach)
+                if (attach < _distMin || _distMax + openDistance < attach)
                 {
                     close();
                 }
