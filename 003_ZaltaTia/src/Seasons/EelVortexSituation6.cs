@@ -40,6 +40,7 @@ public abstract class EelVortexSituation6 : EelVortexSituationBase
         {
             eelTail.show(_instant);
             eelBody.show(_instant);
+            eelBody.activateCollision();
             eelHead.show(_instant);
 
             eelHead.startGeyser();
