@@ -172,13 +172,13 @@ namespace ZaltaTia.Seasons
 
             
             var particles = new ParticleSystem.Particle[ps.maxParticles];
-            ps.GetParticles(particles);
+            int count = ps.GetParticles(particles);
             pos = ps.transform.InverseTransformPoint(pos);
-            for (int i = 0; i < particles.Length; i++) {
+            for (int i = 0; i < count; i++) {
                 particles[i].velocity = (particles[i].position - pos).normalized * velocityRange.random;
                 particles[i].lifetime = Mathf.Max(particles[i].lifetime, lifetimeRange.random);
             }
-            ps.SetParticles(particles, particles.Length);
+            ps.SetParticles(particles, count);
             
         }
         void notifyObjectsInFog(bool _inFog) {
