@@ -70,7 +70,14 @@ public abstract class Footstep : FeedbackPrefab
             return null;
 
         inQueue = false;
-        return footsteps.Dequeue();
+        int count = footsteps.Count;
+        for (int i = 0; i < count; i++)
+        {
+            var footstep = footsteps.Dequeue();
+            if (!ReferenceEquals(footstep, this))
+                footsteps.Enqueue(footstep);
+        }
+        return this;
     }
 }
 }
