@@ -432,7 +432,7 @@ namespace ZaltaTia.Seasons
 			[Serializable]
 			public class BearWindstoneDialog : LeafStepSingle<Part2Region2>
 			{
-				public override bool available { get { return part.bearWindstoneDialog.completed; } }
+				public override bool available { get { return part.nightmareReturnDone.completed; } }
 				
 				
 				public static implicit operator JsonValue(BearWindstoneDialog value) { return new JsonValue(value.m_completed); }
