@@ -95,8 +95,8 @@ namespace ZaltaTia.Seasons
 			// The block and renderer list are built only on the first enable. Later enables reuse
 			// them, so renderers added afterwards are never affected.
 			buildPropertyBlock();
-			applyPropertyBlock();
 			buildCumulative();
+			applyPropertyBlock();
 			registerCallback();
 		}
 
@@ -202,15 +202,15 @@ namespace ZaltaTia.Seasons
 				return;
 
 			if (cumulativeVectors != null)
-				foreach (Vector4PropertyBlock propVec in cumulativeVectors.Keys)
+				foreach (Vector4PropertyBlock propVec in new System.Collections.Generic.List<Vector4PropertyBlock>( cumulativeVectors.Keys ))
 					cumulativeVectors[propVec] += propVec.vector * Time.deltaTime;
 
 			if (cumulativeSeasonVectors != null)
-				foreach (SeasonVector4PropertyBlock sPropVec in cumulativeSeasonVectors.Keys)
+				foreach (SeasonVector4PropertyBlock sPropVec in new System.Collections.Generic.List<SeasonVector4PropertyBlock>( cumulativeSeasonVectors.Keys ))
 					cumulativeSeasonVectors[sPropVec] += sPropVec.value.lerp * Time.deltaTime;
 
 			if (cumulativeFloats != null)
-				foreach (FloatPropertyBlock propFloat in cumulativeFloats.Keys)
+				foreach (FloatPropertyBlock propFloat in new System.Collections.Generic.List<FloatPropertyBlock>( cumulativeFloats.Keys ))
 					cumulativeFloats[propFloat] += propFloat.floatValue * Time.deltaTime;
 
 			applyPropertyBlock();
@@ -241,7 +241,7 @@ namespace ZaltaTia.Seasons
 			seasonOverride = _season;
 			
 			buildPropertyBlock();
-			fillPropertyBlock();
+			applyPropertyBlock();
 		}
 
 		void fillPropertyBlock()
