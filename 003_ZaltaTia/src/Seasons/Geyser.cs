@@ -164,6 +164,7 @@ namespace ZaltaTia.Seasons
             public void applySeasonEffect(Season _season){
                 if(changeSizeCoroutine !=null){
                     owner.StopCoroutine(changeSizeCoroutine);
+                    changeSizeCoroutine = null;
                 }
                 checkTipActivationAndPosition(false);
                 checkBuoancyState();
