@@ -238,7 +238,8 @@ namespace ZaltaTia.Seasons
                     // exit handlers still see the old state as current. StateHeadGround reads
                     // previous to know whether it came from follow.
                     previous = m_current ?? value;
-                    m_current.onStateExit();
+                    if (m_current != null)
+                        m_current.onStateExit();
                     m_current = value;
                     m_current.onStateEnter();
                 }
@@ -830,7 +831,7 @@ namespace ZaltaTia.Seasons
                 }
                     
             }
-            else if(jellyfishStone.jellyfishCanEnter())
+            else if(jellyfishStone && jellyfishStone.jellyfishCanEnter())
                 states.current = states.enterStone;
         }
         
@@ -853,6 +854,7 @@ namespace ZaltaTia.Seasons
                 base.onStateEnter();
                 // The path length is read once on entry.
                 distanceMax = owner.jellyfishStone.entrancePath.ribbon.totalLength;
+                distanceDone = 0;
                 // Saved as inside-stone from the start, so a save taken mid-path restores straight
                 // inside the stone.
                 owner.writeArchive(PersistentState.InsideStone);
@@ -925,6 +927,7 @@ namespace ZaltaTia.Seasons
                 owner.enableFollowTrigger(false);
                 owner.playTrail(true);
                 distanceMax = owner.jellyfishStone.exitPath.ribbon.totalLength;
+                distanceDone = 0;
                 // Saved on entry, so a save mid-exit restores idle rather than inside the stone.
                 owner.writeArchive(PersistentState.AfterExitStone);
                 // Only a GPE needing a cutscene holds the player in wait mode.
