@@ -64,7 +64,8 @@ namespace ZaltaTia.Seasons
 				while (previous)
 				{
 					previous.gameObject.sendEvent(ev);
-					previous = link.previousInSequence;
+					var previousLink = previous.GetComponent<LianaPropagationLink>();
+					previous = previousLink ? previousLink.link.previousInSequence : null;
 				}
 			}
 			propagationDone = true;
