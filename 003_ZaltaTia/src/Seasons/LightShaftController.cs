@@ -114,8 +114,8 @@ namespace ZaltaTia.Seasons
 			var time = appearTime;
 			var timeLeft = time;
 
-			float scale0 = visible ? appearScale : 1f;
-			float scale1 = visible ? 1f : appearScale;
+			float scale0 = appearScale;
+			float scale1 = 1f;
 			var startScale = new Vector3(scale0, scale0, scale0);
 			var endScale = new Vector3(scale1, scale1, scale1);
 
