@@ -297,7 +297,7 @@ namespace ZaltaTia.Seasons
 				case Phase.FlowerGrow:
 					float dt = Time.deltaTime;
 					propagateDistLeft = Math2d.interpolateTo(propagateDistLeft, 0, dt, propagateSpeed);
-					propagateDistRight = Math2d.interpolateTo(propagateDistRight, ribbon.totalLength, dt, propagateSpeed);
+					propagateDistRight = Math2d.interpolateTo(propagateDistRight, ribbon.totalScaledLength, dt, propagateSpeed);
 
 					bool allDone = true;
 					for(int i = 0, l = spawner.items.Count; i < l; i++)
