@@ -101,8 +101,6 @@ namespace ZaltaTia.Seasons
 			goToMoveState(MoveState.NotMoving, true);
 		}
 
-		float sign = 1f;
-
 		protected override void Update()
 		{
 			base.Update();
@@ -123,18 +121,18 @@ namespace ZaltaTia.Seasons
 			foreach (var _info in movingPartInfos)
 			{
 				float _t = _info.t;
-				_t += sign * _deltaNorm;
+				_t += _info.sign * _deltaNorm;
 				if (pingPong)
 				{
-					if (sign > 0f && _t > 1f)
+					if (_info.sign > 0f && _t > 1f)
 					{
 						_t = 1f;
-						sign = -1f;
+						_info.sign = -1f;
 					}
-					else if (sign < 0f && _t < 0f)
+					else if (_info.sign < 0f && _t < 0f)
 					{
 						_t = 0f;
-						sign = 1f;
+						_info.sign = 1f;
 					}
 				}
 				else
@@ -158,6 +156,7 @@ namespace ZaltaTia.Seasons
 			public LocustMovingPart movingPart;
 			public float t;
 			public Vector2 offset;
+			public float sign = 1f;
 		}
 	}
 }
