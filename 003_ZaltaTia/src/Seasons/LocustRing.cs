@@ -512,10 +512,10 @@ namespace ZaltaTia.Seasons
             slotActivatedBitField = slotActivatedBitField.setFlag(1 << _locust.locustRingSlotIndex);
             locustWaitingToReachSlot.Remove(_locust);
 
+            ++nbLocustOnRing;
             if (isTriggerringSoundscape && nbLocustOnRing > 0)
             {
-                SoundscapeFadeTrigger.onTriggerEvent(soundScapeTriggerId[nbLocustOnRing]);
-                ++nbLocustOnRing;
+                SoundscapeFadeTrigger.onTriggerEvent(soundScapeTriggerId[nbLocustOnRing - 1]);
                
             }
 
