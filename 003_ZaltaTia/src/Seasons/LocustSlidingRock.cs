@@ -225,7 +225,7 @@ namespace ZaltaTia.Seasons
                     // With totalLength 10, 10 left gives 1 and 0.5 left gives 0.1.
                     fact = Mathf.Max(Mathf.Abs(distDiff) / path.totalLength, 0.1f); //idem
                 }
-                distance += Mathf.Sign(distDiff) * fact * speed * Time.deltaTime;
+                distance += Mathf.Sign(distDiff) * Mathf.Min(fact * speed * Time.deltaTime, Mathf.Abs(distDiff));
                 transform.position2d(path.transform.TransformPoint(path.getPosAtDistance(distance)));
 
                 // Animation and looping feedback start only on the first moving frame and are
