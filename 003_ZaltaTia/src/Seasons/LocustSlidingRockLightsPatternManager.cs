@@ -120,8 +120,8 @@ namespace ZaltaTia.Seasons
             {
                 cristals[_ind].state = AnimParams.State.On;
                 cristals[_ind].setTrigger(AnimParams.switchOn);
-                // The order number is the count of lit crystals before this one.
-                onCristals[_ind] = nbCristalsOn;
+                // The order number follows the highest one given so far.
+                onCristals[_ind] = onCristals.Max() + 1;
                 nbCristalsOn++;
             }
             else   // switch Off 
