@@ -156,13 +156,10 @@ namespace ZaltaTia.Seasons
             yield return StartCoroutine(symbol.validationFeedbackSequence(homeSymbol));
 
             yield return Wait.forSeconds(0.8f);
-            symbol.effectManager.effects[_symbolInd].trigger();
-
-            yield return Wait.forSeconds(0.8f);
 
             Link[] linkSequence = homeSymbol.linkSequence;
             Rect r = new Rect(linkSequence[0].pt1.transform.position2d(), Vector2.zero);
-            for (int i = 1; i < linkSequence.Length; ++i)
+            for (int i = 0; i < linkSequence.Length; ++i)
             {
                 r = r.encapsulate(linkSequence[i].pt1.transform.position2d());
                 r = r.encapsulate(linkSequence[i].pt2.transform.position2d());
@@ -175,6 +172,9 @@ namespace ZaltaTia.Seasons
             symbol.goToState(State.SymbolComplete);
 
             symbol.effectManager.effects[_symbolInd].setOnEventDoneValue(_lastLocustInFlock, pos, scale, homeSymbol.symbolType);
+            symbol.effectManager.effects[_symbolInd].trigger();
+
+            yield return Wait.forSeconds(0.8f);
             LocustManager.symbolValidationInProgressEnd();
         }
 
