@@ -17,7 +17,7 @@ namespace ZaltaTia.Seasons {
 		public FloatRange scaleY = 1f;
 
 		public float yOffset = 3f;
-		public float birthTime = -5f;
+		public float birthTime = 1f;
 
 		//////////////////////////
 		// LOGIC
