@@ -1113,6 +1113,7 @@ namespace ZaltaTia.Seasons
 						owner.teleportTo(posBeforeInactive, _faceRight: true, _teleportCamera: true);
 						Manager.ui.loadingScreen.hide(0.2f);
 						Manager.ui.loadingScreen.hide();
+						Manager.ui.fade.fadeIn(1f, true);
 						yield break;
 					}
 
