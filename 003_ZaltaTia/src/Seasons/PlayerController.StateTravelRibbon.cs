@@ -74,7 +74,7 @@ namespace ZaltaTia.Seasons
                     // Exit direction is taken where travel ends: the spline start when reversed,
                     // else its end.
                     var direction = @event.spline.getDirAtDistance((@event.reverseSpline) ? 0f : @event.spline.totalLength);
-                    owner.velocity = (Vector2)(exitSpeed * direction);
+                    owner.velocity = (Vector2)(((@event.reverseSpline) ? -exitSpeed : exitSpeed) * direction);
                 }
                 if (exitFeedback)
                 {
