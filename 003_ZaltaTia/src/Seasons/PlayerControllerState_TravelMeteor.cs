@@ -103,6 +103,7 @@ namespace ZaltaTia.Seasons {
 
 					// With a link id, the exit comes from the manager, and the checkpoint nearest
 					// the exit in the target region is validated and saved.
+					exit = null;
 					if (entranceTravelLinkId != MeteorTravelLinkId.None) {
 						exit = MeteorTravelManager.findMeteorTravel(MeteorTravel.Mode.Exit, entranceTravelLinkId);
 
