@@ -221,7 +221,7 @@ namespace ZaltaTia.Seasons
             nodeEnd.tan = outBasisX * Vector3.Distance(outPos, nodes[nodeCount - 2].pos) * 0.5f;
             nodeEnd.up = Vector3.up;
 
-            Matrix4x4 targetToOutputTransform = this.target.transform.localToWorldMatrix * this.output.transform.worldToLocalMatrix;
+            Matrix4x4 targetToOutputTransform = this.output.transform.worldToLocalMatrix * this.target.transform.localToWorldMatrix;
             foreach (SplineNode node in nodes)
             {
                 node.pos = targetToOutputTransform.MultiplyPoint3x4(node.pos);
