@@ -227,6 +227,7 @@ namespace ZaltaTia.Seasons
 				             {
 					             guardian, season,
 					             wind, nightmare,
+					             nightmareReturnDone, bearWindstoneDialog,
 					             altarRevealed, altarActivated
 				             };
 
@@ -336,7 +337,7 @@ namespace ZaltaTia.Seasons
 		{
 			branches = new[] { a, b, c, d };
 
-			conditions = new Condition[] {spiritIntro, foxIsSpiritReceptacle, part1Ritual, part2Ritual, foxGuardian, credits, guardianCount, seasonCount, windCount, nightmareCount, altarCount, bridgeJumpSuccessful, nightmareDialogStrengthToFight, bearDialogCount, dreamCount, firstSeasonChangeDone, swampUndergroundWindstoneWindCount, verticalFoliageSymbolCount, horizontalFoliageSymbolCount, foliageAltarTravelRevealed, };
+			conditions = new Condition[] {spiritIntro, foxIsSpiritReceptacle, part1Ritual, part2Ritual, foxGuardian, credits, guardianCount, seasonCount, windCount, nightmareCount, altarCount, bridgeJumpSuccessful, nightmareDialogStrengthToFight, bearDialogCount, dreamCount, firstSeasonChangeDone, swampUndergroundWindstoneWindCount, verticalFoliageSymbolCount, horizontalFoliageSymbolCount, foliageAltarTravelRevealed, bearDialogPortalToHubCount, };
 
 			spiritIntro.quest = Quest.SpiritIntro;
 			foxIsSpiritReceptacle.quest = Quest.FoxSpiritReceptacle;
