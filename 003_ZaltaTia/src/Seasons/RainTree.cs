@@ -267,7 +267,7 @@ namespace ZaltaTia.Seasons {
 			// give water. For other targets, a full tree goes empty when the target can give
 			// water, and an empty tree goes full when it can take water.
 			bool isFull = bodyState == BodyState.IdleFull;
-			if(!queryTarget.levelChangeInProgress()) {
+			if(queryTarget != null && !queryTarget.levelChangeInProgress()) {
 				if(queryTarget.hasMultiLevel) {
 					bool canAddWater = !queryTarget.canAddWater;
 					bool canRemoveWater = !queryTarget.canRemoveWater;
