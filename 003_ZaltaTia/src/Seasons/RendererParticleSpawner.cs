@@ -25,7 +25,7 @@ public RendererParticleEmitter[] renderersEmitters;
 private List<Mesh> allocatedMeshes;
 
 /// <summary>
-/// Meshes built from sprites belong to this component and are destroyed here, not with the particle
+/// Meshes built from sprites belong to this component and are destroyed here, with the particle
 /// instances.
 /// </summary>
 void destroyAllocatedMeshes(){
@@ -101,6 +101,7 @@ state = _state;
 switch(state){
 case State.Destroyed:{
 destroyParticleInstances();
+destroyAllocatedMeshes();
 break;
 }
 case State.Stoping:{
