@@ -370,7 +370,7 @@ namespace ZaltaTia.Seasons
 				}
 				else
 				{
-					state = State.Follow;
+					state = param.isCutsceneCursorDriven ? State.FollowCutsceneCursor : State.Follow;
 					// followCount counts arrivals on the path: either here when starting on it, or
 					// at the end of ReachPath.
 					followCount += 1;
