@@ -62,6 +62,7 @@ namespace ZaltaTia.Seasons {
 			// New ids continue after the highest known id, even one whose object is gone, so ids
 			// are never reused. E.g. known 0, 1, 4 with 4 destroyed: two new clients get 5 and 6.
 			int _availableId = -1;
+			int _keptMaxId = -1;
 			// remove the clients we know that still exist to avoid adding them a second time when saving
 			if(!_knownClientRefs.isNullOrEmpty()) {
 				foreach(var _client in _knownClientRefs) {
@@ -70,8 +71,13 @@ namespace ZaltaTia.Seasons {
 					// a second one.
 					if(_client.client && _client.client is IArchiveClient) {
 						_newClients.Add(_client);
+						_keptMaxId = Mathf.Max(_client.id, _keptMaxId);
 						_clientsInSubScene.Remove((IArchiveClient)_client.client);
 					}
+				}
+				// keep an empty entry holding the highest id so that a later build does not hand it out again
+				if(_keptMaxId < _availableId) {
+					_newClients.Add(new ArchiveClientRef(_availableId, null));
 				}
 			}
 			// all other clients are new ones, give them an id
