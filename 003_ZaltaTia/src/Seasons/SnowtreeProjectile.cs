@@ -373,6 +373,7 @@ namespace ZaltaTia.Seasons
                 }
                 // Leaving grounded always releases the edge, whichever state comes next.
                 owner.stick.unstick();
+                stopMoving();
             }
 
             public override void onStateUpdate(float _dt)
@@ -426,7 +427,9 @@ namespace ZaltaTia.Seasons
                     var result = owner.stick.moveAlongEdge(moveDir * moveSpeed * Time.deltaTime, 0, false, out pos, out normal);
                     if (!result)
                     {
-                        yield break;
+                        // Wait one frame so the handle is assigned before it is cleared.
+                        yield return null;
+                        break;
                     }
                     owner.transform.position2d(pos);
                     yield return null;
