@@ -117,7 +117,7 @@ private void setEnabled(bool _value){
 enabled = _value;
 }
 private void play(){
-// Both play and stop do nothing while disabled.
+// Play does nothing while disabled; stop does nothing while disabled unless instant.
 if(!enabled) return;
 if(playing) return;
 if(soundscapePlayer == null) return;
@@ -135,7 +135,7 @@ playing = soundscapePlayer.isPlaying;
 if(playing) onPlayingChanged();
 }
 private void stop(bool _instant = false){
-if(!enabled) return;
+if(!enabled && !_instant) return;
 if(!playing) return;
 if(soundscapePlayer == null) return;
 if(useRandomSilence){
@@ -184,7 +184,7 @@ if(useFadeInTrigger) return false;
 #region Special case for if "Auto play only if magical effect already playing"
 // Bypasses the silence, season and attenuation checks so a feedback already started from another
 // page keeps playing.
-if(autoPlayOnlyIfFeedbackAlreadyPlaying && soundscapePlayer.isPlaying) return true;
+if(autoPlayOnlyIfFeedbackAlreadyPlaying) return soundscapePlayer.isPlaying;
 #endregion
 
 // check controller is allowing silence time
