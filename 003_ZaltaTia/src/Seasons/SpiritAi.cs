@@ -53,6 +53,12 @@ namespace ZaltaTia.Seasons
 
 			// Stops every coroutine on this component, including a running season change.
 			this.StopAllCoroutines();
+			if (changeSeasonPending)
+			{
+				changeSeasonPending = false;
+				Manager.seasons.setSeason(changeSeasonRestore, owner.feedbackPlayer);
+			}
+			changeSeasonCoroutine = null;
 
 			decreaseControlCount();
 		}
@@ -84,6 +90,8 @@ namespace ZaltaTia.Seasons
 		}
 
 		Coroutine changeSeasonCoroutine;
+		Season changeSeasonRestore;
+		bool changeSeasonPending;
 
 		void IEventListener<FullscreenYapStim>.onEvent(FullscreenYapStim _stim)
 		{
@@ -110,7 +118,10 @@ namespace ZaltaTia.Seasons
 			Season seasonRestore = Manager.seasons.season;
 			yield return Wait.forSeconds(.1f);
 			Manager.seasons.setSeason(Season.Winter, owner.feedbackPlayer);
+			changeSeasonRestore = seasonRestore;
+			changeSeasonPending = true;
 			yield return Wait.forSeconds(3f);
+			changeSeasonPending = false;
 			Manager.seasons.setSeason(seasonRestore, owner.feedbackPlayer);
 			changeSeasonCoroutine = null;
 		}
