@@ -233,7 +233,8 @@ namespace ZaltaTia.Seasons
 			switch(_proxy.state)
 			{
 				case AnimatorState.Bounce:
-				  bodyStates.current = bodyStates.hidden;
+				  if (bodyStates.current != bodyStates.destroy)
+				    bodyStates.current = bodyStates.hidden;
 				  break;
 			}
 		}
@@ -705,7 +706,8 @@ namespace ZaltaTia.Seasons
 				base.onStateExit();
 				this.fear = null;
 				// Every exit from reachFear hides the body, whichever move state comes next.
-				bodyStates.current = bodyStates.hidden;
+				if (bodyStates.current != bodyStates.destroy)
+					bodyStates.current = bodyStates.hidden;
 			}
 
 			public override void onStateUpdate(float _dt)
@@ -809,7 +811,8 @@ namespace ZaltaTia.Seasons
 				if (wrapped)
 				{
 					owner.feedbackPlayer.play(Feedback.bank.spiritBumper.active);
-					bodyStates.current = bodyStates.idle;
+					if (bodyStates.current != bodyStates.destroy)
+						bodyStates.current = bodyStates.idle;
 				}
 			}
 		}
