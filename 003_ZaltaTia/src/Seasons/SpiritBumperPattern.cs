@@ -100,12 +100,17 @@ namespace ZaltaTia.Seasons
         public bool trySpawn( Vector2 _from, float _timeMin, float _timeMax )
         {
             var patternDuration = this.bounds.width / this.speed;
-            // The window is wrapped only when both ends lie past the cycle.
-            if ( ( _timeMin > patternDuration ) && ( _timeMax > patternDuration ) )
+            // Each end is wrapped into the cycle on its own; a window crossing the cycle end then
+            // has its minimum above its maximum.
+            if ( _timeMin > patternDuration )
             {
                 _timeMin %= patternDuration;
+            }
+            if ( _timeMax > patternDuration )
+            {
                 _timeMax %= patternDuration;
             }
+            var windowWraps = _timeMax < _timeMin;
 
             int spawnCount = 0;
             foreach ( var i in this.spawnTimings )
@@ -113,7 +118,9 @@ namespace ZaltaTia.Seasons
                 var itemSpawnTiming = ( i.timeFactor * patternDuration );
 
                 // Half-open window: an item exactly at _timeMax waits for the next call.
-                if ( ( itemSpawnTiming >= _timeMin ) && ( itemSpawnTiming < _timeMax ) )
+                if ( windowWraps
+                    ? ( ( itemSpawnTiming >= _timeMin ) || ( itemSpawnTiming < _timeMax ) )
+                    : ( ( itemSpawnTiming >= _timeMin ) && ( itemSpawnTiming < _timeMax ) ) )
                 {
                     var itemPos = i.item.transform.position2d();
                     // Keeps the item's height but moves it to _from.x. Scale is drawn again for
