@@ -1092,6 +1092,7 @@ namespace ZaltaTia.Seasons
 			internal void onCutsceneMoveBegin(CutsceneCursorMoveData _data)
 			{
 				distanceOnCutsceneMoveBegin = distance;
+				var previousMoveState = moveState;
 				goToMoveState(MoveState.CutsceneMove);
 			
 				if(_data.contextMask.hasFlag(CutsceneCursorMoveContext.CancelCameraSubject)){
@@ -1105,7 +1106,7 @@ namespace ZaltaTia.Seasons
 				}
 				if(_data.contextMask.hasFlag(CutsceneCursorMoveContext.RestoreState))
 				{
-					cutsceneMoveStateToRestore = moveState;
+					cutsceneMoveStateToRestore = previousMoveState;
 				}
 			}
 
