@@ -134,7 +134,7 @@ namespace ZaltaTia.Seasons
 				case State.Expanding:
 					if (_instant)
 					{
-						goToState(ignoreRetractAfterExpand ? State.ExpandedNotReactingToYap : State.Expanded, false);
+						goToState(ignoreRetractAfterExpand ? State.ExpandedNotReactingToYap : State.Expanded, true);
 					}
 					else
 					{
@@ -158,7 +158,7 @@ namespace ZaltaTia.Seasons
 				case State.Retracting:
 					if (_instant)
 					{
-						goToState(State.Retracted, false);
+						goToState(State.Retracted, true);
 					}
 					else
 					{
