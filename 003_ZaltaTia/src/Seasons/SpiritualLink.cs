@@ -99,6 +99,7 @@ namespace ZaltaTia.Seasons {
     }
 
     private void show(bool _instant = false) {
+      stopVisibilityCoroutine();
       attached = true;
       enabled = true;
       ribbonRenderer.enabled = true;
@@ -111,12 +112,19 @@ namespace ZaltaTia.Seasons {
       visibilityLerpCoroutine = StartCoroutine(visibileCoroutine(true));
     }
     private void hide(bool _instant = false) {
+      stopVisibilityCoroutine();
       if (_instant) {
         onHideDone();
         return;
       }
 
       visibilityLerpCoroutine = StartCoroutine(visibileCoroutine(false));
+    }
+    private void stopVisibilityCoroutine() {
+      if (visibilityLerpCoroutine != null) {
+        StopCoroutine(visibilityLerpCoroutine);
+        visibilityLerpCoroutine = null;
+      }
     }
     /// <summary>
     /// Moves visibilityLerp at appearSpeed per second toward 1 (show) or 0 (hide); appearSpeed 5
