@@ -181,14 +181,14 @@ public abstract class SteleStone : BaseMonoBehaviour, IEventListener<TriggerData
     {
         if (!Application.isPlaying) return;
 
-        goToMoveState(MoveState.Up, /*instant:*/true);
+        goToMoveState(MoveState.Up);
     }
 
     public void CS_goDown()
     {
         if (!Application.isPlaying) return;
 
-        goToMoveState(MoveState.Down, /*instant:*/true);
+        goToMoveState(MoveState.Down);
     }
     /// <summary>
     /// Hides the spirit at once and ignores trigger events until the matching end call. The end
