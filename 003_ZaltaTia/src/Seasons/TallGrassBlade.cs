@@ -13,13 +13,13 @@ namespace ZaltaTia.Seasons
 
 		public void grow(float _delay, bool _instant = false)
 		{
+			// The running animation is stopped first so two coroutines never write
+			// lengthCursor together.
+			this.stopCoroutine();
 			if (_instant)
 				applyLengthCursor(1f);
 			else
 			{
-				// The running animation is stopped first so two coroutines never write
-				// lengthCursor together.
-				this.stopCoroutine();
 				this.startCoroutine(1f, 1f, _delay);
 				this.feedbackPlayer.play(Feedback.bank.tallGrassBlade.grow);
 			}
@@ -27,11 +27,11 @@ namespace ZaltaTia.Seasons
 
 		public void retract(float _delay, bool _instant = false)
 		{
+			this.stopCoroutine();
 			if (_instant)
 				this.applyLengthCursor(this.retractCursor.random);
 			else
 			{
-				this.stopCoroutine();
 				this.startCoroutine(this.retractCursor.random, 1f, _delay);
 				this.feedbackPlayer.play(Feedback.bank.tallGrassBlade.ungrow);
 			}
@@ -39,6 +39,7 @@ namespace ZaltaTia.Seasons
 
 		public void hide()
 		{
+			this.stopCoroutine();
 			this.applyLengthCursor(0f);
 		}
 
