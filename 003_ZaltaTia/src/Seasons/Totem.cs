@@ -28,6 +28,10 @@ namespace ZaltaTia.Seasons
 
         private State state;
         /// <summary>
+        /// State of the most recent trigger event, read when a delayed reaction runs.
+        /// </summary>
+        private TriggerData.State lastEventState;
+        /// <summary>
         /// The delay is picked uniformly between 0.1 and 0.5 s for each event, so totems sharing a
         /// trigger react at slightly different times.
         /// </summary>
@@ -52,17 +56,18 @@ namespace ZaltaTia.Seasons
         {
             // The active check happens when the event arrives, not when the delayed call runs.
             if ( ! gameObject.activeInHierarchy ) return;
+            lastEventState = _event.state;
             delayCall (Wait.forSeconds (reactionTime.lerp (UnityEngine.Random.value)), () => { onEvent (_event); });
         }
 
         private void onEvent(TriggerData _event)
         {
-            switch (_event.state)
+            switch (lastEventState)
             {
                 case TriggerData.State.Enter:
-                    // Random delays can make an Exit run before an earlier Enter. The state guard
-                    // drops a repeated Enter or Exit, so each animator trigger fires once per
-                    // transition.
+                    // Random delays can make an Exit run before an earlier Enter, so each delayed
+                    // call applies the most recent event's state. The state guard drops a repeated
+                    // Enter or Exit, so each animator trigger fires once per transition.
                     if (state != State.Active)
                     {
                         state = State.Active;
