@@ -162,7 +162,7 @@ namespace ZaltaTia.Seasons {
             switch (state) {
                 case State.Frozen: gameMaterialContainer.setGameMaterial(frozenGameMaterial); break;
                 case State.Liquid: gameMaterialContainer.setGameMaterial(liquidGameMaterial); break;
-                case State.Mud: gameMaterialContainer.setGameMaterial(liquidGameMaterial);
+                case State.Mud: gameMaterialContainer.setGameMaterial(mudGameMaterial);
                 grabTrigger.sendMessageRoot = gameObject;
                     break;
             }
