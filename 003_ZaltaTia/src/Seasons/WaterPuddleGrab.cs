@@ -159,7 +159,6 @@ namespace ZaltaTia.Seasons
 					break;
 
 				case State.CheckGrab:
-					updateTimeWithNoMove(_dt);
 					computeTargetDistance();
 					distance = Math2d.interpolateTo(distance, distanceTarget, _dt, 5);
 					updateWorldPosition();
