@@ -449,12 +449,12 @@ namespace ZaltaTia.Seasons
     bool IRainTreeTarget.canAddWater
     {
       // Stays true while the level is moving, so water can be added during a drain.
-      get { return state != State.High; }
+      get { return state != State.High && state != State.Exploding && state != State.Exploded; }
     }
 
     bool IRainTreeTarget.canRemoveWater
     {
-      get { return state != State.Low; }
+      get { return state != State.Low && state != State.Exploding && state != State.Exploded; }
     }
 
     void IRainTreeTarget.addWater()
@@ -513,12 +513,14 @@ namespace ZaltaTia.Seasons
     {
       cutsceneLevelCursor = 0f;
       forceLow();
+      applyCursor(cutsceneLevelCursor);
     }
 
     public void cutscene_setStateHigh()
     {
       cutsceneLevelCursor = 1f;
       forceHigh();
+      applyCursor(cutsceneLevelCursor);
     }
     
     public WaterBodyExplodeSequence explosionSequence;
