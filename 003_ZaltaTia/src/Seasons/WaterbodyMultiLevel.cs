@@ -404,9 +404,9 @@ namespace ZaltaTia.Seasons
                 // During a move, a new request is accepted only while the raw t is below 0.9, not
                 // the eased value.
                 if (state == State.Idle)
-                    return stateInd < nbState;
+                    return stateInd < nbState - 1;
                 else
-                    return t < .9f;
+                    return t < .9f && stateInd < nbState - 1;
             }
         }
 
@@ -417,7 +417,7 @@ namespace ZaltaTia.Seasons
                 if (state == State.Idle)
                     return stateInd > 0;
                 else
-                    return t < .9f;
+                    return t < .9f && stateInd > 0;
             }
         }
 
@@ -480,8 +480,8 @@ namespace ZaltaTia.Seasons
             {
                 prevCutsceneLevelCursor = cutsceneLevelCursor;
 
-                // The cursor is a fractional level in 0..nbState.
-                cutsceneLevelCursor = Mathf.Clamp(value, 0, nbState);
+                // The cursor is a fractional level in 0..nbState-1.
+                cutsceneLevelCursor = Mathf.Clamp(value, 0, nbState - 1);
                 applyCutsceneCursor(cutsceneLevelCursor);
             }
         }
@@ -506,7 +506,7 @@ namespace ZaltaTia.Seasons
 
             var currentOffset = Mathf.Lerp(waterLevelOffsets[prevState],
                                                             waterLevelOffsets[stateInd],
-                                                            _t);
+                                                            Mathf.Abs(_t - prevState));
             waterLevelRoot.transform.position = transform.position +
                                     new Vector3(0f, currentOffset, 0f);
 
