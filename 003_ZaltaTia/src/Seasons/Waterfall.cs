@@ -473,7 +473,7 @@ namespace ZaltaTia.Seasons {
 
 				yield return null;
 
-			} while(timeElapsed < _time);
+			} while(appearParam.appearCursor < 1.0f);
 
 		}
 
