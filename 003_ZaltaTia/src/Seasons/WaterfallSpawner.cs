@@ -409,6 +409,7 @@ namespace ZaltaTia.Seasons {
             public Transform transform;
             public WaterfallSpawnAI ai;
             State state;
+            bool pendingInit;
 
             public void onCreate() {
                 ai = owner.getSpawnGO();
@@ -427,9 +428,9 @@ namespace ZaltaTia.Seasons {
                 
                 ai.iRenderObject.sortingTransform = owner.transform;
 
-                // The state is set instantly, so a reused spawn jumps to the idle pose without
-                // playing a transition.
-                initState();
+                // The state is set instantly on the next update, so a reused spawn jumps to the
+                // idle pose without playing a transition.
+                pendingInit = true;
             }
 
             public void onRelease() {
@@ -440,7 +441,12 @@ namespace ZaltaTia.Seasons {
 
             public void update(float _dt, bool _updateTransform) {
                 if (_updateTransform) updateTransform();
-                updateState();
+                if (pendingInit) {
+                    pendingInit = false;
+                    initState();
+                } else {
+                    updateState();
+                }
             }
 
             internal void updateTransform() { 
