@@ -38,7 +38,7 @@ namespace ZaltaTia.Seasons {
             attachPoint.forceUpdatePivot();
             // Only z is overridden, using spawnDepth, so the leaf sits at a fixed depth relative
             // to the ribbon.
-            lastSpawnedLeaf.transform.position = spawnRoot.position.z(spawnDepth);
+            lastSpawnedLeaf.transform.position = spawnRoot.position.z(ribbon.transform.position.z + spawnDepth);
         }
 
         protected override void OnEnable() {
