@@ -394,9 +394,8 @@ namespace Swing.Geometry {
                     rawFactor = uvLength / totalRawLength;
                 }
                 else {
-                    // Without snapping, U equals the raw world length and tileLength is not
-                    // applied.
-                    rawFactor = 1;
+                    // Without snapping, U is the raw world length scaled by oneOverTileLength.
+                    rawFactor = oneOverTileLength;
                 }
                 float curT = 0;
                 int k;
