@@ -188,6 +188,7 @@ namespace Swing.Geometry
                             applyCornerOutside(mesh, iv1, edge1.cornerIsOutside);
 
 
+#if SWING_DEBUG_CORNER_COLORS
                             // debug colors
                             if( colors == null ) colors = mesh.resizeAndClearColors(vertexCount, Color.white);
                             Color c = Color.magenta;
@@ -199,6 +200,7 @@ namespace Swing.Geometry
                             colors[iv1 + 1] = c;
                             colors[iv1 + 2] = c;
                             colors[iv1 + 3] = c;
+#endif
 
                             break;
                     }
@@ -237,7 +239,7 @@ namespace Swing.Geometry
             new Vector2( 0.875f, 1.000f ),
             new Vector2( 0.750f, 0.875f ),
             new Vector2( 0.625f, 0.750f ),
-            new Vector2( 0.625f, 0.500f )
+            new Vector2( 0.500f, 0.625f )
         };
 
         /// <summary>
