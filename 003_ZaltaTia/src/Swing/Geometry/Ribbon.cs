@@ -46,7 +46,7 @@ namespace Swing.Geometry
 
         public Vector4 getTween(float _dist, bool _scaleTangents = false)
         {
-            if (!allowTweening)
+            if (!allowTweening || tweenNodes.Length < nodes.Length)
                 return default(Vector4);
             SplinePointBaked point = atDistanceBaked(_dist, 0);
             float scale = point.scale;
