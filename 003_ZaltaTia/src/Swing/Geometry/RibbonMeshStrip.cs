@@ -245,7 +245,7 @@ namespace Swing.Geometry {
                     if (s.endDist < a + .001f) {
                         // if superior or equal to a - .001f, we take this tiny piece
                         if (s.endDist >= a - .001f) {
-                            d = s.endDist;
+                            d = s.endDist - (s.startDist - c);
                         }
                         // not compatible, go to the next node
                         else {
@@ -253,8 +253,8 @@ namespace Swing.Geometry {
                         }
                     }
                     else {
-                        // Clamped so a shifted start never goes below zero.
-                        s.startDist = Mathf.Max(0, s.startDist - c - d);
+                        // Clamped so a shifted start never goes below the visible start.
+                        s.startDist = Mathf.Max(a, s.startDist - c - d);
                         s.uvDistOffset = c;
                         d = 0;
                         addCurrent(ref s);
