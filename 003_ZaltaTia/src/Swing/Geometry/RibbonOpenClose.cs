@@ -39,6 +39,7 @@ namespace Swing.Geometry {
 		private float oneOverDuration = 0f;
 		private State state = State.Invalid;
 		private bool triggered = false;
+		private bool mirrored = false;
 
 		//------------------------------------------------------------------
 		public enum State {
@@ -58,6 +59,9 @@ namespace Swing.Geometry {
 
 		//------------------------------------------------------------------
 		private void goToState( State _state ) {
+			// A reversal mid-animation keeps the curve in use, so the position continues.
+			if ( state == State.Open && _state == State.Closing ) mirrored = true;
+			else if ( state == State.Close && _state == State.Opening ) mirrored = false;
 			state = _state;
 		}
 
@@ -257,12 +261,12 @@ namespace Swing.Geometry {
 
 						case Easing.EaseIn:
 						case Easing.EaseOut:
-							if ( state == State.Opening ) {
+							if ( !mirrored ) {
 								curveValue = curve.Evaluate( t );
 							}
 							else {
-								// For one-sided easing, closing mirrors the curve. The ease then
-								// falls at the start of the movement in both directions.
+								// For one-sided easing, a closing that starts from rest mirrors the
+								// curve. The ease then falls at the start of the movement in both directions.
 								curveValue = 1.0f - curve.Evaluate( 1.0f - t );
 							}
 							break;
