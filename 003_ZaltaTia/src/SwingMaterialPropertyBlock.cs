@@ -32,14 +32,17 @@ namespace ZaltaTia
 
             int ownerHashCode = _owner.GetHashCode();
 
-            if(propertyBlocks.TryGetValue(ownerHashCode, out data) == false)
+			lock(propertyBlocks)
 			{
-				data = new PropertyBlockData()
+				if(propertyBlocks.TryGetValue(ownerHashCode, out data) == false)
 				{
-					propertyBlock = new MaterialPropertyBlock()
-				};
+					data = new PropertyBlockData()
+					{
+						propertyBlock = new MaterialPropertyBlock()
+					};
 
-				propertyBlocks.Add(ownerHashCode, data);
+					propertyBlocks.Add(ownerHashCode, data);
+				}
 			}
 
 			return data.propertyBlock;
@@ -61,16 +64,19 @@ namespace ZaltaTia
 		{
 			this.id = _ownerHashCode;
 
-			if(propertyBlocks.TryGetValue(this.id, out this.data) == false)
+			lock(propertyBlocks)
 			{
-				this.data = new PropertyBlockData()
+				if(propertyBlocks.TryGetValue(this.id, out this.data) == false)
 				{
-					propertyBlock = new MaterialPropertyBlock()
-				};
-				propertyBlocks.Add(this.id, this.data);
+					this.data = new PropertyBlockData()
+					{
+						propertyBlock = new MaterialPropertyBlock()
+					};
+					propertyBlocks.Add(this.id, this.data);
+				}
+				
+				++this.data.refCount;
 			}
-			
-			++this.data.refCount;
 			this.block = this.data.propertyBlock;
 		}
 		
@@ -80,11 +86,14 @@ namespace ZaltaTia
 		/// </summary>
 		~SwingMaterialPropertyBlock()
 		{
-			--this.data.refCount;
-			
-			if(this.data.refCount <= 0)
+			lock(propertyBlocks)
 			{
-				propertyBlocks.Remove(this.id);
+				--this.data.refCount;
+				
+				if(this.data.refCount <= 0)
+				{
+					propertyBlocks.Remove(this.id);
+				}
 			}
 		}
 		
