@@ -160,6 +160,7 @@ namespace Tellelia.Geometry
 					}
 
 					s.length = 0f;
+					s.quadCount = 0;
 					s.min = i + 1;
 				}
 			}
