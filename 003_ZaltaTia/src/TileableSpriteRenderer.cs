@@ -261,7 +261,7 @@ namespace ZaltaTia
 
             if (scrollOnGPU)
             {
-                meshRenderer.setMainTextureOffsetY(uvOffset);
+                meshRenderer.setMainTextureOffsetX(uvOffset);
             }
             else
             {

@@ -32,12 +32,12 @@ namespace Swing {
 			_this.SetPropertyBlock(b);
 		}
 
-		public static void setMainTextureOffsetY(this Renderer _this, float _offsetY) {
+		public static void setMainTextureOffsetX(this Renderer _this, float _offsetX) {
 			var b = getBlock(_this);
 			Vector4 st = b.GetVector("_MainTex_ST");
 			if (st.x == 0f && st.y == 0f)
 				st.x = st.y = 1f;
-			b.SetVector("_MainTex_ST", new Vector4(st.x, st.y, st.z, _offsetY));
+			b.SetVector("_MainTex_ST", new Vector4(st.x, st.y, _offsetX, st.w));
 			_this.SetPropertyBlock(b);
 		}
 
