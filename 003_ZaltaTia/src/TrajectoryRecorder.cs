@@ -38,7 +38,7 @@ namespace ZaltaTia
 			init(_trajectoryLength, _sampleLength);
 			for (int i = 0, max = samples.Length; i < max; ++i)
 			{
-				samples[i] = _pos - sampleLength * i * _dir;
+				samples[i] = _pos - sampleLength * (max - 1 - i) * _dir;
 			}
 
 			lastPos = _pos;
