@@ -397,7 +397,7 @@ namespace Swing {
 
         private static IEnumerator drawRay(Vector3 position, Vector3 direction, Color color, float length) {
         #if SUPPORT_DEBUGEXT
-            Debug.DrawRay(position, direction * length, color);
+            Debug.DrawRay(position, direction * length, color, m_defaultLifeTime);
             yield return new WaitForSeconds(m_defaultLifeTime);
         #endif
             yield break;
@@ -481,7 +481,7 @@ namespace Swing {
 
         private static IEnumerator drawLine(Vector3 start, Vector3 end, Color color, float length) {
         #if SUPPORT_DEBUGEXT
-            Debug.DrawLine(start, end, color);
+            Debug.DrawLine(start, start + (end - start) * length, color, m_defaultLifeTime);
             yield return new WaitForSeconds(m_defaultLifeTime);
         #endif
             yield break;
