@@ -20,8 +20,8 @@ namespace Swing {
             // PushMatrix/PopMatrix hands the caller's matrices back.
             GL.LoadOrtho ();
 
-            _material.SetPass (_pass);
             _material.SetColor (ShaderID.color, _color);
+            _material.SetPass (_pass);
             GL.Begin (GL.QUADS);
             {
                 GL.TexCoord (new Vector3 (0.0f, 0.0f, 0.0f));
@@ -47,11 +47,11 @@ namespace Swing {
             if(screenR > texR) {
                 // larger
                 float pvX = texR / screenR;
-                pX = pvX * 0.5f;
+                pX = (1f - pvX) * 0.5f;
             } else if(screenR < texR) {
                 // more squared
                 float pvY = screenR / texR;
-                pY = pvY * 0.5f;
+                pY = (1f - pvY) * 0.5f;
             }
 
             // No colour is set here, so the material keeps whatever _Color it last had.
