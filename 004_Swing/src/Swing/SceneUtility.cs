@@ -258,7 +258,7 @@ namespace Swing
 
             MetaBounds totalBounds = new MetaBounds();
             for (int i = 0; i < count; i++)
-                totalBounds.Encapsulate(_roots[i].getTotalRendererBounds(false));
+                totalBounds.Encapsulate(_roots[i].getTotalRendererBounds(_includeInactive));
             return totalBounds;
         }
 
