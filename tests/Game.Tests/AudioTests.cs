@@ -38,7 +38,7 @@ namespace Game.Tests
             emitter.audio.usePanner = false;
             go.SetActive(true);
             var feedback = sound(AudioNode.AudioNodeType.Loop, 1f);
-            GameTest.add<Soundscape>("soundscape", null, ("feedbackController", feedback), ("shapeEmitter", emitter));
+            var soundscape = GameTest.add<Soundscape>("soundscape", null, ("feedbackController", feedback), ("shapeEmitter", emitter));
 
             // Half the emitter's 17 unit range away: half the volume.
             GameTest.frames(2);
@@ -48,6 +48,11 @@ namespace Game.Tests
             emitter.transform.position = Manager.camera.position + new Vector3(4.25f, 0f, 0f);
             GameTest.frames(2);
             Assert.Equal(0.75f, source.volume, 3);
+
+            // Switched off, the soundscape stops its sound at once.
+            soundscape.enabled = false;
+            GameTest.frames(1);
+            Assert.False(source.isPlaying);
         }
 
         [Fact]
@@ -61,6 +66,13 @@ namespace Game.Tests
             Assert.Equal(1f, sourceOf(feedback).volume, 3);
             GameTest.frames(10);
             Assert.Null(sourceOf(feedback));
+
+            // A start node that has no clip to play does not hold back the loop that follows it.
+            var withLoop = sound(AudioNode.AudioNodeType.Loop, 1f);
+            withLoop.feedbacks[0].feedbackData.audio.nodes.Add(new AudioNode { type = AudioNode.AudioNodeType.Start, clips = new AudioClip[0] });
+            Manager.feedback.globalFeedbackPlayer.play(withLoop);
+            GameTest.frames(2);
+            Assert.True(sourceOf(withLoop).isPlaying);
         }
     }
 }

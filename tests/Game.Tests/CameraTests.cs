@@ -27,6 +27,9 @@ namespace Game.Tests
             GameTest.frames(300);
             Assert.True(player.transform.position.x > -10f);
             Assert.Equal(player.transform.position.x, Manager.camera.position.x, 0);
+            // Bounds reaching into the view from its right edge are in view.
+            var rect = Manager.camera.currentRect;
+            Assert.True(Manager.camera.contains(new Bounds(new Vector3(rect.xMax + 0.4f, rect.center.y, 0f), new Vector3(2f, 2f, 0f))));
 
             var go = new GameObject("zone");
             go.SetActive(false);

@@ -82,6 +82,16 @@ namespace Game.Tests
             GameTest.frames(60);
             Assert.False(sequence.isPlaying);
             Assert.Equal(Vector3.zero, Manager.camera.cutsceneShakeOffset);
+
+            // A shake that ends while its sequence plays on leaves no offset either.
+            var longer = GameTest.add<Flux.FSequence>("longer", null, ("Length", 60));
+            GameTest.add<Flux.Swing.FluxCameraShakeEvent>("short shake", longer.transform, ("endFrame", 30), ("amplitude", new Vector2(2f, 1f)));
+            longer.play();
+            GameTest.frames(15);
+            Assert.NotEqual(Vector3.zero, Manager.camera.cutsceneShakeOffset);
+            GameTest.frames(30);
+            Assert.True(longer.isPlaying);
+            Assert.Equal(Vector3.zero, Manager.camera.cutsceneShakeOffset);
         }
     }
 }

@@ -55,5 +55,20 @@ namespace Game.Tests
                 QuestManager.onQuestComplete -= count;
             }
         }
+
+        // A progress sheet asking for a branch's bear windstone dialog matches a save only once that step is done.
+        [Fact]
+        public void aProgressSheetChecksEveryStepOfABranch()
+        {
+            var sheet = ScriptableObject.CreateInstance<global::QuestProgressSheet>();
+            Program.fillDefaults(sheet, 0);
+            sheet.b.bearWindstoneDialog.comparison = QuestProgressSheet.BoolCondition.Comparison.Yes;
+            sheet.OnAfterDeserialize();
+            var save = GameSave.createNew();
+
+            Assert.False(sheet.matches(save));
+            save.setCompleted(Quest.BranchBearWindstoneDialog, BranchId.B);
+            Assert.True(sheet.matches(save));
+        }
     }
 }
