@@ -32,7 +32,7 @@ namespace Game.Tests
             Assert.False(particles.isPlaying);
         }
 
-        // Job 10: a cutscene found by its identifier plays through the manager; pause holds its timeline, a sync
+        // A cutscene found by its identifier plays through the manager; pause holds its timeline, a sync
         // point holds it while an inner cutscene plays, and holding skip runs it to its end.
         [Fact]
         public void identifiedCutscenePausesWaitsAtItsSyncPointAndIsSkippedByHoldingSkip()

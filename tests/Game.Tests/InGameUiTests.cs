@@ -5,7 +5,7 @@ using ZaltaTia.Seasons;
 
 namespace Game.Tests
 {
-    // Job 18: the in-game UI.
+    // The in-game UI.
     [Collection("engine")]
     public class InGameUiTests
     {

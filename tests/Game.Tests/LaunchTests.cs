@@ -5,7 +5,7 @@ using ZaltaTia.Seasons;
 
 namespace Game.Tests
 {
-    // Job 5: launching into the world.
+    // Launching into the world.
     [Collection("engine")]
     public class LaunchTests
     {

@@ -9,7 +9,7 @@ using ZaltaTia.Seasons;
 
 namespace Game.Tests
 {
-    // Job 2: the title menu.
+    // The title menu.
     [Collection("engine")]
     public class TitleMenuTests
     {
@@ -84,7 +84,7 @@ namespace Game.Tests
         }
     }
 
-    // Job 3: the save slots.
+    // The save slots.
     [Collection("engine")]
     public class GameSaveTests
     {
@@ -155,7 +155,7 @@ namespace Game.Tests
         }
     }
 
-    // Job 4: the user options.
+    // The user options.
     [Collection("engine")]
     public class OptionsTests
     {

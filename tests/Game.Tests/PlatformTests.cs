@@ -5,7 +5,7 @@ using ZaltaTia.Seasons;
 
 namespace Game.Tests
 {
-    // Job 17: the platform, here without Steam.
+    // The platform, here without Steam.
     [Collection("engine")]
     public class PlatformTests
     {

@@ -4,7 +4,7 @@ using ZaltaTia.Seasons;
 
 namespace Game.Tests
 {
-    // Job 8: quests and progression.
+    // Quests and progression.
     [Collection("engine")]
     public class QuestTests
     {
