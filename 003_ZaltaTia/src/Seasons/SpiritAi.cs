@@ -106,7 +106,7 @@ namespace ZaltaTia.Seasons
 			if (changeSeasonCoroutine != null)
 				return;
 
-			if (BitMaskUtility.hasFlag((int)owner.powers, 8))
+			if (BitMaskUtility.hasFlag((int)owner.powers, (int)SpiritController.PowerMask.Winter))
 			{
 				changeSeasonCoroutine = StartCoroutine(changeSeason());
 			}
