@@ -492,8 +492,6 @@ namespace ZaltaTia
                         {
                             yield return Wait.forNextFrame;
                         }
-
-                        goToSubjectState(SubjectState.Inactive);
                     }
                 }
             }

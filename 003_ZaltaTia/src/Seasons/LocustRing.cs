@@ -513,7 +513,7 @@ namespace ZaltaTia.Seasons
             locustWaitingToReachSlot.Remove(_locust);
 
             ++nbLocustOnRing;
-            if (isTriggerringSoundscape && nbLocustOnRing > 0)
+            if (isTriggerringSoundscape)
             {
                 SoundscapeFadeTrigger.onTriggerEvent(soundScapeTriggerId[nbLocustOnRing - 1]);
                
