@@ -231,7 +231,7 @@ if(!feedbackController || !feedbackController.hasAnyBackgroundMusic) return;
 
 stop();
 }
-#region Thinga
+#region Cutscene
 internal void CS_triggerSoundscapeWithController(){
 play();
 }
