@@ -72,5 +72,34 @@ namespace Game.Tests
             Assert.True(source.isPlaying);
             Assert.InRange(source.time, 0.95f, 1.1f);
         }
+
+        // Played one step at a time, a dialog waits after an item until the next step is triggered; played one
+        // line at a time, it waits after each line for the next line's trigger.
+        [Fact]
+        public void aDialogPlayedOneStepOrOneLineAtATimeMovesOnAtEachTrigger()
+        {
+            GameTest.start();
+            var texts = database();
+            texts.entries = texts.entries.Append(new ZaltaTia.Seasons.TextDatabase.Entry { id = "v", lines = new[] { "one", "two" }, appearTimes = new[] { 0f, 0.5f }, duration = 1f }).ToArray();
+            (Manager.data.languagesDatabases, Manager.data.voicesDatabases) = (new[] { texts }, new[] { texts });
+            var text = (UnityEngine.UI.Text)Program.get(Manager.ui.subtitle, "text");
+            var steps = ScriptableObject.CreateInstance<Dialog>();
+            steps.items = new[] { "a", "b" }.Select(id => new ZaltaTia.Seasons.Dialog.Item { textID = id }).ToArray();
+            var lines = ScriptableObject.CreateInstance<Dialog>();
+            lines.items = new[] { new ZaltaTia.Seasons.Dialog.Item { textID = "v" } };
+
+            foreach (var (dialog, step, next) in new[] { (steps, true, "line b"), (lines, false, "two") })
+            {
+                Manager.audio.dialog.play(dialog, step, !step, false);
+                GameTest.frames(120);
+                Assert.Equal("", text.text);
+                if (step)
+                    Manager.audio.dialog.triggerNextStep();
+                else
+                    Manager.audio.dialog.triggerNextLine();
+                GameTest.frames(10);
+                Assert.Equal(next, text.text);
+            }
+        }
     }
 }

@@ -52,5 +52,23 @@ namespace Game.Tests
             Assert.Equal(new[] { from, to }, told);
             Assert.True(Vector3.Distance(Manager.camera.renderPosition, Camera.main.worldToCameraMatrix.inverse.MultiplyPoint(Vector3.zero)) < 1e-3f);
         }
+
+        // A configurable ribbon renderer's entry of width 2 at a profile ratio of a half builds a mesh 1 wide.
+        [Fact]
+        public void aConfigurableRibbonRendererBuildsAnEntryAtItsProfileRatio()
+        {
+            GameTest.start();
+            var go = new GameObject("ribbon");
+            go.SetActive(false);
+            go.AddComponent<Ribbon>().nodes = new[] { new Swing.Geometry.SplineNode { pos = Vector3.zero }, new Swing.Geometry.SplineNode { pos = new Vector3(4f, 0f, 0f) } };
+            var renderer = go.AddComponent<RibbonConfigurableRenderer>();
+            renderer.meshFilters = new[] { go.AddComponent<MeshFilter>() };
+            renderer.segments = new[] { new Swing.Geometry.RibbonConfigurableRenderer.SegmentData { width = 2f, extrusionProfileRatio = 0.5f } };
+            go.SetActive(true);
+
+            Mesh mesh = renderer.getMesh(0);
+            mesh.RecalculateBounds();
+            Assert.Equal(1f, mesh.bounds.size.y, 3);
+        }
     }
 }

@@ -186,6 +186,7 @@ public abstract class DialogPlayer : ZaltaTia.BaseMonoBehaviour
         if (stepState == _state)
             return;
 
+        var previousState = stepState;
         stepState = _state;
         timeInStepState = 0f;
 
@@ -244,7 +245,8 @@ public abstract class DialogPlayer : ZaltaTia.BaseMonoBehaviour
 
         case StepState.FindNextLine:
             {
-                if (oneLineAtATime)
+                // A wait's trigger comes back here from that wait, and then moves on.
+                if (oneLineAtATime && previousState != StepState.WaitTriggerNextLine && previousState != StepState.WaitTriggerNextStep)
                 {
                     goToStepState(StepState.WaitTriggerNextLine);
                     return;
@@ -257,7 +259,7 @@ public abstract class DialogPlayer : ZaltaTia.BaseMonoBehaviour
                 }
                 else
                 {
-                    if (oneStepAtATime)
+                    if (oneStepAtATime && previousState != StepState.WaitTriggerNextStep)
                     {
                         goToStepState(StepState.WaitTriggerNextStep);
                         return;

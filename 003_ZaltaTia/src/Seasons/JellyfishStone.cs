@@ -228,8 +228,8 @@ namespace ZaltaTia.Seasons
 		{
 			goToState(State.ReleasedJellyfish);
 
-			if (Feedback.bank.travelStone.release)
-				feedbackPlayer.play(Feedback.bank.travelStone.release);
+			if (Feedback.bank.jellyfishStone.release)
+				feedbackPlayer.play(Feedback.bank.jellyfishStone.release);
 		}
 
 		/// <summary>

@@ -22,6 +22,7 @@ namespace ZaltaTia.Seasons
             public override void onStateEnter()
             {
                 base.onStateEnter();
+                timeLeft = @event.time;
             }
             
             public override void onStateUpdate(float _dt)

@@ -52,6 +52,7 @@ namespace ZaltaTia.Seasons {
           case State.Unfrozen:
             frozenPart.gameObject.SetActive(false);
             unfrozenPart.gameObject.SetActive(true);
+            collider.enabled = false;
             break;
           case State.Falling: {
               RayCastParams rayCastParams = new RayCastParams();
@@ -115,7 +116,7 @@ namespace ZaltaTia.Seasons {
     }
     protected override void Start() {
       dummy_Start();
-      posInit = frozenPart.localPosition;
+      posInit = frozenPart.position;
       // posInit must be captured before the first state assignment, because Frozen entry reads it.
       state = (Manager.seasons.season == Season.Winter) ? State.Frozen : State.Unfrozen;
     }

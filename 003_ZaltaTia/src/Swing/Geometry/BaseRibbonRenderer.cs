@@ -12,7 +12,6 @@ namespace Swing.Geometry
         public MeshRenderer[] meshRenderers;
         public RibbonNormalsMode generateNormalsMode;
         public bool generateColors;
-        public bool generateTangents;
         public RibbonTangentsMode tangentsMode;
 
         private RibbonMesh[] segments;
@@ -72,9 +71,9 @@ namespace Swing.Geometry
 
             initSegments(segments);
 
-            bool tangents = generateTangents || tangentsModeValidated == RibbonTangentsMode.TweenNode;
+            // Every tangents mode writes its sway into the tangents, so they are always built.
             for (int i = 0; i < meshFilters.Length; i++)
-                segments[i].build(meshFilters[i].initSharedMesh(), needsColors, true, tangents, false);
+                segments[i].build(meshFilters[i].initSharedMesh(), needsColors, true, true, false);
         }
 
         public override void onSplineUpdate(SplineUpdateType _updateType)

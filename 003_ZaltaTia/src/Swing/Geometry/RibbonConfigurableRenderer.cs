@@ -83,6 +83,7 @@ namespace Swing.Geometry {
 					}
 					s.startDist = distA;
 					s.endDist = distA + segmentLengthTotal;
+					s.extrusionRatio = config.extrusionProfileRatio;
 					s.uv = RibbonUV.fromRect( uvRect, s.startDist, s.endDist );
 					s.data = config.sync( this );
 					seg.add( ref s );
