@@ -67,7 +67,6 @@ namespace Game.Tests
             go.SetActive(true);
 
             Mesh mesh = renderer.getMesh(0);
-            mesh.RecalculateBounds();
             Assert.Equal(1f, mesh.bounds.size.y, 3);
         }
     }
